@@ -1,0 +1,50 @@
+using QuaveVex.Revit.XRAY.Business;
+using QuaveVex.Revit.XRAY.DataAccess;
+using QuaveVex.Revit.XRAY.Helpers;
+using QuaveVex.Revit.XRAY.Helpers.Revit.DB;
+using QuaveVex.Revit.XRAY.Helpers.Revit.UI.Selection;
+using QuaveVex.Revit.XRAY.Properties;
+using QuaveVex.Revit.XRAY.ScanningEngine;
+using QuaveVex.Revit.XRAY.Services;
+using QuaveVex.Revit.XRAY.Views.window;
+using QuaveVex.Revit.XRAY.Views.WindowsViews;
+using QuaveVex.Revit.XRAY.Views.WindowsViews_WPF;
+using QuickLicenseManager;
+
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.DB.Structure;
+using System.Windows;
+using QuaveVex.Revit.XRAY.Helpers.Revit.UI;
+
+namespace QuaveVex.Revit.XRAY.External_Event_Handlers
+{
+    /// <summary>
+    /// Requests the condition browser dispatches through its external event handler.
+    /// </summary>
+    public enum ConditionBrowserRequest
+    {
+        /// <summary>
+        /// Numbering starts at 1, so an unset zero value is not a valid request.
+        /// </summary>
+        ViewObjectParameters = 1,
+        FilterBySelection,
+        RefreshConditionProducts,
+        SelectElements,
+        IsolateElements,
+        ResetIsolate,
+        AddCategories,
+        DeleteCategories,
+        ConditionsFromModel,
+        ConditionFromElement,
+        GetObjectParameters,
+        AddNewCondition,
+        EditExistingCondition,
+        EditExistingConditionWithReference,
+    };
+}

@@ -1,0 +1,489 @@
+using Autodesk.Revit.UI;
+using QuaveVex.Revit.XRAY.ScanningEngine;
+using Microsoft.Reporting.WinForms;
+using QuaveVex.Revit.XRAY.DataAccess.Tools;
+using System;
+using System.Windows.Controls;
+using QuaveVex.Revit.XRAY.Helpers;
+using Settings = QuaveVex.Revit.XRAY.Properties.Settings;
+using Autodesk.Revit.UI.Selection;
+using Autodesk.Revit.DB;
+using System.Windows.Forms;
+using QuaveVex.Revit.XRAY.Views;
+using System.Collections.ObjectModel;
+using System.Linq;
+using QuaveVex.Revit.XRAY.Business;
+using System.Data;
+using QuaveVex.Revit.XRAY.LicenseManagement;
+using Microsoft.Win32;
+using System.Diagnostics;
+using QuaveVex.Revit.XRAY.DataAccess;
+using System.Collections.Generic;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using System.Collections;
+using QuaveVex.Revit.XRAY.API.Models;
+using QuaveVex.Revit.XRAY.PipelineAPI;
+namespace QuaveVex.Revit.XRAY.External_Event_Handlers
+{
+    //http://help.autodesk.com/view/RVT/2016/ENU/?guid=Revit_API_Revit_API_Developers_Guide_Introduction_Advanced_Topics_External_Event_Executing_External_Commands_html
+    public class SelObjectOptionFilter : ISelectionFilter
+    {
+        public bool AllowElement(Element elem)
+        {
+            return true;
+        }
+        public bool AllowReference(Reference reference, XYZ position)
+        {
+            return true;
+        }
+    }
+    public class ExportHandler : IExternalEventHandler
+    {
+        public void Execute(UIApplication app)
+        {
+            {
+                try
+                {
+                    UIApplication uiapp = app.ActiveUIDocument.Application;
+                    UIDocument uidoc = app.ActiveUIDocument;
+                    Document doc = uidoc.Document;
+                    if (request == ExportRequest.RefreshAll)
+                    {
+                        RefreshAll(doc);
+                    }
+                    else if (request == ExportRequest.PreviewQtyReport)
+                    {
+                        Utils.UpdateHanding(doc);
+                        DoExport(doc);
+                    }
+                    else if (request == ExportRequest.GenerateQtyReport)
+                    {
+                        Helpers.FolderSelectDialog fsd = new FolderSelectDialog();
+                        fsd.Title = "Select Folder";
+                        fsd.InitialDirectory = Properties.Settings.Default.DefaultExportPath;
+
+                        if (fsd.ShowDialog(IntPtr.Zero))
+                        {
+                            Properties.Settings.Default.DefaultExportPath = fsd.FileName;
+                            Properties.Settings.Default.Save();
+
+                            Utils.UpdateHanding(doc);
+
+                            string path = "", fileName = "";
+                            DoExport(fsd, out path, out fileName, doc);
+                            string msg = path + @"\" + fileName;
+                            string vMsg = $"The XML file has been saved to {msg}.\nDo you want to open it?";
+                            TaskDialogResult TDResult = TaskDialog.Show("BOM Generated", vMsg, TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No, TaskDialogResult.Yes);
+                            if (TDResult == TaskDialogResult.Yes)
+                            {
+                                try
+                                {
+                                    Process.Start(msg);
+                                }
+                                catch (Exception ex)
+                                {
+                                    TaskDialog.Show("Error", "Sorry the file could not be opened automatically.\n" + ex.Message);
+                                }
+                            }
+                        }
+                    }
+                    else if (request == ExportRequest.SendQtyReportToPipeline)
+                    {
+                        Utils.UpdateHanding(doc);
+                        DoExport(doc, 1);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
+                }
+                vExport.WaitingForRevit = false;
+                vExport.EvalCommands();
+            }
+        }
+
+        public Views.Export vExport;
+
+        public ExportRequest request;
+
+        public string GetName()
+        {
+            return null;
+        }
+        #region Private Functions
+
+        private void RefreshAll(Document doc)
+        {
+            FilteredElementCollector elements = new FilteredElementCollector(doc);
+            elements = elements.WhereElementIsNotElementType();
+            var visibleCategories = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+
+
+
+            foreach (Element element in elements)
+            {
+                Category cat = element.Category;
+
+                if (cat != null)
+                {
+                    string componentName = cat.Name;
+
+                    string val;
+                    if (!visibleCategories.TryGetValue(componentName, out val))
+                    {
+                        val = componentName;
+                        visibleCategories.Add(val, val);
+                    }
+
+                    if (element.GetTypeId() != ElementId.InvalidElementId)
+                    {
+                        Element typeElement = doc.GetElement(element.GetTypeId());
+                        if (typeElement != null)
+                        {
+                            componentName = cat.Name;
+
+                            if (!visibleCategories.TryGetValue(componentName, out val))
+                            {
+                                val = componentName;
+                                visibleCategories.Add(val, val);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        switch (element.GetType().Name)
+                        {
+                            case "ModelLine":
+                            case "ModelArc":
+                            case "ModelEllipse":
+                            case "ModelHermiteSpline":
+                            case "ModelNurbSpline":
+                                componentName = "Model Lines";
+                                val = null;
+                                if (!visibleCategories.TryGetValue(componentName, out val))
+                                {
+                                    val = componentName;
+                                    visibleCategories.Add(val, val);
+                                }
+                                break;
+
+                            default:
+                                break;
+                        }
+
+                    }
+                }
+            }
+
+
+
+
+
+            string connString = Settings.Default.SQLiteDbDirectory;
+            if (connString != "")
+            {
+                connString = "Data Source=" + Settings.Default.SQLiteDbDirectory;
+
+                //Collecting Categories
+                DataTable categories = new DataTable();
+                categories = ComponentsManager.GetComponents();
+                if (categories.Rows.Count > 0)
+                {
+                    List<Component> list = new List<Component>();
+                    List<Component> suplist = new List<Component>();
+                    string[] sscategory1 = new string[categories.Rows.Count];
+                    int sscategoryi = 0;
+
+                    foreach (DataRow dr in categories.Rows)
+                    {
+                        Component cat = new Component(dr);
+                        Boolean foundcat = false;
+                        if (cat.Name.ToLower() == "roof")
+                        {
+                            cat.Name = "Roofs";
+                        }
+                        foreach (KeyValuePair<string, string> kv in visibleCategories)
+                        {
+                            string val = kv.Value;
+                            if (val.ToLower() == cat.Name.ToLower())
+                            {
+                                foundcat = true;
+                                break;
+                            }
+                        }
+                        if (foundcat)
+                        {
+                            list.Add(cat);
+                        }
+                        else
+                        {
+                            suplist.Add(cat);
+                        }
+
+                        sscategory1[sscategoryi] = cat.Name;
+                        sscategoryi++;
+                    }
+
+                    List<Component> templist = new List<Component>();
+                    foreach (Component sc in list)
+                    {
+                        templist.Add(new Component(sc));
+                    }
+                    IEnumerable<Component> xx = from cmp in templist orderby cmp.Name select cmp;
+                    vExport.Categories = new ObservableCollection<Component>(xx);
+
+                }
+                //Collecting Conditions
+                DataTable conditions = new DataTable();
+                conditions = ConditionsManager.GetActiveConditions();
+                if (conditions.Rows.Count > 0)
+                {
+
+                    List<ConditionGroup> suplist = new List<ConditionGroup>();
+                    List<ConditionGroup> templist = new List<ConditionGroup>();
+
+                    foreach (DataRow dr in ConditionGroupsManager.GetAll().Rows)
+                    {
+                        ConditionGroup cg = new ConditionGroup(dr);
+                        templist.Add(cg);
+                    }
+
+
+                    ConditionGroup ucg = new ConditionGroup()
+                    {
+                        AlternateName = "Unassigned"
+                    };
+                    templist.Add(ucg);
+
+                    foreach (DataRow dr in conditions.Rows)
+                    {
+                        Condition condition = new Condition(dr);
+                        ConditionGroup cg = new ConditionGroup();
+                        bool or = false;
+                        foreach (ConditionGroup tempcg in templist)
+                        {
+                            if ((from ConditionGroup tmpCG in condition.ConditionGroups.Cast<ConditionGroup>()
+                                where tempcg.Id == tmpCG.Id
+                                select tmpCG).Count() > 0)
+                            { or = true;
+                                cg = tempcg;
+                            }
+
+
+                            if (or && (from ConditionGroup tmpCG in suplist
+                                      where tmpCG.Id == cg.Id
+                                      select tmpCG).Count() == 0)
+                                     {
+                                         suplist.Add(cg);
+                                     }
+                        }
+                    }
+
+                    IEnumerable<ConditionGroup> sortedcg = from cg in suplist
+                                                           orderby cg.Name
+                                                           select cg;
+
+                    vExport.ConditionGroups = new ObservableCollection<ConditionGroup>(sortedcg);
+                }
+            }
+        }
+
+        private void DoExport(Document doc)
+        {
+            UIDocument uidoc = new UIDocument(doc);
+            ElementCollector FI = new ElementCollector();
+            FI.CollectConditionedData = true;
+            if (vExport.IsJobRDOChecked == true || vExport.IsJobLSChecked == true || vExport.IsBaseRDOChecked == true)
+            {
+                FI.Job = true;
+            }
+
+            DateTime dt2;
+            if (vExport.ExportByCategory)
+            {
+                if (vExport.ExportLinkedModels)
+                {
+                    var collector1 = new FilteredElementCollector(doc);
+
+                    var RevitLinkInstances = collector1.OfCategory(BuiltInCategory.OST_RvtLinks).OfClass(typeof(RevitLinkInstance)).ToElements();
+
+                    var collector = new FilteredElementCollector(doc);
+
+                    List<Document> lstDocs = new List<Document>();
+
+                    foreach (Element li in RevitLinkInstances)
+                    {
+                        var my_rte = li as RevitLinkInstance;
+                        var linkType = doc.GetElement(my_rte.GetTypeId()) as RevitLinkType;
+                        if (linkType.GetLinkedFileStatus() == LinkedFileStatus.Loaded)
+                            lstDocs.Add(my_rte.GetLinkDocument());
+                    }
+
+                    List<Component> lstCategories = new List<Component>();
+                    DataTable categories = EasyData.FillTable("SELECT * FROM Components");
+                    foreach (DataRow dr in categories.Rows)
+                        lstCategories.Add(new Component(dr));
+
+                    foreach (Document d in lstDocs)
+                    {
+                        foreach (Component c in lstCategories)
+                        {
+                            switch (Settings.Default.OptionsSupport)
+                            {
+                                case "Revit":
+                                    FI.CollectTheConditionedData(c, d, null);
+                                    break;
+                            }
+                        }
+                    }
+                }
+                foreach (Component c in vExport.Categories)
+                {
+                    IEnumerable<ConditionGroup> CGs = from cg in vExport.ConditionGroups
+                                                      where cg.IsChecked == true
+                                                      select cg;
+                    switch (Settings.Default.OptionsSupport)
+                    {
+                        case "Revit":
+                            if (c.IsChecked) FI.CollectTheConditionedData(c, doc, CGs.ToList<ConditionGroup>());
+                            break;
+                    }
+                }
+            }
+            else if (vExport.ExportBySelectedObjects)
+            {
+                var query = from Element item in Utils.Conversion.SelElementsSetToIList(uidoc) select item;
+                FI.CollectTheConditionedData(query.ToArray<Element>(), doc);
+            }
+            else if (vExport.ExportByView)
+            {
+                var collector = new FilteredElementCollector(doc, doc.ActiveView.Id);
+                var query = from Element item in collector where item.Category != null select item;
+                MessageBox.Show(query.Count().ToString());
+                FI.CollectTheConditionedData(query.ToArray<Element>(), doc);
+                MessageBox.Show("Test text");
+            }
+
+            FI.SumProducts(ref doc);
+            if (vExport.IsHouseRDOChecked)
+            {
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
+                vExport.bs.DataSource = FI.Products;
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
+
+                Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
+                {
+                    Name = "DataSet1",
+                    Value = vExport.bs,
+                };
+                vExport.rv.LocalReport.DataSources.Clear();
+                vExport.rv.LocalReport.DataSources.Add(source);
+                vExport.rv.LocalReport.ReportEmbeddedResource = "QuaveVex.Revit.XRAY.Reports.Master.rdlc";
+                vExport.rv.RefreshReport();
+            }
+            if (vExport.IsJobRDOChecked || vExport.IsJobLSChecked)
+            {
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
+                vExport.bs.DataSource = FI.Products;
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
+
+
+                Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
+                {
+                    Name = "DataSet1",
+                    Value = vExport.bs,
+                };
+                vExport.rv.LocalReport.DataSources.Clear();
+                vExport.rv.LocalReport.DataSources.Add(source);
+                vExport.rv.LocalReport.ReportEmbeddedResource = "QuaveVex.Revit.XRAY.Reports.LotSpecific.rdlc";
+                vExport.rv.RefreshReport();
+            }
+            if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
+            {
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
+                vExport.bs.DataSource = FI.Products;
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
+
+                Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
+                {
+                    Name = "DataSet1",
+                    Value = vExport.bs,
+                };
+                vExport.rv.LocalReport.DataSources.Clear();
+                vExport.rv.LocalReport.DataSources.Add(source);
+                vExport.rv.LocalReport.ReportEmbeddedResource = "QuaveVex.Revit.XRAY.Reports.LotSpecific.rdlc";
+                vExport.rv.RefreshReport();
+            }
+
+
+            dt2 = DateTime.Now;
+            vExport.ElemCollector = FI;
+        }
+
+        private void DoExport(FolderSelectDialog fsd, out string path, out string fileName, Document _doc)
+        {
+            string dirName = "";
+            fileName = "";
+            dirName = fsd.FileName;
+
+            ElementCollector el = vExport.ElemCollector;
+
+            if (vExport.IsHouseRDOChecked)
+            {
+                // houses
+                el.ToXML(dirName, Properties.Settings.Default.MainModelKeyword, out fileName, ref _doc);
+            }
+
+            if (vExport.IsJobRDOChecked || vExport.IsJobLSChecked)
+            {
+                //ls
+                el.JobToXML(dirName, out fileName, ref _doc);
+            }
+
+            if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
+            {
+                // is base
+                el.BaseToXML(dirName, Properties.Settings.Default.MainModelKeyword, out fileName, ref _doc);
+            }
+
+            path = dirName;
+            DateTime dt2 = DateTime.Now;
+
+
+        }
+
+        private void DoExport(Document _doc, int AssetId)
+        {
+            ElementCollector el = vExport.ElemCollector;
+            Configuration Configuration = new Configuration();
+            Configuration.options = new List<OptionInformation>();
+            string QtyType = "";
+            if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
+            {
+                QtyType = "No Modifications";
+            }
+
+            if (vExport.IsHouseRDOChecked)
+            {
+                QtyType = "PlusMinus";
+            }
+            bool success = PipelineAPI.Pipeline.CreateBIMImportToPipeline(el, vExport.AssetType, vExport.AssetName, vExport.AssetCode, vExport.AssetId, Configuration, QtyType);
+            if (success)
+            {
+                MessageBox.Show("Materials successfully sent to Pipeline", "X-RAY", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                MessageBox.Show("Materials unsuccessfully sent to Pipeline", "X-RAY", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+
+            DateTime dt2 = DateTime.Now;
+
+
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+namespace QuaveVex.Revit.XRAY.Helpers
+{
+    /// <summary>
+    /// One measurement record with X, Y and Z values; elem_index defaults to -1 and type to "none"
+    /// when unset.
+    /// </summary>
+    internal class Measurement
+    {
+        internal double meas_valX = 0, meas_valY = 0, meas_valZ = 0;
+        internal string elem_name = "";
+        internal string type = "none";
+        internal int elem_index = -1;
+
+        internal Measurement(double meas_valX, double meas_valY, double meas_valZ, string elem_name, string type, int elem_index)
+        {
+            this.meas_valX = meas_valX;
+            this.meas_valY = meas_valY;
+            this.meas_valZ = meas_valZ;
+            this.elem_name = elem_name;
+            this.type = type;
+            this.elem_index = elem_index;
+
+        }
+    }
+}
