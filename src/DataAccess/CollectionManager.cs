@@ -1,7 +1,7 @@
 using System;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
 using System.Data;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 
 namespace QuaveVex.Revit.XRAY.DataAccess
 {

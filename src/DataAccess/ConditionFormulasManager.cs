@@ -17,7 +17,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
         }
         public static int InsertFormula(string Formula)
         {
-            string sqlComm = "INSERT INTO ConditionFormulas (ConditionFormulas_Formula) VALUES " + "('" + Helpers.Utils.Formatting.ReplaceApos(Formula) + "'); SELECT last_insert_rowid";
+            string sqlComm = "INSERT INTO ConditionFormulas (ConditionFormulas_Formula) VALUES " + "('" + Helpers.Utils.Formatting.ReplaceApos(Formula) + "'); SELECT last_insert_rowid()";
             return Tools.EasyData.InsertPrimaryReturn(sqlComm);
         }
         public static int UpdateFormula(int Id, string Formula)

@@ -1,6 +1,6 @@
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

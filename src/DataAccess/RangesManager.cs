@@ -1,7 +1,7 @@
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
 using System.Data;
 using QuaveVex.Revit.XRAY.Business;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 
 namespace QuaveVex.Revit.XRAY.DataAccess
 {

@@ -1,15 +1,8 @@
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess;
 using QuaveVex.Revit.XRAY.Helpers;
-using QuaveVex.Revit.XRAY.Helpers.Revit.DB;
-using QuaveVex.Revit.XRAY.Helpers.Revit.UI.Selection;
 using QuaveVex.Revit.XRAY.Properties;
 using QuaveVex.Revit.XRAY.ScanningEngine;
-using QuaveVex.Revit.XRAY.Services;
-using QuaveVex.Revit.XRAY.Views.window;
-using QuaveVex.Revit.XRAY.Views.WindowsViews;
-using QuaveVex.Revit.XRAY.Views.WindowsViews_WPF;
-using QuickLicenseManager;
 
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
@@ -20,7 +13,6 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB.Structure;
 using System.Windows;
-using QuaveVex.Revit.XRAY.Helpers.Revit.UI;
 
 namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 {

@@ -14,7 +14,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using QuaveVex.Revit.XRAY.Business;
 using System.Data;
-using QuaveVex.Revit.XRAY.LicenseManagement;
 using Microsoft.Win32;
 using System.Diagnostics;
 using QuaveVex.Revit.XRAY.DataAccess;

@@ -3,19 +3,11 @@ using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
 using QuaveVex.Revit.XRAY.Helpers;
-using QuaveVex.Revit.XRAY.Helpers.Revit.DB;
 using QuaveVex.Revit.XRAY.Properties;
-using QuaveVex.Revit.XRAY.Services;
-using QuaveVex.Revit.XRAY.Views.PipeLine;
-using QuaveVex.Revit.XRAY.Views.window;
-using QuaveVex.Revit.XRAY.Views.WindowsViews;
-using QuaveVex.Revit.XRAY.Views.WindowsViews_WPF;
-using QuaveVex.Revit.XRAY.Helpers.Revit.UI;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using ExportToCSV;
 using Microsoft.Win32;
 
 using QuaveVex.Revit.XRAY.API;

@@ -7,11 +7,8 @@ using QuaveVex.Revit.XRAY.DataAccess;
 using QuaveVex.Revit.XRAY.ScanningEngine;
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.Helpers;
-using QuaveVex.Revit.XRAY.Views.window;
 using System.Windows.Forms;
-using QuaveVex.Revit.XRAY.Views.PipeLine;
 
-using ModifyElement = QuaveVex.Revit.XRAY.Helpers.Revit.DB.ModifyElement;
 
 namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 {

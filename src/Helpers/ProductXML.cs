@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using QuaveVex.Revit.XRAY.ScanningEngine;
-using QuaveVex.Revit.XRAY.Utils;
+using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 

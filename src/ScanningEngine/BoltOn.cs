@@ -7,8 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Mechanical;
-using QuaveVex.Revit.XRAY.Views.WindowsViews_WPF.Setup;
-using QuaveVex.Revit.XRAY.Helpers.Revit.DB;
 
 namespace QuaveVex.Revit.XRAY.ScanningEngine
 {

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess;
-using QuaveVex.Revit.XRAY.Helpers.Utils.RoomSupport.SupportRuleScans;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -550,7 +549,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         }
                     }
                     #region "Rooms"
-                    // Pass three hands every parameter to the room extensions, not just room keys.
+                    // Pass three hands every parameter to the room extensions, which decide the room keys.
                     if (CopyConditionsWithCompositeIndex != null)
                     {
                         ParametersCursor = Parameters;
@@ -899,8 +898,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 catch
                                 {
                                     //do the scan, see if the parameter is in the element type parameters set
-                                    ElementId ElementTypeId = Elements.Element.GetTypeId();
-                                    Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                                    ElementTypeId = Elements.Element.GetTypeId();
+                                    Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
 
                                     try
                                     {
@@ -941,8 +940,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     #endregion
                 }
                 // Any parameter that is not resolved by instance, type or alias fails all of its
-                // atoms.
-                if (!foundParameter)
+                // atoms, unless it is a room key, which the room pass decides.
+                if (!foundParameter && !XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.Select(x => x.Key.ToLower()).Contains(parameters.ParameterName))
                 {
                     ToDiscard = FilterValidValueCursor(ref parameters, ref ToDiscard);
 
@@ -1088,8 +1087,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         }
 
         /// <summary>
-        /// foundParameter is local and its result is discarded. Room scans add discards only
-        /// through the extensions.
+        /// foundParameter is local and its result is discarded. The keeps and discards of the
+        /// extensions are applied to the pile here.
         /// </summary>
         static void Scan_Rooms(string Category, Document _doc, ref LL_Parameters Parameters, ref LL_Elements Elements, ref LL_CompositeCondition ConditionsWithCompositeIndex, ref bool ShouldContinue, ref LL_PrimeKeep ToKeep, ref LL_PrimeDiscard ToDiscard)
         {
@@ -1098,14 +1097,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             //PROCESS BOLT ON EXTENSIONS
             {
                 Process_BoltOnExtensions(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref foundParameter);
+                KeepPrimes(ref ConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
             }
 
         }
 
         /// <summary>
         /// Sends the recognised room keys to their support scan, which may itself add keeps and
-        /// discards. Every atom of the parameter is then compared with StringResult. StringResult
-        /// stays "" for unrecognised names.
+        /// discards. Every atom of a room key is then compared with StringResult. Other names are
+        /// left alone.
         /// </summary>
         static private void Process_BoltOnExtensions(ref LL_Parameters Parameters, ref LL_PrimeKeep ToKeep, ref LL_PrimeDiscard ToDiscard, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, ref LL_Elements Elements, ref bool ParameterFoundInInstanceParameters)
         {
@@ -1153,9 +1153,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 
             }
+            else return;
             #endregion
 
-            // This loop runs for every parameter passed in, recognised or not.
+            // This loop runs only for a recognised room key.
             for (LL_PrimeOperatorValues ValidValueCursor = Parameters.ValidValueHead; ValidValueCursor != null; ValidValueCursor = ValidValueCursor.link)
             {
                 bool IsValid = false;
@@ -1172,7 +1173,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 Whittle(ref ToKeep, ref ToDiscard, ref ValidValueCursor, ref IsValid);
 
             }
-            // This marks the parameter as found even when no room key matched.
+            // This marks the parameter as found.
             ParameterFoundInInstanceParameters = true;
         }
 

@@ -12,16 +12,14 @@ using Autodesk.Revit.DB;
 using QuaveVex.Revit.XRAY;
 using QuaveVex.Revit.XRAY.ScanningEngine;
 using QuaveVex.Revit.XRAY.Views;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using RoomSupport = QuaveVex.Revit.XRAY.Helpers.Utils.RoomSupport;
 using Element = Autodesk.Revit.DB.Element;
 using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
-using MaterialControl = QuaveVex.Revit.XRAY.Helpers.Utils.MaterialControl;
-using Text = QuaveVex.Revit.XRAY.Helpers.Utils.Text;
-using Utils = QuaveVex.Revit.XRAY.Helpers.Utils.Utils;
 using QuaveVex.Revit.XRAY.DataAccess;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using NCalc;
+using Expression = NCalc.Expression;
 using QuaveVex.Revit.XRAY.Business;
 using Strings = Microsoft.VisualBasic.Strings;
 

@@ -10,11 +10,9 @@ using QuaveVex.Revit.XRAY.API;
 using System.Xml;
 using System.Collections.Generic;
 using QuaveVex.Revit.XRAY.Business;
-using QuaveVex.Revit.XRAY.APIObjects;
 using QuaveVex.Revit.XRAY.Properties;
-using QuaveVex.Revit.XRAY.Resources;
 using QuaveVex.Revit.XRAY.Helpers;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using Utils = QuaveVex.Revit.XRAY.API.Utils;
 
 namespace QuaveVex.Revit.XRAY.ScanningEngine
 {

@@ -8,18 +8,15 @@ using System.Text;
 using QuaveVex.Revit.XRAY.Business;
 using System.ComponentModel;
 using System.Windows.Forms;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 using Autodesk.Revit.DB;
 using QuaveVex.Revit.XRAY.API.Models;
 
 
 namespace QuaveVex.Revit.XRAY.ScanningEngine
 {
-    public class ElementCollector
+    public partial class ElementCollector
     {
-        internal Condition Condition { get; set; }
-        public Products Products { get; set; }
-        public List<Product> FullProducts { get; set; }
         public void SumProducts(ref Document _doc)
         {
             // Builds the distinct conditions by Id, keeping the first Condition object seen for

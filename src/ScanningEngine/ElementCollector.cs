@@ -470,8 +470,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             IList<Element> designOptions = designOptionCollector.WherePasses(ef).WhereElementIsNotElementType().ToElements();
 
             // DesignOption elements are fetched by category and cast in the loop below. With no
-            // design options, one null entry lets the loop run once over the whole category
-            // without a design option filter.
+            // design options, one null entry is added; the loop skips it, because the main model
+            // pass has already collected the whole category.
             if (designOptions.Count == 0) // if there are no design options add a design option null
             {
                 DesignOption designOptionNull = null;
@@ -480,9 +480,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
             foreach (DesignOption designOption in designOptions) //For every design option do a category filter 
             {
-                bool ok = true;
+                bool ok = designOption != null;
                 // For a job only primary options are scanned. Null stands for "no options in the
-                // model" and is always kept.
+                // model" and is skipped.
                 if (Job)
                 {
                     if (designOption != null && !designOption.IsPrimary)
@@ -511,9 +511,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         }
                         else
                         {
-                            // With no design options this collector has no main model filter, so
-                            // elements the _MainModel pass already found can be added a second
-                            // time.
+                            // Not reached: the null entry is skipped above.
                             filteredElements = collector.WherePasses(andfilter).ToElements();
                         }
                     }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Autodesk.Revit.DB.Architecture;
 using QuaveVex.Revit.XRAY.Business;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using RoomSupport = QuaveVex.Revit.XRAY.Helpers.Utils.RoomSupport;
 using QuaveVex.Revit.XRAY.Properties;
 
 namespace QuaveVex.Revit.XRAY.ScanningEngine

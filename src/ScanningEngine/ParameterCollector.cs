@@ -293,13 +293,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         {
           switch (para)
           {
-            case "'Area'":
+            case "Area":
               double dArea = e.GetMaterialArea(id, false);
-              System.Windows.MessageBox.Show(dArea.ToString());
               LookUpVal = LookUpVal.Replace("'" + para + "'", e.GetMaterialArea(id, false).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
-            case "'Volume'":
+            case "Volume":
               LookUpVal = LookUpVal.Replace("'" + para + "'", e.GetMaterialVolume(id).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
@@ -514,7 +513,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       BoundingBoxUV result = new BoundingBoxUV();
       try
       {
-        ReferenceArrayArray sides = HostObjectUtils.GetSideFaces(obj, ShellLayerType.Interior);
+        IList<Reference> sides = HostObjectUtils.GetSideFaces(obj, ShellLayerType.Interior);
         foreach (Reference r in sides)
         {
           Face face = obj.GetGeometryObjectFromReference(r) as Face;
@@ -845,8 +844,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
           Line line = obj as Line;
           XYZ s = line.GetEndPoint(0);
-          XYZ t = line.GetEndPoint(1);
-          XYZ v = t - s;
+          XYZ e = line.GetEndPoint(1);
+          XYZ v = e - s;
 
           // If this is the first line, store it and go on:
 
@@ -863,14 +862,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
           // a common endpoint with the previous ones
 
           if (s.IsAlmostEqualTo(o)
-            || t.IsAlmostEqualTo(o))
+            || e.IsAlmostEqualTo(o))
           {
             // Make sure that looks like we expect:
 
             // The third vector should be the 
             // negated start point.
 
-            if (t.IsAlmostEqualTo(o))
+            if (e.IsAlmostEqualTo(o))
             {
               // An edge that ends at the origin is reversed, so all three vectors point away from
               // it.

@@ -12,6 +12,7 @@ using Autodesk.Revit.DB;
 using System.Windows.Controls;
 using RevitView = Autodesk.Revit.DB.View;
 using QuaveVex.Revit.XRAY.Business;
+using Condition = QuaveVex.Revit.XRAY.Business.Condition;
 using ClosedXML.Excel;
 using QuaveVex.Revit.XRAY.Business.Model;
 using QuaveVex.Revit.XRAY.DataAccess;
@@ -1055,11 +1056,11 @@ namespace QuaveVex.Revit.XRAY.Views
                         using (XLWorkbook xlWorkbook = new XLWorkbook(stream))
                         {
                             // Store conditions Worksheet
-                            using (IXLWorksheet xlConditions = xlWorkbook.Worksheet("Conditions"))
-                            using (IXLRow xlHeader = xlConditions.FirstRowUsed())
-                            using (IXLRangeRow xlHeaders = xlHeader.RowUsed())
-                            using (IXLRange xlCells = xlConditions.Range(xlConditions.Row(xlHeaders.RowNumber()).FirstCell().Address, xlConditions.LastCellUsed().Address).RangeUsed())
-                            using (IXLTable xlTableConditions = xlCells.AsTable())
+                            IXLWorksheet xlConditions = xlWorkbook.Worksheet("Conditions");
+                            IXLRow xlHeader = xlConditions.FirstRowUsed();
+                            IXLRangeRow xlHeaders = xlHeader.RowUsed();
+                            IXLRange xlCells = xlConditions.Range(xlConditions.Row(xlHeaders.RowNumber()).FirstCell().Address, xlConditions.LastCellUsed().Address).RangeUsed();
+                            IXLTable xlTableConditions = xlCells.AsTable();
                             {
                                 int rowsAffected = 0;
 

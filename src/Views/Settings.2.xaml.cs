@@ -450,7 +450,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
             // Pipeline authentication is attempted on every refresh; anything other than the exact
             // string "successful" counts as not connected.
-            this.PipelineAuthentication = Pipeline.AuthenticatePipeline();
+            this.PipelineAuthentication = PipelineAPI.Pipeline.AuthenticatePipeline();
             if (PipelineAuthentication == "successful") { this.PipelineConnected = true; } else { this.PipelineConnected = false; }
 
             this.PipelineVersionNumber = Properties.Settings.Default.CurrentPipelineVersion;

@@ -1,8 +1,6 @@
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
-using QuaveVex.Revit.XRAY.Methods;
-using QuaveVex.Revit.XRAY.Model.Table;
 using QuaveVex.Revit.XRAY.PipelineAPI;
 using QuaveVex.Revit.XRAY.Properties;
 using System;
@@ -19,10 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xaml;
 using Autodesk.Revit.UI;
-using QuaveVex.Revit.XRAY.Business.Entities;
-using QuaveVex.Revit.XRAY.Model;
-using QuaveVex.Revit.XRAY.Model.API;
-using QuaveVex.Revit.XRAY.Presenters;
 
 namespace QuaveVex.Revit.XRAY.Views
 {

@@ -1,17 +1,10 @@
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess;
-using QuaveVex.Revit.XRAY.Licensing;
-using Debugger;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Serialization;
 using Pipeline.ClientManager;
-using QlmLicensingLib;
-using Shared.Events;
-using Shared.Logging;
-using Shared.Utils;
-using Shared.Utils.UI;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

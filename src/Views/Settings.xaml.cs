@@ -22,7 +22,463 @@ namespace QuaveVex.Revit.XRAY.Views
     /// </summary>
     public partial class Settings : Window
     {
+        private Autodesk.Revit.DB.Document doc;
+        private Autodesk.Revit.UI.UIDocument uidoc;
+        /// <summary>
+        /// The units file, beside the add-in assembly.
+        /// </summary>
+        private string xmlpath;
+
+        public static readonly DependencyProperty CategoriesProperty = DependencyProperty.Register("Categories", typeof(ObservableCollection<Business.Component>), typeof(Settings));
+        public static readonly DependencyProperty AliasCategoriesProperty = DependencyProperty.Register("AliasCategories", typeof(ObservableCollection<Business.Component>), typeof(Settings));
+        public static readonly DependencyProperty SwingAliasProperty = DependencyProperty.Register("SwingAlias", typeof(ObservableCollection<Business.SwingAlias>), typeof(Settings));
+        public static readonly DependencyProperty SelHandingsProperty = DependencyProperty.Register("SelHandings", typeof(ObservableCollection<Business.SwingAlias>), typeof(Settings));
+        public static readonly DependencyProperty UnitsListProperty = DependencyProperty.Register("UnitsList", typeof(ObservableCollection<Business.Unit>), typeof(Settings));
+        public static readonly DependencyProperty SelUnitsProperty = DependencyProperty.Register("SelUnits", typeof(ObservableCollection<Business.Unit>), typeof(Settings));
+        public static readonly DependencyProperty LevelAliasesProperty = DependencyProperty.Register("LevelAliases", typeof(ObservableCollection<LevelAlias>), typeof(Settings));
+        public static readonly DependencyProperty SelLevelAliasesProperty = DependencyProperty.Register("SelLevelAliases", typeof(ObservableCollection<LevelAlias>), typeof(Settings));
+        public static readonly DependencyProperty ConditionGroupsProperty = DependencyProperty.Register("ConditionGroups", typeof(ObservableCollection<ConditionGroup>), typeof(Settings));
+        public static readonly DependencyProperty SelConditionGroupsProperty = DependencyProperty.Register("SelConditionGroups", typeof(ObservableCollection<ConditionGroup>), typeof(Settings));
+        public static readonly DependencyProperty RangeGroupsProperty = DependencyProperty.Register("RangeGroups", typeof(ObservableCollection<RangeGroup>), typeof(Settings));
+        public static readonly DependencyProperty SelRangeGroupProperty = DependencyProperty.Register("SelRangeGroup", typeof(RangeGroup), typeof(Settings));
+        public static readonly DependencyProperty SelRangesProperty = DependencyProperty.Register("SelRanges", typeof(ObservableCollection<Range>), typeof(Settings));
+        public static readonly DependencyProperty FormulasProperty = DependencyProperty.Register("Formulas", typeof(ObservableCollection<Formula>), typeof(Settings));
+        public static readonly DependencyProperty SelFormulasProperty = DependencyProperty.Register("SelFormulas", typeof(ObservableCollection<Formula>), typeof(Settings));
+        public static readonly DependencyProperty PipelineAliasesProperty = DependencyProperty.Register("PipelineAliases", typeof(ObservableCollection<PipelineParameterAlias>), typeof(Settings));
+        public static readonly DependencyProperty SelPipelineAliasesProperty = DependencyProperty.Register("SelPipelineAliases", typeof(ObservableCollection<PipelineParameterAlias>), typeof(Settings));
+        public static readonly DependencyProperty TypeAliasesProperty = DependencyProperty.Register("TypeAliases", typeof(ObservableCollection<Business.TypeAlias>), typeof(Settings));
+        public static readonly DependencyProperty SelTypeAliasesProperty = DependencyProperty.Register("SelTypeAliases", typeof(ObservableCollection<Business.TypeAlias>), typeof(Settings));
+        public static readonly DependencyProperty ParameterAliasesProperty = DependencyProperty.Register("ParameterAliases", typeof(ObservableCollection<ParameterAlias>), typeof(Settings));
+        public static readonly DependencyProperty SelParameterAliasesProperty = DependencyProperty.Register("SelParameterAliases", typeof(ObservableCollection<ParameterAlias>), typeof(Settings));
+        public static readonly DependencyProperty RoomAbbreviationsProperty = DependencyProperty.Register("RoomAbbreviations", typeof(ObservableCollection<RoomAbbreviation>), typeof(Settings));
+        public static readonly DependencyProperty SelRoomAbbreviationsProperty = DependencyProperty.Register("SelRoomAbbreviations", typeof(ObservableCollection<RoomAbbreviation>), typeof(Settings));
+        public static readonly DependencyProperty SelPipelineCategoryProperty = DependencyProperty.Register("SelPipelineCategory", typeof(Business.Component), typeof(Settings));
+        public static readonly DependencyProperty SelTypeCategoryProperty = DependencyProperty.Register("SelTypeCategory", typeof(Business.Component), typeof(Settings));
+        public static readonly DependencyProperty SelParameterCategoryProperty = DependencyProperty.Register("SelParameterCategory", typeof(Business.Component), typeof(Settings));
+        public static readonly DependencyProperty RoundingUnitProperty = DependencyProperty.Register("RoundingUnit", typeof(ObservableCollection<Business.Model.EnumModel>), typeof(Settings));
+        public static readonly DependencyProperty SelRoundingUnitProperty = DependencyProperty.Register("SelRoundingUnit", typeof(Business.Model.EnumModel), typeof(Settings));
+        public static readonly DependencyProperty GlobalRoundingUnitProperty = DependencyProperty.Register("GlobalRoundingUnit", typeof(int), typeof(Settings));
+        public static readonly DependencyProperty DatabasePathProperty = DependencyProperty.Register("DatabasePath", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty NeedDatabaseProperty = DependencyProperty.Register("NeedDatabase", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty NeedUpgradeProperty = DependencyProperty.Register("NeedUpgrade", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty VersionNumberProperty = DependencyProperty.Register("VersionNumber", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineSitePathProperty = DependencyProperty.Register("PipelineSitePath", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineUserProperty = DependencyProperty.Register("PipelineUser", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineAuthenticationProperty = DependencyProperty.Register("PipelineAuthentication", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineVersionNumberProperty = DependencyProperty.Register("PipelineVersionNumber", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineConnectedProperty = DependencyProperty.Register("PipelineConnected", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty PipelineMinReqMetProperty = DependencyProperty.Register("PipelineMinReqMet", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty PipelineAssetTypeProperty = DependencyProperty.Register("PipelineAssetType", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineAssetIDProperty = DependencyProperty.Register("PipelineAssetID", typeof(int), typeof(Settings));
+        public static readonly DependencyProperty PipelineAssetCodeProperty = DependencyProperty.Register("PipelineAssetCode", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty PipelineAssetNameProperty = DependencyProperty.Register("PipelineAssetName", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty IsHouseTypeProperty = DependencyProperty.Register("IsHouseType", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty IsJobTypeProperty = DependencyProperty.Register("IsJobType", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty LotSpecIsCheckedProperty = DependencyProperty.Register("LotSpecIsChecked", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty RDOIsCheckedProperty = DependencyProperty.Register("RDOIsChecked", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty UnitFormatProperty = DependencyProperty.Register("UnitFormat", typeof(string), typeof(Settings));
+        public static readonly DependencyProperty IsImperialProperty = DependencyProperty.Register("IsImperial", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty IsMetricProperty = DependencyProperty.Register("IsMetric", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty AutoUploadPLYesProperty = DependencyProperty.Register("AutoUploadPLYes", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty AutoUploadPLNoProperty = DependencyProperty.Register("AutoUploadPLNo", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty UseAliasAsPhaseCodeProperty = DependencyProperty.Register("UseAliasAsPhaseCode", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty LevelAliasTableExistsProperty = DependencyProperty.Register("LevelAliasTableExists", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty ConditionGroupsTableExistsProperty = DependencyProperty.Register("ConditionGroupsTableExists", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty RangeGroupsTableExistsProperty = DependencyProperty.Register("RangeGroupsTableExists", typeof(bool), typeof(Settings));
+        public static readonly DependencyProperty PipelineAliasTableExistsProperty = DependencyProperty.Register("PipelineAliasTableExists", typeof(bool), typeof(Settings));
+
+        #region Properties
+        public ObservableCollection<Business.Component> Categories
+        {
+            get { return (ObservableCollection<Business.Component>)GetValue(CategoriesProperty); }
+            set { SetValue(CategoriesProperty, value); }
+        }
+        public ObservableCollection<Business.Component> AliasCategories
+        {
+            get { return (ObservableCollection<Business.Component>)GetValue(AliasCategoriesProperty); }
+            set { SetValue(AliasCategoriesProperty, value); }
+        }
+        public ObservableCollection<Business.SwingAlias> SwingAlias
+        {
+            get { return (ObservableCollection<Business.SwingAlias>)GetValue(SwingAliasProperty); }
+            set { SetValue(SwingAliasProperty, value); }
+        }
+        public ObservableCollection<Business.SwingAlias> SelHandings
+        {
+            get { return (ObservableCollection<Business.SwingAlias>)GetValue(SelHandingsProperty); }
+            set { SetValue(SelHandingsProperty, value); }
+        }
+        public ObservableCollection<Business.Unit> UnitsList
+        {
+            get { return (ObservableCollection<Business.Unit>)GetValue(UnitsListProperty); }
+            set { SetValue(UnitsListProperty, value); }
+        }
+        public ObservableCollection<Business.Unit> SelUnits
+        {
+            get { return (ObservableCollection<Business.Unit>)GetValue(SelUnitsProperty); }
+            set { SetValue(SelUnitsProperty, value); }
+        }
+        public ObservableCollection<LevelAlias> LevelAliases
+        {
+            get { return (ObservableCollection<LevelAlias>)GetValue(LevelAliasesProperty); }
+            set { SetValue(LevelAliasesProperty, value); }
+        }
+        public ObservableCollection<LevelAlias> SelLevelAliases
+        {
+            get { return (ObservableCollection<LevelAlias>)GetValue(SelLevelAliasesProperty); }
+            set { SetValue(SelLevelAliasesProperty, value); }
+        }
+        public ObservableCollection<ConditionGroup> ConditionGroups
+        {
+            get { return (ObservableCollection<ConditionGroup>)GetValue(ConditionGroupsProperty); }
+            set { SetValue(ConditionGroupsProperty, value); }
+        }
+        public ObservableCollection<ConditionGroup> SelConditionGroups
+        {
+            get { return (ObservableCollection<ConditionGroup>)GetValue(SelConditionGroupsProperty); }
+            set { SetValue(SelConditionGroupsProperty, value); }
+        }
+        public ObservableCollection<RangeGroup> RangeGroups
+        {
+            get { return (ObservableCollection<RangeGroup>)GetValue(RangeGroupsProperty); }
+            set { SetValue(RangeGroupsProperty, value); }
+        }
+        public RangeGroup SelRangeGroup
+        {
+            get { return (RangeGroup)GetValue(SelRangeGroupProperty); }
+            set { SetValue(SelRangeGroupProperty, value); }
+        }
+        public ObservableCollection<Range> SelRanges
+        {
+            get { return (ObservableCollection<Range>)GetValue(SelRangesProperty); }
+            set { SetValue(SelRangesProperty, value); }
+        }
+        public ObservableCollection<Formula> Formulas
+        {
+            get { return (ObservableCollection<Formula>)GetValue(FormulasProperty); }
+            set { SetValue(FormulasProperty, value); }
+        }
+        public ObservableCollection<Formula> SelFormulas
+        {
+            get { return (ObservableCollection<Formula>)GetValue(SelFormulasProperty); }
+            set { SetValue(SelFormulasProperty, value); }
+        }
+        public ObservableCollection<PipelineParameterAlias> PipelineAliases
+        {
+            get { return (ObservableCollection<PipelineParameterAlias>)GetValue(PipelineAliasesProperty); }
+            set { SetValue(PipelineAliasesProperty, value); }
+        }
+        public ObservableCollection<PipelineParameterAlias> SelPipelineAliases
+        {
+            get { return (ObservableCollection<PipelineParameterAlias>)GetValue(SelPipelineAliasesProperty); }
+            set { SetValue(SelPipelineAliasesProperty, value); }
+        }
+        public ObservableCollection<Business.TypeAlias> TypeAliases
+        {
+            get { return (ObservableCollection<Business.TypeAlias>)GetValue(TypeAliasesProperty); }
+            set { SetValue(TypeAliasesProperty, value); }
+        }
+        public ObservableCollection<Business.TypeAlias> SelTypeAliases
+        {
+            get { return (ObservableCollection<Business.TypeAlias>)GetValue(SelTypeAliasesProperty); }
+            set { SetValue(SelTypeAliasesProperty, value); }
+        }
+        public ObservableCollection<ParameterAlias> ParameterAliases
+        {
+            get { return (ObservableCollection<ParameterAlias>)GetValue(ParameterAliasesProperty); }
+            set { SetValue(ParameterAliasesProperty, value); }
+        }
+        public ObservableCollection<ParameterAlias> SelParameterAliases
+        {
+            get { return (ObservableCollection<ParameterAlias>)GetValue(SelParameterAliasesProperty); }
+            set { SetValue(SelParameterAliasesProperty, value); }
+        }
+        public ObservableCollection<RoomAbbreviation> RoomAbbreviations
+        {
+            get { return (ObservableCollection<RoomAbbreviation>)GetValue(RoomAbbreviationsProperty); }
+            set { SetValue(RoomAbbreviationsProperty, value); }
+        }
+        public ObservableCollection<RoomAbbreviation> SelRoomAbbreviations
+        {
+            get { return (ObservableCollection<RoomAbbreviation>)GetValue(SelRoomAbbreviationsProperty); }
+            set { SetValue(SelRoomAbbreviationsProperty, value); }
+        }
+        public Business.Component SelPipelineCategory
+        {
+            get { return (Business.Component)GetValue(SelPipelineCategoryProperty); }
+            set { SetValue(SelPipelineCategoryProperty, value); }
+        }
+        public Business.Component SelTypeCategory
+        {
+            get { return (Business.Component)GetValue(SelTypeCategoryProperty); }
+            set { SetValue(SelTypeCategoryProperty, value); }
+        }
+        public Business.Component SelParameterCategory
+        {
+            get { return (Business.Component)GetValue(SelParameterCategoryProperty); }
+            set { SetValue(SelParameterCategoryProperty, value); }
+        }
+        public ObservableCollection<Business.Model.EnumModel> RoundingUnit
+        {
+            get { return (ObservableCollection<Business.Model.EnumModel>)GetValue(RoundingUnitProperty); }
+            set { SetValue(RoundingUnitProperty, value); }
+        }
+        public Business.Model.EnumModel SelRoundingUnit
+        {
+            get { return (Business.Model.EnumModel)GetValue(SelRoundingUnitProperty); }
+            set { SetValue(SelRoundingUnitProperty, value); }
+        }
+        public int GlobalRoundingUnit
+        {
+            get { return (int)GetValue(GlobalRoundingUnitProperty); }
+            set { SetValue(GlobalRoundingUnitProperty, value); }
+        }
+        public string DatabasePath
+        {
+            get { return (string)GetValue(DatabasePathProperty); }
+            set { SetValue(DatabasePathProperty, value); }
+        }
+        public bool NeedDatabase
+        {
+            get { return (bool)GetValue(NeedDatabaseProperty); }
+            set { SetValue(NeedDatabaseProperty, value); }
+        }
+        public bool NeedUpgrade
+        {
+            get { return (bool)GetValue(NeedUpgradeProperty); }
+            set { SetValue(NeedUpgradeProperty, value); }
+        }
+        public string VersionNumber
+        {
+            get { return (string)GetValue(VersionNumberProperty); }
+            set { SetValue(VersionNumberProperty, value); }
+        }
+        public string PipelineSitePath
+        {
+            get { return (string)GetValue(PipelineSitePathProperty); }
+            set { SetValue(PipelineSitePathProperty, value); }
+        }
+        public string PipelineUser
+        {
+            get { return (string)GetValue(PipelineUserProperty); }
+            set { SetValue(PipelineUserProperty, value); }
+        }
+        public string PipelineAuthentication
+        {
+            get { return (string)GetValue(PipelineAuthenticationProperty); }
+            set { SetValue(PipelineAuthenticationProperty, value); }
+        }
+        public string PipelineVersionNumber
+        {
+            get { return (string)GetValue(PipelineVersionNumberProperty); }
+            set { SetValue(PipelineVersionNumberProperty, value); }
+        }
+        public bool PipelineConnected
+        {
+            get { return (bool)GetValue(PipelineConnectedProperty); }
+            set { SetValue(PipelineConnectedProperty, value); }
+        }
+        public bool PipelineMinReqMet
+        {
+            get { return (bool)GetValue(PipelineMinReqMetProperty); }
+            set { SetValue(PipelineMinReqMetProperty, value); }
+        }
+        public string PipelineAssetType
+        {
+            get { return (string)GetValue(PipelineAssetTypeProperty); }
+            set { SetValue(PipelineAssetTypeProperty, value); }
+        }
+        public int PipelineAssetID
+        {
+            get { return (int)GetValue(PipelineAssetIDProperty); }
+            set { SetValue(PipelineAssetIDProperty, value); }
+        }
+        public string PipelineAssetCode
+        {
+            get { return (string)GetValue(PipelineAssetCodeProperty); }
+            set { SetValue(PipelineAssetCodeProperty, value); }
+        }
+        public string PipelineAssetName
+        {
+            get { return (string)GetValue(PipelineAssetNameProperty); }
+            set { SetValue(PipelineAssetNameProperty, value); }
+        }
+        public bool IsHouseType
+        {
+            get { return (bool)GetValue(IsHouseTypeProperty); }
+            set { SetValue(IsHouseTypeProperty, value); }
+        }
+        public bool IsJobType
+        {
+            get { return (bool)GetValue(IsJobTypeProperty); }
+            set { SetValue(IsJobTypeProperty, value); }
+        }
+        public bool LotSpecIsChecked
+        {
+            get { return (bool)GetValue(LotSpecIsCheckedProperty); }
+            set { SetValue(LotSpecIsCheckedProperty, value); }
+        }
+        public bool RDOIsChecked
+        {
+            get { return (bool)GetValue(RDOIsCheckedProperty); }
+            set { SetValue(RDOIsCheckedProperty, value); }
+        }
+        public string Source
+        {
+            get { return (string)GetValue(SourceProperty); }
+            set { SetValue(SourceProperty, value); }
+        }
+        public string UnitFormat
+        {
+            get { return (string)GetValue(UnitFormatProperty); }
+            set { SetValue(UnitFormatProperty, value); }
+        }
+        public bool IsImperial
+        {
+            get { return (bool)GetValue(IsImperialProperty); }
+            set { SetValue(IsImperialProperty, value); }
+        }
+        public bool IsMetric
+        {
+            get { return (bool)GetValue(IsMetricProperty); }
+            set { SetValue(IsMetricProperty, value); }
+        }
+        public bool AutoUploadPLYes
+        {
+            get { return (bool)GetValue(AutoUploadPLYesProperty); }
+            set { SetValue(AutoUploadPLYesProperty, value); }
+        }
+        public bool AutoUploadPLNo
+        {
+            get { return (bool)GetValue(AutoUploadPLNoProperty); }
+            set { SetValue(AutoUploadPLNoProperty, value); }
+        }
+        public bool UseAliasAsPhaseCode
+        {
+            get { return (bool)GetValue(UseAliasAsPhaseCodeProperty); }
+            set { SetValue(UseAliasAsPhaseCodeProperty, value); }
+        }
+        public bool LevelAliasTableExists
+        {
+            get { return (bool)GetValue(LevelAliasTableExistsProperty); }
+            set { SetValue(LevelAliasTableExistsProperty, value); }
+        }
+        public bool ConditionGroupsTableExists
+        {
+            get { return (bool)GetValue(ConditionGroupsTableExistsProperty); }
+            set { SetValue(ConditionGroupsTableExistsProperty, value); }
+        }
+        public bool RangeGroupsTableExists
+        {
+            get { return (bool)GetValue(RangeGroupsTableExistsProperty); }
+            set { SetValue(RangeGroupsTableExistsProperty, value); }
+        }
+        public bool PipelineAliasTableExists
+        {
+            get { return (bool)GetValue(PipelineAliasTableExistsProperty); }
+            set { SetValue(PipelineAliasTableExistsProperty, value); }
+        }
+        #endregion
+
+        public Settings(Autodesk.Revit.UI.UIDocument uidoc)
+        {
+            InitializeComponent();
+
+            this.uidoc = uidoc;
+            doc = uidoc.Document;
+            xmlpath = Business.Unit.XmlPath;
+
+            // Refresh UI
+            RefreshAll();
+
+            DataContext = this;
+        }
+
+        /// <summary>
+        /// Writes the list of the given type to a user-picked JSON file, in the form ImportJSONFile
+        /// reads back (the same type keys).
+        /// </summary>
+        private void ExportJSONFile(string type)
+        {
+            object list = null;
+            if (type == "Unit") list = UnitsList;
+            else if (type == "Handing") list = SwingAlias;
+            else if (type == "LevelAlias") list = LevelAliases;
+            else if (type == "ConditionGroups") list = ConditionGroups;
+            else if (type == "RangeGroups") list = RangeGroups;
+            else if (type == "QuantityFormulas") list = Formulas;
+            else if (type == "PipelineAlias") list = PipelineAliases;
+            else if (type == "TypeAlias") list = TypeAliases;
+            else if (type == "ParameterAlias") list = ParameterAliases;
+            else if (type == "RoomAbbreviation") list = RoomAbbreviations;
+
+            Forms.SaveFileDialog dialog = new Forms.SaveFileDialog();
+            dialog.Title = "Save X-RAY Reference File";
+            dialog.Filter = "JSON files (*.json)|*.json";
+            dialog.FileName = type + ".json";
+            if (!string.IsNullOrEmpty(DatabasePath))
+            {
+                FileInfo fi = new FileInfo(DatabasePath);
+                dialog.InitialDirectory = fi.Directory.FullName;
+            }
+
+            if (dialog.ShowDialog() == Forms.DialogResult.OK)
+            {
+                try
+                {
+                    File.WriteAllText(dialog.FileName, JsonConvert.SerializeObject(list, Formatting.Indented));
+                }
+                catch
+                {
+                    MessageBox.Show("Unable to export data.", "X-RAY", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stores the general settings shown on the window (unit format, global and category
+        /// rounding, level alias as phase) and closes it.
+        /// </summary>
+        private void BtnSave_Click(object sender, RoutedEventArgs e)
+        {
+            RoundingUnitUpdate();
+            Properties.Settings.Default.UnitFormat = UnitFormat;
+            Properties.Settings.Default.GlobalRoundingValue = GlobalRoundingUnit;
+            Properties.Settings.Default.UseLevelAsPhase = UseAliasAsPhaseCode;
+            Properties.Settings.Default.Save();
+
+            foreach (Business.Component cmp in Categories)
+            {
+                if (cmp.SelRoundingValue != null && cmp.SelRoundingValue.Value != cmp.Rounding)
+                    DataAccess.ComponentsManager.UpdateComponentRound(cmp.Id, cmp.SelRoundingValue.Value);
+            }
+
+            DialogResult = true;
+        }
+
         #region Condition Group commands
+        public ICommand EditConditionGroupCommand
+        {
+            get
+            {
+                return new RelayCommand(
+                    EditConditionGroupCommand_Execute,
+                    new Predicate<object>(EditConditionGroupCommand_CanExecute));
+            }
+        }
+        private bool EditConditionGroupCommand_CanExecute(object obj)
+        {
+            // Only a single condition group can be edited at a time.
+            if (SelConditionGroups.Count == 1)
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
         private void EditConditionGroupCommand_Execute(object obj)
         {
             EditSelectedConditionGroup();

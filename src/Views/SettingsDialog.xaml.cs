@@ -17,8 +17,6 @@ using System.IO;
 using Forms = System.Windows.Forms;
 using System.Windows.Interop;
 using QuaveVex.Revit.XRAY.Properties;
-using Montage = Pipeline.WebAPI.Model;
-using QuaveVex.Revit.Utility;
 
 namespace QuaveVex.Revit.XRAY.Views
 {

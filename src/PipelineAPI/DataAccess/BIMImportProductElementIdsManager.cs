@@ -1,9 +1,6 @@
 using System.Data;
 using QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools;
-using QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools.DataTableConverter;
-using QuaveVex.Revit.XRAY.Models.User;
-using QuaveVex.Revit.XRAY.Models.Project;
-using QuaveVex.Revit.XRAY.Helpers.Utils;
+using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 
 namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess
 {
