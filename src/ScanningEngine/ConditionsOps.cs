@@ -495,8 +495,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         #region WhittleFromCondition
         /// <summary>
         /// Returns one entry per element and surviving clause, with a null material. It also
-        /// returns one entry per element, material and surviving clause. Entries are prepended, so
-        /// the output order is reversed.
+        /// returns one entry per element, material and surviving clause that the element itself did
+        /// not pass. Entries are prepended, so the output order is reversed.
         /// </summary>
         static internal LL_ElementMaterialCondition WhittleFromCondition(ref LL_Elements Elements, ref LL_CompositeCondition ConditionsWithCompositeIndex, ref LL_Parameters Parameters, string Category, Document _doc)
         {
@@ -578,6 +578,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     // Materials are tested separately. Each one starts again from the untouched
                     // original pile.
                     ICollection<ElementId> MaterialIds = ElementsCursor.Element.GetMaterialIds(false);
+                    LL_CompositeCondition ElementPile = CopyConditionsWithCompositeIndex;
                     foreach (ElementId eId in MaterialIds)
                     {
                         // The result of this cast is later used for its Name without a null check.
@@ -719,11 +720,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                         #region "CONSTRUCT OBJECTS O:"
                         // Adds one element-material entry for each clause that survived this
-                        // material's passes.
+                        // material's passes and is not already counted on the element.
                         if (CopyConditionsWithCompositeIndex != null)
                         {
                             for (LL_CompositeCondition CopyIndexCursor = CopyConditionsWithCompositeIndex; CopyIndexCursor != null; CopyIndexCursor = CopyIndexCursor.link)
                             {
+                                bool onElement = false;
+                                for (LL_CompositeCondition ElementCursor = ElementPile; ElementCursor != null; ElementCursor = ElementCursor.link)
+                                    if (ElementCursor.composite_value == CopyIndexCursor.composite_value && ElementCursor.condition == CopyIndexCursor.condition) onElement = true;
+                                if (onElement) continue;
                                 if (ElementsWithMaterialsAndConditions != null)
                                 {
 

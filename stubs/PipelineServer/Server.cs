@@ -146,6 +146,9 @@ namespace PipelineServer
             if (house == null)
                 return false;
 
+            // Kept as a store would give it back: a product without parameters has an empty list.
+            foreach (BIMImportProduct product in import.Products)
+                product.Parameters = product.Parameters ?? new List<BIMImportParameter>();
             if (!imports.ContainsKey(house.HouseId))
                 imports[house.HouseId] = new List<BIMImportFile>();
             imports[house.HouseId].Add(new BIMImportFile

@@ -91,11 +91,5 @@ namespace Autodesk.Revit.DB
     public enum BuiltInParameterGroup
     {
         INVALID = -1,
-        PG_DATA = -5000001,
-        PG_GEOMETRY = -5000105,
-        PG_IDENTITY_DATA = -5000116,
-        PG_MATERIALS = -5000117,
-        PG_TEXT = -5000122,
-        PG_CONSTRAINTS = -5000123,
     }
 }

@@ -60,7 +60,6 @@ namespace Autodesk.Revit.UI
             panels.Add(p);
             return p;
         }
-        public List<RibbonPanel> GetRibbonPanels() => panels.ToList();
         // Revit calls the provider's SetupDockablePane when the pane is registered.
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
@@ -81,7 +80,6 @@ namespace Autodesk.Revit.UI
             items.Add(item);
             return item;
         }
-        public IList<RibbonItem> GetItems() => items.ToList();
     }
     public abstract class RibbonItemData
     {
@@ -153,7 +151,6 @@ namespace Autodesk.Revit.UI
         internal DockablePane() { }
         public void Show() { shown = true; }
         public void Hide() { shown = false; }
-        public bool IsShown() => shown;
     }
     public interface IDockablePaneProvider
     {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Autodesk.Revit.DB;
 using QuaveVex.Revit.XRAY.API.Models;
 using QuaveVex.Revit.XRAY.Business;
@@ -17,16 +15,8 @@ namespace XRAY.Tests
         [Fact]
         public void ImportSentFromExportComesBackInTheHouseMaterialFiles()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            using (var server = new PipelineServer.Server(port, "sample-data.json"))
+            using (TestPipeline.Start())
             {
-                server.Start();
-                Settings.Default.PipelineSitePath = server.SitePath;
-                Settings.Default.PipelineUser = "estimator";
-                Settings.Default.PipelinePass = "xray-demo";
                 Assert.Equal("successful", PipelineApi.AuthenticatePipeline());
 
                 // Two elements of one condition, summed into one product as the Export preview does.

@@ -177,6 +177,7 @@ namespace XRAY.Tests
         [InlineData("Material = Bri*", "'Area'", "80")]
         [InlineData("Material = Brick", "'Volume'", "26")]
         [InlineData("Material = Gypsum", "'Length'", "0.07")]
+        [InlineData("Fire Rating = 1 HR", "'Area'", "82")]
         public void MaterialRuleMeasuresTheMaterial(string rule, string qty, string expected)
         {
             Db();

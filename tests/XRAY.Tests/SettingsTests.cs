@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml.Serialization;
 using QuaveVex.Revit.XRAY.Helpers;
 using Xunit;
@@ -45,16 +43,8 @@ namespace XRAY.Tests
         [InlineData("wrong", "InvalidUser")]
         public void PipelineLogonOfTheSettingsWindow(string password, string expected)
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            using (var server = new PipelineServer.Server(port, "sample-data.json"))
+            using (TestPipeline.Start(password))
             {
-                server.Start();
-                Settings.Default.PipelineSitePath = server.SitePath;
-                Settings.Default.PipelineUser = "estimator";
-                Settings.Default.PipelinePass = password;
                 Assert.Equal(expected, PipelineApi.AuthenticatePipeline());
             }
         }

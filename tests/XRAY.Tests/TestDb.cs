@@ -1,6 +1,8 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
 using QuaveVex.Revit.XRAY.Properties;
 
@@ -27,6 +29,26 @@ namespace XRAY.Tests
             // EasyData builds its connection string once; the add-in resets it the same way.
             EasyData.StrConnection = "Data Source=" + path;
             return path;
+        }
+    }
+
+    /// <summary>
+    /// Starts the Pipeline stand-in on a free loopback port with its sample data and points the add-in at it.
+    /// </summary>
+    static class TestPipeline
+    {
+        public static PipelineServer.Server Start(string password = "xray-demo")
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = new PipelineServer.Server(port, "sample-data.json");
+            server.Start();
+            Settings.Default.PipelineSitePath = server.SitePath;
+            Settings.Default.PipelineUser = "estimator";
+            Settings.Default.PipelinePass = password;
+            return server;
         }
     }
 }
