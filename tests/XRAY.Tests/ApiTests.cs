@@ -89,6 +89,29 @@ namespace XRAY.Tests
             Assert.Equal("R", doc.GetElement(new ElementId(1101)).LookupParameter("Handing").AsString());
         }
 
+        static Engine ScanAsTheExportDoes(Document doc)
+        {
+            var engine = new Engine { CollectConditionedData = true };
+            foreach (DataRow row in ComponentsManager.GetComponents().Rows)
+                engine.CollectTheConditionedData(new Component(row), doc);
+            engine.SumProducts(ref doc);
+            return engine;
+        }
+
+        [Fact]
+        public void ExportGenerateWritesTheHouseXmlFile()
+        {
+            Document doc = ExampleModel();
+            string folder = Path.Combine(Path.GetTempPath(), "xray-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Assert.True(ScanAsTheExportDoes(doc).ToXML(folder, "", out string fileName, ref doc));
+
+            XNamespace ns = "urn:Pipeline-PlusMinus.xsd";
+            XElement option = XElement.Load(Path.Combine(folder, Path.GetFileName(fileName))).Element(ns + "option");
+            Assert.Equal("default", (string)option.Attribute("code"));
+            Assert.Equal("35", option.Descendants(ns + "product").Single(p => (string)p.Attribute("name") == "EXT-WALL").Element(ns + "product_qnt").Value);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -107,10 +130,7 @@ namespace XRAY.Tests
                 new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).FirstElement().SetEntity(entity);
                 t.Commit();
             }
-            var engine = new Engine { CollectConditionedData = true };
-            foreach (DataRow row in ComponentsManager.GetComponents().Rows)
-                engine.CollectTheConditionedData(new Component(row), doc);
-            engine.SumProducts(ref doc);
+            Engine engine = ScanAsTheExportDoes(doc);
             var cfg = new Configuration("Plan A", new List<OptionInformation> { new OptionInformation("BASE", "Base") }, "", "A");
 
             Settings.Default.AutoUploadPipeline = autoUpload;
