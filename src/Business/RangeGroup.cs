@@ -26,6 +26,13 @@ namespace QuaveVex.Revit.XRAY.Business
         public bool IsChecked { get { return _isChecked; } set { _isChecked = value; RaisePropertyChanged("IsChecked"); } }
         #endregion Getters & Setters
 
+        /// <summary>
+        /// Two groups with the same Id are the same group, so a list rebuilt from the database still
+        /// holds the one selected before.
+        /// </summary>
+        public override bool Equals(object obj) { return obj is RangeGroup rg && rg.Id == _id; }
+        public override int GetHashCode() { return _id; }
+
         #region Constructors
         public RangeGroup() { }
         public RangeGroup(DataRow dr)

@@ -57,10 +57,10 @@ namespace QuaveVex.Revit.XRAY.Business
         }
         #endregion Save, Create
 
-        private static Unitcollection Read()
+        internal static Unitcollection Read()
         {
             XmlSerializer serializer = new XmlSerializer(typeof(Unitcollection));
-            using (FileStream reader = new FileStream(XmlPath, FileMode.Open))
+            using (FileStream reader = new FileStream(XmlPath, FileMode.Open, FileAccess.Read))
             {
                 return (Unitcollection)serializer.Deserialize(reader);
             }

@@ -39,7 +39,9 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             ElementCollector FI = new ElementCollector() { CollectConditionedData = true };
                             FI.CollectTheConditionedData(Utils.Conversion.SelElementsSetToIList(uiDoc), dbDoc);
                             List<int> ids = FI.Products.Where(p => p.ProductCondition != null).Select(p => p.ProductCondition.Id).Distinct().ToList();
-                            vConditionBrowser.Conditions = new ObservableCollection<Business.Condition>(vConditionBrowser.Conditions.Where(c => ids.Contains(c.Id)));
+                            vConditionBrowser.Conditions = new ObservableCollection<Business.Condition>(ConditionsManager.GetConditions().AsEnumerable()
+                                .Where(dr => ids.Contains(Convert.ToInt32(dr["Conditions_Id"])))
+                                .Select(dr => new Business.Condition(dr) { Component = new Component(dr) }));
                         }
                         break;
                     case ConditionBrowserRequest.RefreshConditionProducts:

@@ -1,16 +1,13 @@
 using Autodesk.Revit.DB;
 using QuaveVex.Revit.XRAY.Business.Model;
 using QuaveVex.Revit.XRAY.DataAccess;
-using QuaveVex.Revit.XRAY.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Xml.Serialization;
 
 namespace QuaveVex.Revit.XRAY.Views
 {
@@ -66,11 +63,7 @@ namespace QuaveVex.Revit.XRAY.Views
             Units = new ObservableCollection<string>();
             try
             {
-                using (FileStream reader = new FileStream(Business.Unit.XmlPath, FileMode.Open, FileAccess.Read))
-                {
-                    Unitcollection unitCollection = (Unitcollection)new XmlSerializer(typeof(Unitcollection)).Deserialize(reader);
-                    Units = new ObservableCollection<string>(unitCollection.units.Select(u => u.Value).Distinct().OrderBy(u => u));
-                }
+                Units = new ObservableCollection<string>(Business.Unit.Read().units.Select(u => u.Value).Distinct().OrderBy(u => u));
             }
             catch (Exception) { }
 

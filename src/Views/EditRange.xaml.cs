@@ -27,12 +27,6 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            // The settings window sorts the ranges by their start value as a number.
-            if (!double.TryParse(ModifiedRange.StartValue, out _) || !double.TryParse(ModifiedRange.EndValue, out _))
-            {
-                MessageBox.Show("Start and end values must be numbers.", "X-RAY", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                return;
-            }
             ModifiedRange.Active = IsActive ? 1 : 0;
             ModifiedRange.StartInclude = IsStartInclusive ? 1 : 0;
             ModifiedRange.EndInclude = IsEndInclusive ? 1 : 0;

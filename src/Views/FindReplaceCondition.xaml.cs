@@ -34,12 +34,6 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            // string.Replace cannot look for an empty text.
-            if (string.IsNullOrEmpty(FindValue))
-            {
-                MessageBox.Show("Please enter the text to find.", "X-RAY", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                return;
-            }
             DialogResult = true;
         }
     }

@@ -4,14 +4,6 @@ namespace Microsoft.Reporting.WinForms
 {
     public class ReportDataSource
     {
-        public ReportDataSource() { }
-
-        public ReportDataSource(string name, object dataSourceValue)
-        {
-            Name = name;
-            Value = dataSourceValue;
-        }
-
         public string Name { get; set; }
 
         public object Value { get; set; }

@@ -151,7 +151,6 @@ namespace Autodesk.Revit.ApplicationServices
                 se.Area = (double?)j["area"] ?? 0;
                 se.Perimeter = (double?)j["perimeter"] ?? 0;
                 if (se is Room r) r.Volume = (double?)j["volume"] ?? 0;
-                if (se is DB.Mechanical.Space sp) sp.Volume = (double?)j["volume"] ?? 0;
             }
         }
 

@@ -19,10 +19,7 @@ namespace Autodesk.Revit.DB.Architecture
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public class Space : SpatialElement
-    {
-        public double Volume { get; internal set; }
-    }
+    public class Space : SpatialElement { }
 }
 
 namespace Autodesk.Revit.DB.Structure

@@ -25,6 +25,7 @@ namespace Autodesk.Revit.UI
         // The active document and the dockable panes belong to the session, so every UIApplication made on the application sees them.
         public UIDocument ActiveUIDocument => Application.activeUIDocument;
         public IntPtr MainWindowHandle => IntPtr.Zero;
+        // Stand-in for the user opening a model in Revit's window: it becomes the active document.
         public UIDocument OpenAndActivateDocument(string fileName)
         {
             Application.activeUIDocument = new UIDocument(Application.OpenDocumentFile(fileName)) { application = this };
@@ -50,16 +51,10 @@ namespace Autodesk.Revit.UI
 
     public class UIControlledApplication
     {
-        readonly List<RibbonPanel> panels = new List<RibbonPanel>();
         // Stand-in constructor: Revit makes this object itself before it calls IExternalApplication.OnStartup.
         public UIControlledApplication(UIApplication uiApplication) { UIApplication = uiApplication; }
         internal UIApplication UIApplication { get; }
-        public RibbonPanel CreateRibbonPanel(string panelName)
-        {
-            var p = new RibbonPanel(panelName);
-            panels.Add(p);
-            return p;
-        }
+        public RibbonPanel CreateRibbonPanel(string panelName) => new RibbonPanel(panelName);
         // Revit calls the provider's SetupDockablePane when the pane is registered.
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
@@ -70,16 +65,9 @@ namespace Autodesk.Revit.UI
 
     public class RibbonPanel
     {
-        readonly List<RibbonItem> items = new List<RibbonItem>();
         internal RibbonPanel(string name) { Name = name; }
         public string Name { get; }
-        public RibbonItem AddItem(RibbonItemData itemData)
-        {
-            var pd = (PushButtonData)itemData;
-            var item = new PushButton { Name = pd.Name, AssemblyName = pd.AssemblyName, ClassName = pd.ClassName };
-            items.Add(item);
-            return item;
-        }
+        public RibbonItem AddItem(RibbonItemData itemData) => new RibbonItem { Name = itemData.Name };
     }
     public abstract class RibbonItemData
     {
@@ -89,18 +77,11 @@ namespace Autodesk.Revit.UI
     }
     public class PushButtonData : RibbonItemData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { }
     }
     public class RibbonItem
     {
         public string Name { get; internal set; }
-    }
-    public class PushButton : RibbonItem
-    {
-        public string AssemblyName { get; internal set; }
-        public string ClassName { get; internal set; }
     }
 
     public interface IExternalApplication
@@ -147,10 +128,9 @@ namespace Autodesk.Revit.UI
     }
     public class DockablePane
     {
-        bool shown;
         internal DockablePane() { }
-        public void Show() { shown = true; }
-        public void Hide() { shown = false; }
+        public void Show() { }
+        public void Hide() { }
     }
     public interface IDockablePaneProvider
     {

@@ -26,7 +26,7 @@ namespace XRAY.Tests
 
         static object Wall(int id, int type, double length, string fireRating, object[] materials = null) => new
         {
-            @class = "Wall", id, type, category = "OST_Walls", level = 10,
+            @class = "Wall", id, type, category = "OST_Walls",
             location = new { curve = new[] { new[] { 0.0, 0, 0 }, new[] { length, 0, 0 } } },
             parameters = new[] { P("Length", length, "length"), P("Area", length * 8, "area"), P("Fire Rating", fireRating) },
             materials = materials ?? new object[0],
@@ -34,13 +34,13 @@ namespace XRAY.Tests
 
         static object Room(int id, string name, string number, double area, string abbreviation) => new
         {
-            @class = "Room", id, name, number, area, category = "OST_Rooms", level = 10,
+            @class = "Room", id, name, number, area, category = "OST_Rooms",
             parameters = new[] { P("Room Abbreviation", abbreviation) },
         };
 
         static object Door(int id, int room, int from, int to) => new
         {
-            @class = "FamilyInstance", id, type = 40, category = "OST_Doors", level = 10, room, fromRoom = from, toRoom = to,
+            @class = "FamilyInstance", id, type = 40, category = "OST_Doors", room, fromRoom = from, toRoom = to,
             location = new { point = new[] { 1.0, 0, 0 } },
         };
 
