@@ -1,5 +1,5 @@
-// Stand-in for the Pipeline web service's store: the users, houses and jobs read from the data file
-// given at the server's start.
+// Stand-in for the Pipeline web service's store: the site's version, the users, houses and jobs read
+// from the data file given at the server's start.
 using System.Collections.Generic;
 using Pipeline.Shared.DataTypes.Entities;
 
@@ -7,6 +7,7 @@ namespace PipelineServer
 {
     public class PipelineData
     {
+        public string Version { get; set; }
         public List<PipelineUser> Users { get; set; } = new List<PipelineUser>();
         public List<House> Houses { get; set; } = new List<House>();
         public List<PipelineJob> Jobs { get; set; } = new List<PipelineJob>();

@@ -102,7 +102,7 @@ namespace PipelineServer
             switch (route)
             {
                 case "GET general/getversion":
-                    Reply(context, 200, JsonConvert.SerializeObject(typeof(Server).Assembly.GetName().Version.ToString()));
+                    Reply(context, 200, JsonConvert.SerializeObject(data.Version));
                     return;
                 case "GET houses/getallhouses":
                     Reply(context, 200, JsonConvert.SerializeObject(data.Houses));

@@ -115,7 +115,7 @@ namespace XRAY.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void PipelineExportUploadsOrWritesTheBatchDatabase(bool autoUpload)
+        public void AsBuiltExportUploadsOrWritesTheBatchDatabase(bool autoUpload)
         {
             Document doc = ExampleModel();
             using (var t = new Transaction(doc, "Link"))
@@ -130,7 +130,6 @@ namespace XRAY.Tests
                 new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).FirstElement().SetEntity(entity);
                 t.Commit();
             }
-            Engine engine = ScanAsTheExportDoes(doc);
             var cfg = new Configuration("Plan A", new List<OptionInformation> { new OptionInformation("BASE", "Base") }, "", "A");
 
             Settings.Default.AutoUploadPipeline = autoUpload;
@@ -148,13 +147,14 @@ namespace XRAY.Tests
             {
                 Assert.Equal("successful", PipelineApi.AuthenticatePipeline());
 
+                // The as-built export hands its scan on to Pipeline once the site is logged on to.
                 using (FileStream stream = File.Create(TempFile(".xml")))
-                    Engine.PipelineExport(ref doc, cfg, engine, stream, "As Built");
+                    new ApiCollector().Collect_AsBuilt_AsXML(doc, stream, ApiCollector.OptionSupport.revitDesignOptions, cfg);
 
                 var uploaded = PipelineApi.GetBIMImportFiles("101").Where(f => f.BIMImport != null).SelectMany(f => f.BIMImport.Products).ToList();
                 DataTable local = EasyDataPL.FillTable("SELECT * FROM BIMImportProduct");
-                Assert.Equal(autoUpload ? engine.FullProducts.Count : 0, uploaded.Count);
-                Assert.Equal(autoUpload ? 0 : engine.FullProducts.Count, local.Rows.Count);
+                Assert.Equal(autoUpload ? 6 : 0, uploaded.Count);
+                Assert.Equal(autoUpload ? 0 : 6, local.Rows.Count);
                 if (autoUpload)
                     Assert.Equal(new[] { "1000", "1001", "1002" }, uploaded.Single(p => p.Name == "GWB").ElementIds.Select(e => e.Value).OrderBy(v => v));
                 else
