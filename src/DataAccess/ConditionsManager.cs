@@ -144,6 +144,8 @@ namespace QuaveVex.Revit.XRAY.DataAccess
                                 ConditionsHead.condition.UseGrossArea = true;
                             }
                         }
+                        // One active group is enough: the condition goes into the list once.
+                        break;
                     }
                 }
             }

@@ -49,6 +49,9 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             ElementCollector FI = new ElementCollector() { CollectConditionedData = true };
                             foreach (Business.Condition cnd in vConditionBrowser.SelConditions)
                             {
+                                // As the export does, a condition with "Report Gross Area" scans gross areas.
+                                cnd.UseGrossArea = ScanningOptionsManager.GetAllScanningOptionsForCondition(cnd.Id).Rows.Cast<DataRow>()
+                                    .Any(dr => Convert.ToString(dr["ScanningOptions_Name"]) == "Report Gross Area");
                                 FI.Condition = cnd;
                                 FI.CollectPreview(cnd.Component, dbDoc);
                             }

@@ -124,6 +124,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             // Runs after every request, including a failed one, so the window never stays waiting
             // for Revit.
             vPipelineHouseMaterialFileManagement.WaitingForRevit = false;
+            vPipelineHouseMaterialFileManagement.EvalCommands();
         }
         public string GetName()
         {

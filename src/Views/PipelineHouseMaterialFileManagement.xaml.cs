@@ -101,6 +101,14 @@ namespace QuaveVex.Revit.XRAY.Views
             }
         }
 
+        /// <summary>
+        /// Re-evaluates the buttons once the handler is done.
+        /// </summary>
+        public void EvalCommands()
+        {
+            CommandManager.InvalidateRequerySuggested();
+        }
+
         private void Raise(PipelineHouseMatFileRequest request)
         {
             WaitingForRevit = true;

@@ -149,6 +149,16 @@ namespace XRAY.Tests
         }
 
         [Fact]
+        public void ConditionInTwoGroupsGivesItsQuantityOnce()
+        {
+            Db();
+            Condition(1, 1, "Type = Basic Wall*", "\"W\"", "'Length'");
+            Sql("INSERT INTO ConditionGroups (ConditionGroups_Id, ConditionGroups_Name) VALUES (1, 'Shell'), (2, 'Interior')");
+            Sql("INSERT INTO ConditionsToConditionGroups (Conditions_Id, ConditionGroups_Id) VALUES (1, 1), (1, 2)");
+            Assert.Equal("16.75", Assert.Single(Scan(Model(), 1)).Quantity);
+        }
+
+        [Fact]
         public void RangeGroupPutsTheRangeKeyInTheName()
         {
             Db();
