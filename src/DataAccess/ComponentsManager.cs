@@ -82,7 +82,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
         internal static int CreateComponent(string _name, string _bic)
         {
             string sql = "INSERT INTO Components (Components_Type, Components_OST, Components_Round) VALUES ('" + ReplaceSingleQuote(_name) +
-                         "', '" + ReplaceSingleQuote(_bic) + "', '0'); SELECT Components_Id FROM Components WHERE Components_Id = SCOPE_IDENTITY()";
+                         "', '" + ReplaceSingleQuote(_bic) + "', '0'); SELECT last_insert_rowid()";
             return EasyData.InsertPrimaryReturn(sql);
         }
 

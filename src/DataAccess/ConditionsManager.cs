@@ -64,7 +64,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
                 Categories = Categories.Substring(0, Categories.LastIndexOf(','));
             }
             Categories += ")";
-            return EasyData.FillTable("SELECT Conditions_Id, Components.Components_Type FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Components.Components_Type IN " + Categories + " AND Conditions.Conditions_Active = 'TRUE' ORDER BY Components.Components_Type, Conditions_Id;", parameters.ToArray());
+            return EasyData.FillTable("SELECT Conditions_Id, Components.Components_Type FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Components.Components_Type IN " + Categories + " AND Conditions.Conditions_Active = '1' ORDER BY Components.Components_Type, Conditions_Id;", parameters.ToArray());
         }
 
         internal static DataTable GetActiveConditions()

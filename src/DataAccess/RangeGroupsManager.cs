@@ -46,7 +46,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
 
         internal static int MapConditionToRangeGroup(int Conditions_Id, int RangeGroups_Id)
         {
-            string sql = "INSERT INTO ConditionsToRangeGroups (Conditions_Id, RangeGroups_Id) VALUES (" + Conditions_Id + ", " + RangeGroups_Id + " )";
+            string sql = "INSERT INTO ConditionsToRangeGroups (Conditions_Id, RangeGroups_Id) VALUES (" + Conditions_Id + ", " + RangeGroups_Id + " ); SELECT last_insert_rowid()";
             return EasyData.InsertPrimaryReturn(sql);
         }
     

@@ -141,7 +141,6 @@ namespace XRAY.Tests
                 cmd.ExecuteNonQuery();
             }
             Settings.Default.BatchUploadDBDirectory = batchDb;
-            EasyDataPL.StrConnection = "Data Source=" + batchDb;
 
             using (TestPipeline.Start())
             {

@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using QuaveVex.Revit.XRAY;
 using QuaveVex.Revit.XRAY.Business;
 using QuaveVex.Revit.XRAY.DataAccess;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
+using QuaveVex.Revit.XRAY.PipelineAPI.DataAccess;
 using QuaveVex.Revit.XRAY.Properties;
 using Xunit;
 
@@ -119,6 +123,52 @@ namespace XRAY.Tests
             Assert.Empty(ConditionsManager.GetConditions().Rows);
             Assert.Empty(ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(id));
             Assert.Empty(ScanningOptionsManager.GetAllScanningOptions().Rows);
+        }
+
+        [Fact]
+        public void NewComponentGivesItsIdAndListsItsActiveConditions()
+        {
+            TestDb.Create();
+            int cmpId = ComponentsManager.CreateComponent("Walls", "OST_Walls");
+            Assert.Equal(ComponentsManager.GetComponentId("Walls"), cmpId);
+
+            var cmp = new Component(ComponentsManager.GetComponents().Rows[0]);
+            int active = new Condition { Component = cmp, Active = 1, Value = "Type = Basic Wall", Name = "KM-1" }.Create();
+            new Condition { Component = cmp, Active = 0, Value = "Type = Basic Wall", Name = "KM-2" }.Create();
+            DataRow row = Assert.Single(ConditionsManager.GetConditions(new List<string> { "Walls", "Doors" }).Rows.Cast<DataRow>());
+            Assert.Equal(active, Convert.ToInt32(row["Conditions_Id"]));
+        }
+
+        static string BatchDb()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "xray-batch-" + Guid.NewGuid().ToString("N") + ".s3db");
+            using (var cn = new SQLiteConnection("Data Source=" + path))
+            using (var cmd = new SQLiteCommand(File.ReadAllText("PipelineBatchUpload.sql"), cn))
+            {
+                cn.Open();
+                cmd.ExecuteNonQuery();
+            }
+            return path;
+        }
+
+        [Fact]
+        public void BatchUploadWritesToTheCurrentPathWithNumericQuantities()
+        {
+            string first = BatchDb(), second = BatchDb();
+            Settings.Default.BatchUploadDBDirectory = first;
+            Assert.Empty(BIMImportProductManager.GetAll().Rows);
+
+            // The path changes, and the product is written on a machine with a comma decimal separator.
+            Settings.Default.BatchUploadDBDirectory = second;
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { BIMImportProductManager.InsertBIMImportProduct(1, "GWB", "", "Level 1", "", "SF", 12.5m, "", "", "", 1, 1, ""); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
+            DataRow row = Assert.Single(BIMImportProductManager.GetAll().Rows.Cast<DataRow>());
+            Assert.Equal(12.5m, Convert.ToDecimal(row["BIMImportProduct_Quantity"]));
+            Settings.Default.BatchUploadDBDirectory = first;
+            Assert.Empty(BIMImportProductManager.GetAll().Rows);
         }
 
         [Fact]

@@ -301,7 +301,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess.Tools
                     try
                     {
                         cn.Open();
-                        SQLiteDataReader r = cmd.ExecuteReader();
+                        using SQLiteDataReader r = cmd.ExecuteReader();
                         if (r.HasRows)
                         {
                             return true;
@@ -354,7 +354,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess.Tools
                     {
                         cn.Open();
 
-                        SQLiteDataReader r = cmd.ExecuteReader();
+                        using SQLiteDataReader r = cmd.ExecuteReader();
                         return true;
                     }
                     catch

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Globalization;
 using QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools;
 using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 
@@ -35,13 +36,13 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess
 
 		/// <summary>
 		/// Quantity is a decimal here but a double in UpdateBIMImportProduct. Both are joined into
-		/// the SQL text as strings.
+		/// the SQL text as strings in the invariant culture, so the stored quantity stays a number.
 		/// </summary>
 		public static int InsertBIMImportProduct(int BIMImportId, string Name, string Description, string Level, string SKU, string Unit, decimal Quantity, string Use, string Phase, string Style, int BIMImportConfigId, int BIMImportOptionId, string Manufacturer)
 		{
 			string sqlCmd = "INSERT INTO BIMImportProduct (BIMImport_Id, BIMImportProduct_Name, BIMImportProduct_Description, BIMImportProduct_Level, BIMImportProduct_SKU, BIMImportProduct_Unit, BIMImportProduct_Quantity, BIMImportProduct_Use, BIMImportProduct_Phase, BIMImportProduct_Style, BIMImportConfig_Id, BIMImportOption_Id, BIMImportProduct_Manufacturer) "
 				+ "VALUES "
-				+ "('" + BIMImportId + "', '" + Formatting.ReplaceApos(Name) + "', '" + Formatting.ReplaceApos(Description) + "', '" + Formatting.ReplaceApos(Level) + "', '" + Formatting.ReplaceApos(SKU) + "', '" + Formatting.ReplaceApos(Unit) + "', '" + Quantity + "', '" + Formatting.ReplaceApos(Use) + "', '" + Formatting.ReplaceApos(Phase) + "', '" + Formatting.ReplaceApos(Style) + "', '" + BIMImportConfigId + "', '" + BIMImportOptionId + "', '" + Formatting.ReplaceApos(Manufacturer) + "'); SELECT last_insert_rowid()";
+				+ "('" + BIMImportId + "', '" + Formatting.ReplaceApos(Name) + "', '" + Formatting.ReplaceApos(Description) + "', '" + Formatting.ReplaceApos(Level) + "', '" + Formatting.ReplaceApos(SKU) + "', '" + Formatting.ReplaceApos(Unit) + "', '" + Quantity.ToString(CultureInfo.InvariantCulture) + "', '" + Formatting.ReplaceApos(Use) + "', '" + Formatting.ReplaceApos(Phase) + "', '" + Formatting.ReplaceApos(Style) + "', '" + BIMImportConfigId + "', '" + BIMImportOptionId + "', '" + Formatting.ReplaceApos(Manufacturer) + "'); SELECT last_insert_rowid()";
 
 			// returns last identity value if table has identity field
 			return EasyDataPL.InsertPrimaryReturn(sqlCmd);
@@ -56,7 +57,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess
 				+ "', BIMImportProduct_Level = '" + Formatting.ReplaceApos(Level)
 				+ "', BIMImportProduct_SKU = '" + Formatting.ReplaceApos(SKU)
 				+ "', BIMImportProduct_Unit = '" + Formatting.ReplaceApos(Unit)
-				+ "', BIMImportProduct_Quantity = '" + Quantity
+				+ "', BIMImportProduct_Quantity = '" + Quantity.ToString(CultureInfo.InvariantCulture)
 				+ "', BIMImportProduct_Use = '" + Formatting.ReplaceApos(Use)
 				+ "', BIMImportProduct_Phase = '" + Formatting.ReplaceApos(Phase)
 				+ "', BIMImportProduct_Style = '" + Formatting.ReplaceApos(Style)

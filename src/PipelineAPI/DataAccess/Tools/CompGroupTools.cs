@@ -682,7 +682,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
 
             if (_cgm.ParentCGM != null)
             {
-                if (!string.IsNullOrWhiteSpace(_cgm.ParentCGM.OptionName))
+                if (string.IsNullOrWhiteSpace(_cgm.ParentCGM.OptionName))
                 {
                     condition = SetCondition(_cgm.ParentCGM);
                 }

@@ -19,16 +19,10 @@ internal static class EasyDataPL
 
     #region "Properties"
 
-    internal static string StrConnection;
+    // Built from the setting on every use, so queries open the same path that DatabaseExists checks.
+    internal static string StrConnection => "Data Source=" + Settings.Default.BatchUploadDBDirectory;
 
     #endregion "Properties"
-
-    static EasyDataPL()
-    {
-        // Built once, on first use of the class. DatabaseExists reads the setting on every call,
-        // but this string keeps the path it was built with.
-        StrConnection = "Data Source=" + Settings.Default.BatchUploadDBDirectory;
-    }
 
     #region "Data Acess"
 
@@ -302,7 +296,7 @@ internal static class EasyDataPL
                 try
                 {
                     Connection.Open();
-                    var rdr = cmd.ExecuteReader();
+                    using var rdr = cmd.ExecuteReader();
                     if (rdr.HasRows)
                     {
                         return true;
@@ -311,7 +305,7 @@ internal static class EasyDataPL
                 }
                 catch
                 {
-                    return true;
+                    return false;
                 }
                 finally
                 {
@@ -349,7 +343,7 @@ internal static class EasyDataPL
                 try
                 {
                     connection.Open();
-                    var rdr = cmd.ExecuteReader();
+                    using var rdr = cmd.ExecuteReader();
                     // Success depends only on whether the statement compiles and runs. No rows are
                     // read, so an empty table still counts as having the column.
                     return true;
