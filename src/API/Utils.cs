@@ -82,9 +82,11 @@ public static class Utils
             try
             {
                 var entity = element.GetEntity(MySchemas.PipelineAssetSchema());
-                // The schema field read here is "PipelineAssetCode", the same field the house code
-                // getter reads.
-                jobcode = entity.Get<string>(MySchemas.PipelineAssetSchema().GetField("PipelineAssetCode"));
+                // "PipelineAssetCode" holds the job number only when the linked asset is a job; a
+                // linked house keeps its plan number there, so the parameter is read instead.
+                jobcode = entity.Get<string>(MySchemas.PipelineAssetSchema().GetField("PipelineAssetType")) == "Job"
+                    ? entity.Get<string>(MySchemas.PipelineAssetSchema().GetField("PipelineAssetCode"))
+                    : doc.ProjectInformation.ParametersMap["Pipeline Job Code"].AsString();
             }
             catch
             {

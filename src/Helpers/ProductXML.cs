@@ -40,11 +40,11 @@ namespace QuaveVex.Revit.XRAY.Helpers
                 {
                     result1 = optName;
                 }
-                opt = "\t<option code=\"" + result1 + "\" description=\"\" condition=\"" + result2 + "\">\n";
+                opt = "\t<option code=\"" + Formatting.CleanTextForXML(result1) + "\" description=\"\" condition=\"" + Formatting.CleanTextForXML(result2) + "\">\n";
             }
             else
             {
-                opt = "\t<option code=\"" + optName + "\" description=\"\" condition=\"" + optName + "\">\n";
+                opt = "\t<option code=\"" + Formatting.CleanTextForXML(optName) + "\" description=\"\" condition=\"" + Formatting.CleanTextForXML(optName) + "\">\n";
             }
             return opt;
         }
@@ -79,7 +79,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
             }
             else
             {
-                return result1;
+                return optName;
             }
 
         }

@@ -586,16 +586,17 @@ namespace QuaveVex.Revit.XRAY.Helpers
 								
 								// A material id gives that material's area on the element, and the
 								// mode becomes material. Without one the parameter's double value
-								// is used, and the mode becomes direct.
+								// is used, and the mode becomes direct. An insert that could not be
+								// deleted keeps the error mode.
 								if (materialId != null)
 								{
 									grossArea = para.Element.GetMaterialArea(materialId, false);
-									mode = QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.material;
+									if (mode != QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.error) mode = QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.material;
 								}
 								else
 								{
 									grossArea = para.AsDouble();
-									mode = QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.direct;
+									if (mode != QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.error) mode = QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.direct;
 								}
 
 								return (grossArea.ToString(), mode);
@@ -1538,8 +1539,8 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			/// </summary> 
 			internal static double ConvertFaceToVolume(Document doc, Face arg)
 			{
-				Element tempMat = doc.GetElement(arg.MaterialElementId);
-				return tempMat.GetMaterialVolume(arg.MaterialElementId);
+				Element host = doc.GetElement(arg.Reference);
+				return host.GetMaterialVolume(arg.MaterialElementId);
 			}
 			/// <summary>
 			/// Converts an Area measurement containing units of Sq. Foot to Sq. Meter.
@@ -1782,8 +1783,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			{
 				try
 				{
-					addSharedParameter(doc, BuiltInCategory.OST_IOSModelGroups, "RoomName", SpecTypeId.String.Text, "APIGroup", true);
-					return true;
+					return addSharedParameter(doc, BuiltInCategory.OST_IOSModelGroups, "RoomName", SpecTypeId.String.Text, "APIGroup", true);
 				}
 				catch (Exception exe)
 				{
@@ -1921,7 +1921,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				DefinitionFile defFile = app.OpenSharedParameterFile();
 				if (defFile == null) throw new Exception("No SharedParameter File!");
 
-				ExternalDefinition def = app.OpenSharedParameterFile().Groups.Create(defGroup).Definitions.Create(new ExternalDefinitionCreationOptions(name, type)) as ExternalDefinition;
+				ExternalDefinition def = (defFile.Groups.get_Item(defGroup) ?? defFile.Groups.Create(defGroup)).Definitions.Create(new ExternalDefinitionCreationOptions(name, type)) as ExternalDefinition;
 				Binding bind = app.Create.NewTypeBinding(cats);
 				if (inst) bind = app.Create.NewInstanceBinding(cats);
 
@@ -1934,7 +1934,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			{
 				string spFileName = app.SharedParametersFilename;
 				// A throwaway shared parameter file is made active just long enough to create the
-				// definition. The user's file is then restored and the temporary file deleted.
+				// definition. The user's file is then restored and the temporary files deleted.
 				string tmpFileName = Path.GetTempFileName() + ".txt"; //create a temp. file
 				using (File.Create(tmpFileName)) { }
 				app.SharedParametersFilename = tmpFileName;
@@ -1943,6 +1943,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				ExternalDefinition def = app.OpenSharedParameterFile().Groups.Create("TemporaryDefintionGroup").Definitions.Create(new ExternalDefinitionCreationOptions(name, type)) as ExternalDefinition;
 				app.SharedParametersFilename = spFileName;
 				File.Delete(tmpFileName);
+				File.Delete(Path.ChangeExtension(tmpFileName, null));
 
 				Binding bind = app.Create.NewTypeBinding(cats);
 				if (inst) bind = app.Create.NewInstanceBinding(cats);
@@ -2228,7 +2229,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 
 				// The first two levels the collector returns are taken and swapped if needed so
 				// that bottom has the lower elevation.
-				if (levelTop.Elevation < levelBottom.Elevation)
+				if (null != levelTop && levelTop.Elevation < levelBottom.Elevation)
 				{
 					Level tmp = levelTop;
 					levelTop = levelBottom;

@@ -115,6 +115,7 @@ namespace Autodesk.Revit.DB
     public abstract class Face : GeometryObject
     {
         public ElementId MaterialElementId => ElementId.InvalidElementId;
+        public Reference Reference => null;
         public BoundingBoxUV GetBoundingBox() => new BoundingBoxUV();
     }
     public class Options

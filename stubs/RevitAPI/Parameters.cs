@@ -21,7 +21,13 @@ namespace Autodesk.Revit.DB
         readonly List<DefinitionGroup> items = new List<DefinitionGroup>();
         public int Size => items.Count;
         public DefinitionGroup get_Item(string name) => items.FirstOrDefault(g => g.Name == name);
-        public DefinitionGroup Create(string name) { var g = new DefinitionGroup(name); items.Add(g); return g; }
+        public DefinitionGroup Create(string name)
+        {
+            if (get_Item(name) != null) throw new Exceptions.ArgumentException("A group named " + name + " already exists.");
+            var g = new DefinitionGroup(name);
+            items.Add(g);
+            return g;
+        }
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
     public class DefinitionGroup

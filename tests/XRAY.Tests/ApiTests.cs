@@ -89,6 +89,52 @@ namespace XRAY.Tests
             Assert.Equal("R", doc.GetElement(new ElementId(1101)).LookupParameter("Handing").AsString());
         }
 
+        [Fact]
+        public void JobCodeIsTheLinkedJobsNumberElseTheJobCodeParameter()
+        {
+            Document doc = ExampleModel();
+            void Link(string type, string code)
+            {
+                using (var t = new Transaction(doc, "Link"))
+                {
+                    t.Start();
+                    Schema schema = MySchemas.PipelineAssetSchema();
+                    var entity = new Entity(schema);
+                    entity.Set(schema.GetField("PipelineAssetType"), type);
+                    entity.Set(schema.GetField("PipelineAssetCode"), code);
+                    doc.ProjectInformation.SetEntity(entity);
+                    doc.ProjectInformation.LookupParameter("Pipeline Job Code").Set("J-77");
+                    t.Commit();
+                }
+            }
+            // A linked house's plan number is no job code.
+            Link("House", "H-2150");
+            Assert.Equal("J-77", QuaveVex.Revit.XRAY.API.Utils.getJobCodeFromProject(doc));
+            Link("Job", "J-3001");
+            Assert.Equal("J-3001", QuaveVex.Revit.XRAY.API.Utils.getJobCodeFromProject(doc));
+        }
+
+        [Theory]
+        [InlineData("Slab & Porch (2 car)", true, "Slab & Porch", "2 car")]
+        [InlineData("Loft <\"A\">", false, "Loft <\"A\">", "Loft <\"A\">")]
+        public void OptionTagKeepsMarkupCharactersOfTheOptionName(string name, bool ch, string code, string condition)
+        {
+            XElement option = XElement.Parse(QuaveVex.Revit.XRAY.Helpers.ProductXML.getOptionCodeString(name, ch) + "</option>");
+            Assert.Equal(code, (string)option.Attribute("code"));
+            Assert.Equal(condition, (string)option.Attribute("condition"));
+        }
+
+        [Fact]
+        public void ProjectParametersFromNewSharedParametersShareTheirGroup()
+        {
+            var app = new Autodesk.Revit.ApplicationServices.Application { SharedParametersFilename = "shared.txt" };
+            Document doc = new Autodesk.Revit.UI.UIApplication(app).OpenAndActivateDocument("house.json").Document;
+            foreach (string name in new[] { "Lot", "Elevation" })
+                QuaveVex.Revit.XRAY.Helpers.Utils.ParameterCreation.RawCreateProjectParameterFromNewSharedParameter(
+                    app, "XRAY", name, SpecTypeId.String.Text, true, new CategorySet(), BuiltInParameterGroup.INVALID, true);
+            Assert.Equal(2, doc.ParameterBindings.Cast<object>().Count());
+        }
+
         static Engine ScanAsTheExportDoes(Document doc)
         {
             var engine = new Engine { CollectConditionedData = true };

@@ -764,10 +764,10 @@ namespace QuaveVex.Revit.XRAY.API.ScanningEngine
                 // Assumes each link instance's type resolves to a RevitLinkType.
                 var revitLinkType = doc.GetElement(revitLinkInstance.GetTypeId()) as RevitLinkType;
 
-                if (revitLinkType.GetLinkedFileStatus() == LinkedFileStatus.Loaded)
+                // Several instances of one loaded link share one document, which is added once
+                // so that it is scanned once.
+                if (revitLinkType.GetLinkedFileStatus() == LinkedFileStatus.Loaded && !collectDocs.Contains(revitLinkInstance.GetLinkDocument()))
                 {
-                    // Several instances of one loaded link add the same document more than once,
-                    // so it would be scanned repeatedly.
                     collectDocs.Add(revitLinkInstance.GetLinkDocument());
                 }
             }
