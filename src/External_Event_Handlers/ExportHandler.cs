@@ -331,7 +331,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             switch (Settings.Default.OptionsSupport)
                             {
                                 case "Revit":
-                                    FI.CollectTheConditionedData(c, d, null);
+                                    if (vExport.Categories.Any(x => x.IsChecked && x.Id == c.Id)) FI.CollectTheConditionedData(c, d, vExport.ConditionGroups.Where(cg => cg.IsChecked).ToList());
                                     break;
                             }
                         }

@@ -117,8 +117,9 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message, "X-RAY", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
 
             // Runs after every request, including a failed one, so the window never stays waiting

@@ -30,7 +30,7 @@ namespace QuaveVex.Revit.XRAY.Pipeline
             try
             {
                 string username = Settings.Default.PipelineUser;
-                string password = Settings.Default.PipelinePass;
+                string password = Helpers.Utils.Conversion.ToInsecureString(Helpers.Utils.Conversion.DecryptString(Settings.Default.PipelinePass));
                 resource.RootUri = PipelineSitePath;
                 var signiture = resource.Logon(username, password);
                 // The signature is kept in two places. GetJobFromPipeline reads it from resource,

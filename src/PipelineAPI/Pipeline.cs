@@ -27,7 +27,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
             try
             {
                 string user = Properties.Settings.Default.PipelineUser;
-                string pass = Properties.Settings.Default.PipelinePass;
+                string pass = Helpers.Utils.Conversion.ToInsecureString(Helpers.Utils.Conversion.DecryptString(Properties.Settings.Default.PipelinePass));
 
                 resource.RootUri = PipelineSitePath;
                 LogonResult result = resource.Logon(user, pass);

@@ -1072,7 +1072,10 @@ namespace QuaveVex.Revit.XRAY.Views
                                 {
                                     rowsAffected = ConditionsManager.DeleteAll();
                                 }
-                                rowsAffected = 1;
+                                else
+                                {
+                                    rowsAffected = 1;
+                                }
 
                                 var lstCondTestPaths = new List<Tuple<int, string>>();
 

@@ -178,7 +178,11 @@ namespace QuaveVex.Revit.XRAY.Views
                         string backuppath = this.DatabasePath + "_before_" + UpgradeStructFilter.GetNextUpgrade(MyApplication.getSetting("addin_version")) + ".bak";
                         if (!File.Exists(backuppath)) File.Copy(this.DatabasePath, backuppath);
                     }
-                    catch { }
+                    catch (Exception e3) {
+                        MessageBox.Show("Your database could not be backed up, so it was not upgraded" + Environment.NewLine + Environment.NewLine + e3.Message,
+                                        "X-RAY");
+                        return;
+                    }
 
                     using (StreamReader sr = new StreamReader(ofd.FileName.ToString())) {
                         string sql = sr.ReadToEnd();
@@ -318,9 +322,10 @@ namespace QuaveVex.Revit.XRAY.Views
                 XDocument myXml = XDocument.Load(@xmlpath);
 
                 var serializer = new XmlSerializer(typeof(Unitcollection));
-                var reader = new FileStream(xmlpath, FileMode.Open);
-                Unitcollection unitCollection = serializer.Deserialize(reader) as Unitcollection;
-                reader.Close();
+                Unitcollection unitCollection;
+                using (var reader = new FileStream(xmlpath, FileMode.Open)) {
+                    unitCollection = serializer.Deserialize(reader) as Unitcollection;
+                }
                 // Units are ordered by format, then value, before conversion; the final list is
                 // re-sorted by name, so this order does not reach the grid.
                 unitCollection.units.Sort(delegate (Unit x, Unit y) {
@@ -377,7 +382,7 @@ namespace QuaveVex.Revit.XRAY.Views
         }
 
         private void dgHandings_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
-            this.EditSelectedHanding();
+            if (this.SelHandings.Count > 0) this.EditSelectedHanding();
         }
 
         private void UnitFormat_Click(object sender, RoutedEventArgs e) {
@@ -419,7 +424,7 @@ namespace QuaveVex.Revit.XRAY.Views
         }
 
         private void dgUnits_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
-            this.EditSelectedUnit();
+            if (this.SelUnits.Count > 0) this.EditSelectedUnit();
         }
 
         /// <summary>
@@ -446,7 +451,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
             this.PipelineSitePath = Properties.Settings.Default.PipelineSitePath;
             this.PipelineUser = Properties.Settings.Default.PipelineUser;
-            this.PipelinePWBox.Password = Properties.Settings.Default.PipelinePass;
+            this.PipelinePWBox.Password = Utils.Conversion.ToInsecureString(Utils.Conversion.DecryptString(Properties.Settings.Default.PipelinePass));
 
             // Pipeline authentication is attempted on every refresh; anything other than the exact
             // string "successful" counts as not connected.
@@ -599,7 +604,7 @@ namespace QuaveVex.Revit.XRAY.Views
         }
 
         private void DgLevelAliases_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
-            this.EditSelectedLevelAlias();
+            if (this.SelLevelAliases.Count > 0) this.EditSelectedLevelAlias();
         }
     }
 }

@@ -81,7 +81,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void DgConditionGroups_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            EditSelectedConditionGroup();
+            if (SelConditionGroups.Count > 0) EditSelectedConditionGroup();
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void DgRanges_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            EditSelectedRange();
+            if (SelRanges.Count > 0) EditSelectedRange();
         }
 
         private void DgFormulas_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -351,7 +351,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void DgFormulas_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            EditSelectedFormula();
+            if (SelFormulas.Count > 0) EditSelectedFormula();
         }
 
         private void AddNewFormula()
@@ -432,7 +432,7 @@ namespace QuaveVex.Revit.XRAY.Views
             //Set Credentials
             Properties.Settings.Default.PipelineSitePath = PipelineSitePath;
             Properties.Settings.Default.PipelineUser = PipelineUser;
-            Properties.Settings.Default.PipelinePass = PipelinePWBox.Password;
+            Properties.Settings.Default.PipelinePass = XRAY.Helpers.Utils.Conversion.EncryptString(PipelinePWBox.SecurePassword);
 
             Properties.Settings.Default.Save();
 
@@ -730,7 +730,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void DgPipelineAliases_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            EditSelectedPipelineAlias();
+            if (SelPipelineAliases.Count > 0) EditSelectedPipelineAlias();
         }
 
         private void CbSelPipelineCategory_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -211,11 +211,10 @@ namespace QuaveVex.Revit.XRAY.Views
                                 if (overwriteRangeGroup == MessageBoxResult.Yes)
                                 {
                                     // delete existing
-                                    var drg = RangeGroups.Cast<RangeGroup>().Where(rg => rg.Name == rangeGroup.Name).ToList();
-                                    // Only the first existing group with this name is deleted,
-                                    // although the match above also compared TargetParam. If
-                                    // several groups share the name, the others remain alongside
-                                    // the new one.
+                                    var drg = sameRangeGroups.ToList();
+                                    // The group deleted is the one matched above on both
+                                    // TargetParam and Name; groups of the same name with another
+                                    // TargetParam stay.
                                     drg[0].Delete();
 
                                     // add new one

@@ -195,7 +195,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void DgTypeAliases_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            EditSelectedTypeAlias();
+            if (SelTypeAliases.Count > 0) EditSelectedTypeAlias();
         }
 
         private void CbSelTypeCategory_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -397,7 +397,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void DgParameterAliases_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            EditSelectedParameterAlias();
+            if (SelParameterAliases.Count > 0) EditSelectedParameterAlias();
         }
 
         private void CbSelParameterCategory_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -566,7 +566,7 @@ namespace QuaveVex.Revit.XRAY.Views
         /// </summary>
         private void DgRoomAbbreviations_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            EditSelectedRoomAbbreviation();
+            if (SelRoomAbbreviations.Count > 0) EditSelectedRoomAbbreviation();
         }
         /// <summary>
         /// Looks up Revit Rooms inside of the project, one per room name.

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using QuaveVex.Revit.XRAY.DataAccess.Tools;
+using QuaveVex.Revit.XRAY.Helpers;
 using QuaveVex.Revit.XRAY.Properties;
 
 // The database path is one global setting, so tests that use it must not run at the same time.
@@ -47,7 +48,8 @@ namespace XRAY.Tests
             server.Start();
             Settings.Default.PipelineSitePath = server.SitePath;
             Settings.Default.PipelineUser = "estimator";
-            Settings.Default.PipelinePass = password;
+            // Stored protected, as the Settings window stores it.
+            Settings.Default.PipelinePass = Utils.Conversion.EncryptString(Utils.Conversion.ToSecureString(password));
             return server;
         }
     }
