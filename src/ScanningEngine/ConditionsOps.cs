@@ -251,7 +251,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             ValidParameters = new LL_Parameters(parameter, ValidValues); //last so, .link = null
                                         }
                                         #endregion
-
+                                        // The first operator of the list that the conjunct contains decides.
+                                        break;
 
                                     }
                                 }
@@ -673,10 +674,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         {
                                             //do the scan, see if the parameter is in the element type parameters set
                                             ElementId ElementTypeId = ElementsCursor.Element.GetTypeId();
-                                            // Unlike the helper method, this path has no null
-                                            // check on the element type.
+                                            // Elements without a type skip the type search.
                                             Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
-                                            foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                                            if (Element != null) foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
                                             {
                                                 if (param.Definition.Name.ToLower() == ParametersCursor.ParameterName)
                                                 {
@@ -932,7 +932,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     }
                                     catch
                                     {
-                                        foundParameter = false;
+                                        // This row resolves nothing; an earlier row that did stays found.
                                     }
                                 }
                             }
@@ -986,8 +986,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // does not read the type element.
                         IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, Elements.Element.Name, IsValid);
                         #region "Test Alias"
-                        // If the Name or Type is not the formal CAD name, check to see if it's an alias
-                        if (!IsValid)
+                        // If the Name or Type is not the formal CAD name, check to see if it's an alias.
+                        // A name that matches a != value already fails, whatever its aliases say.
+                        if (!IsValid && ValidValueCursor.Operator == " = ")
                         {
                             DataRowCollection aliases = TypeAliasManager.GetTypeAliasesByComponentName(Category).Rows;
 
@@ -1010,10 +1011,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 {
                                     string thisCategorySpecies = Convert.ToString(rTypeAlias["TypeAlias_Alias"]).ToLower();
 
-                                    // Each matching alias row recomputes IsValid from the incoming
-                                    // value. Under " = " the last matching row decides the result.
-                                    // A row that does not match leaves IsValid unchanged.
-                                    IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, thisCategorySpecies, IsValid);
+                                    // Matching rows are tried until one alias matches the value, so a
+                                    // later row cannot undo that match.
+                                    if (!IsValid) IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, thisCategorySpecies, IsValid);
                                 }
 
 

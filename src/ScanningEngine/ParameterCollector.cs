@@ -206,6 +206,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       {
         // Each token overwrites Source, so the source of the last token is the one kept.
         p.Source = Business.ProductToScanResult.ScanResult.unspecified;
+        string LookUpFormula = LookUpVal;
         try
         {
           foreach (string para in Utils.Formatting.regexTheString(LookUpVal))
@@ -273,20 +274,21 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
           p.Quantity = Utils.Formatting.myCStr(Math.Round(Utils.Formatting.myCDec(theResult.Evaluate()), 3));
         }
         catch { p.Quantity = "1"; }
-        // An explicit unit always wins. Otherwise the formula text picks LF, SF or CF, and
-        // anything else falls back to EA.
+        // An explicit unit always wins. Otherwise the formula as written, without its quotes,
+        // picks LF, SF or CF, and anything else falls back to EA.
         if (LookUpUnit != "") { p.Unit = LookUpUnit; }
-        else { switch (LookUpVal) { case "Length": p.Unit = "LF"; break; case "Area": p.Unit = "SF"; break; case "Volume": p.Unit = "CF"; break; default: p.Unit = "EA"; break; } }
+        else { switch (LookUpFormula.Trim('\'')) { case "Length": p.Unit = "LF"; break; case "Area": p.Unit = "SF"; break; case "Volume": p.Unit = "CF"; break; default: p.Unit = "EA"; break; } }
         return p;
       }
 
       /// <summary>
-      /// Like GetElementValue, but material area and volume come from material m. Evaluation here
-      /// is not wrapped, so an expression error reaches the caller.
+      /// Like GetElementValue, but material area and volume come from material m. An expression
+      /// error leaves Quantity "1", as there.
       /// </summary>
       public static Business.Product GetMaterialValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, Material m, string elemType)
       {
         p.Source = Business.ProductToScanResult.ScanResult.unspecified;
+        string LookUpFormula = LookUpVal;
         ElementId id = m.Id;
         var spl = Utils.Formatting.regexTheString(LookUpVal);
         foreach (string para in spl)
@@ -295,11 +297,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
           {
             case "Area":
               double dArea = e.GetMaterialArea(id, false);
-              LookUpVal = LookUpVal.Replace("'" + para + "'", e.GetMaterialArea(id, false).ToString());
+              LookUpVal = LookUpVal.Replace("'" + para + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(dArea, SpecTypeId.Area, m_doc).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
             case "Volume":
-              LookUpVal = LookUpVal.Replace("'" + para + "'", e.GetMaterialVolume(id).ToString());
+              LookUpVal = LookUpVal.Replace("'" + para + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(e.GetMaterialVolume(id), SpecTypeId.Volume, m_doc).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
             default:
@@ -357,11 +359,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
           }
         }
 
-        Expression theResult = new Expression(LookUpVal);
-        // Rounded to 2 places: 12.345678 becomes 12.35.
-        p.Quantity = Utils.Formatting.myCStr(Math.Round(Utils.Formatting.myCDec(theResult.Evaluate()), 2));
+        try
+        {
+          Expression theResult = new Expression(LookUpVal);
+          // Rounded to 2 places: 12.345678 becomes 12.35.
+          p.Quantity = Utils.Formatting.myCStr(Math.Round(Utils.Formatting.myCDec(theResult.Evaluate()), 2));
+        }
+        catch { p.Quantity = "1"; }
         if (LookUpUnit != "") { p.Unit = LookUpUnit; }
-        else { switch (LookUpVal) { case "Length": p.Unit = "LF"; break; case "Area": p.Unit = "SF"; break; case "Volume": p.Unit = "CF"; break; default: p.Unit = "EA"; break; } }
+        else { switch (LookUpFormula.Trim('\'')) { case "Length": p.Unit = "LF"; break; case "Area": p.Unit = "SF"; break; case "Volume": p.Unit = "CF"; break; default: p.Unit = "EA"; break; } }
         return p;
       }
     }

@@ -190,7 +190,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         {
                                             ElementId typeId = elem.GetTypeId();
                                             ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                            foreach (Parameter p in elemType1.Parameters)
+                                            if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                             {
                                                 if (p.Definition.Name.ToLower() == niqParam[0])
                                                 {
@@ -271,7 +271,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         {
                                             ElementId typeId = elem.GetTypeId();
                                             ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                            foreach (Parameter p in elemType1.Parameters)
+                                            if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                             {
                                                 if (p.Definition.Name.ToLower() == eqParam[0])
                                                 {
@@ -313,7 +313,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         ElementId typeId = elem.GetTypeId();
                                         ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        foreach (Parameter p in elemType1.Parameters)
+                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == eqParam[0])
                                             {
@@ -349,7 +349,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         ElementId typeId = elem.GetTypeId();
                                         ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        foreach (Parameter p in elemType1.Parameters)
+                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == isParam[0])
                                             {
@@ -385,7 +385,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         ElementId typeId = elem.GetTypeId();
                                         ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        foreach (Parameter p in elemType1.Parameters)
+                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == eqParam[0])
                                             {
@@ -418,7 +418,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         ElementId typeId = elem.GetTypeId();
                                         ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        foreach (Parameter p in elemType1.Parameters)
+                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == isParam[0])
                                             {
@@ -492,8 +492,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             // Get valid values
                             for (int x = 0; x < ParseANDstr.Length; x++)
                             {
-                                // Every operator is tried, so a later match overwrites an earlier
-                                // one. " in " introduces a numeric range such as "[2,4)".
+                                // The first operator of this list that the test contains decides.
+                                // " in " introduces a numeric range such as "[2,4)".
                                 string[] operators = { " != ", " = ", " > ", " < ", " >= ", " <= ", " in " };
                                 for (int y = 0; y < operators.Length; y++)
                                 {
@@ -506,6 +506,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         // occurrence are kept. With "a = b = c", the value is "b".
                                         string[] param = Regex.Split(ParseANDstr[x], operators[y]);
                                         paramValidity[x] = new ParamOperValValidity(param[0], operators[y], param[1], false);
+                                        break;
                                     }
                                 }
                             }
@@ -648,11 +649,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         {
                                                             paramValidity[x].ConditionValid = false;
                                                             setExitOut = true;
-                                                            // Pushing x past the array length ends the inner
-                                                            // loop at once. setExitOut then breaks the outer
+                                                            // The break ends the inner loop at once.
+                                                            // setExitOut then breaks the outer
                                                             // foreach, since a matched inequality already fails
                                                             // this branch.
-                                                            x = 1000000;  // To help force exiting the for loop
+                                                            break;  // To help force exiting the for loop
                                                         }
                                                         else
                                                         {
@@ -804,7 +805,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     // value: true for inequality, false for everything else.
                                     ElementId typeId = elem.GetTypeId();
                                     ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                    foreach (Parameter p in elemType1.Parameters)
+                                    if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
                                     {
                                         for (int x = 0; x < paramValidity.Length; x++)
                                         {
@@ -822,7 +823,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                             {
                                                                 paramValidity[x].ConditionValid = false;
                                                                 setExitOut = true;
-                                                                x = 1000000;  // To help force exiting the for loop
+                                                                break;  // To help force exiting the for loop
                                                             }
                                                             else
                                                             {

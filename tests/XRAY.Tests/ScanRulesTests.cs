@@ -44,7 +44,7 @@ namespace XRAY.Tests
             location = new { point = new[] { 1.0, 0, 0 } },
         };
 
-        static Document Model(bool metric = false, bool materials = false)
+        static Document Model(bool metric = false, bool materials = false, object[] extra = null)
         {
             var elements = new object[]
             {
@@ -59,7 +59,7 @@ namespace XRAY.Tests
                 Room(300, "Kitchen", "101", 120, "KIT"), Room(301, "Bath", "102", 40, "BA"), Room(302, "Hall", "103", 60, "HL"),
                 new { @class = "FamilySymbol", id = 40, name = "Single 36", category = "OST_Doors" },
                 Door(200, 300, -1, -1), Door(201, -1, 302, 301),
-            };
+            }.Concat(extra ?? new object[0]).ToArray();
             string path = Path.Combine(Path.GetTempPath(), "xray-scan-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, JsonConvert.SerializeObject(new { units = metric ? "Metric" : "Imperial", elements }));
             Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
@@ -125,6 +125,47 @@ namespace XRAY.Tests
         }
 
         [Theory]
+        [InlineData("Type = Partition", "101")]
+        [InlineData("Type != Generic*", "100;102")]
+        public void TypeRuleWithSeveralAliasRowsKeepsItsMatch(string rule, string ids)
+        {
+            Db();
+            Sql("INSERT INTO TypeAlias (Components_Id, TypeAlias_SourceType, TypeAlias_Alias) VALUES (1, 'Generic*', 'Stud Wall')");
+            Condition(1, 1, rule, "\"W\"", "'Length'");
+            Assert.Equal(ids, Ids(Assert.Single(Scan(Model(), 1))));
+        }
+
+        [Fact]
+        public void ParameterAliasResolvedByAnEarlierRowStays()
+        {
+            Db();
+            Sql("INSERT INTO ParameterAlias (Components_Id, ParameterAlias_Parameter, ParameterAlias_Alias) VALUES (1, 'Fire Code', 'F*')");
+            Condition(1, 1, "FR = 1 h?", "\"W\"", "'Length'");
+            Assert.Equal("100", Ids(Assert.Single(Scan(Model(), 1))));
+        }
+
+        [Fact]
+        public void UntypedWallWithMaterialsDoesNotStopTheScan()
+        {
+            Db();
+            Condition(1, 1, "Width = 0.5", "\"W\"", "'Length'");
+            var untyped = Wall(103, -1, 3, "", new object[] { new { id = 20, area = 24.0, volume = 8.0 } });
+            Assert.Equal("100;102", Ids(Assert.Single(Scan(Model(materials: true, extra: new[] { untyped }), 1))));
+        }
+
+        [Theory]
+        [InlineData("Fire Rating != 1 HR or Type = Basic Wall*", 100, true)]
+        [InlineData("Width != 0.5 or Type = Basic Wall*", 100, true)]
+        [InlineData("Fire Rating != 1 HR", 300, true)]
+        [InlineData("Fire Rating != 1 HR", 300, false)]
+        public void ParsedRuleHoldsWhenAnotherTestFails(string rule, int id, bool newWay)
+        {
+            Document doc = Model();
+            string category = id == 300 ? "Rooms" : "Walls";
+            Assert.True(QuaveVex.Revit.XRAY.ScanningEngine.Parsing.parseCondition(rule, doc.GetElement(new ElementId(id)), new Autodesk.Revit.UI.UIDocument(doc), category, newWay));
+        }
+
+        [Theory]
         [InlineData("'Length'", 0, 0, false, "16.75")]
         [InlineData("'Length' + 'Width'", 0, 0, false, "17.75")]
         [InlineData("'Len' * 2", 0, 0, false, "33.5")]
@@ -137,6 +178,17 @@ namespace XRAY.Tests
             Db(componentRound);
             Condition(1, 1, "Type = Basic Wall*", "\"W\"", qty, round);
             Assert.Equal(expected, Assert.Single(Scan(Model(metric), 1)).Quantity);
+        }
+
+        [Theory]
+        [InlineData("Type = Basic Wall*", "'Length'", "LF")]
+        [InlineData("Material = Brick", "'Area'", "SF")]
+        public void EmptyUnitFollowsTheFormulaToken(string rule, string qty, string unit)
+        {
+            Db();
+            Condition(1, 1, rule, "\"W\"", qty);
+            Sql("UPDATE Conditions SET Conditions_Unit = ''");
+            Assert.Equal(unit, Assert.Single(Scan(Model(materials: true), 1)).Unit);
         }
 
         [Fact]
@@ -194,6 +246,22 @@ namespace XRAY.Tests
             Condition(1, 1, rule, "\"M\"", qty);
             Product p = Assert.Single(Scan(Model(materials: true), 1));
             Assert.Equal(expected + ":100", p.Quantity + ":" + Ids(p));
+        }
+
+        [Fact]
+        public void MaterialAreaIsInProjectUnits()
+        {
+            Db();
+            Condition(1, 1, "Material = Bri*", "\"M\"", "'Area'");
+            Assert.Equal("7.43", Assert.Single(Scan(Model(metric: true, materials: true), 1)).Quantity);
+        }
+
+        [Fact]
+        public void MaterialFormulaThatIsNoNumberGivesOne()
+        {
+            Db();
+            Condition(1, 1, "Material = Brick", "\"M\"", "'Fire Rating'");
+            Assert.Equal("1", Assert.Single(Scan(Model(materials: true), 1)).Quantity);
         }
     }
 }
