@@ -27,5 +27,7 @@ namespace QuaveVex.Revit.XRAY.Business
         public Condition ProductCondition { get; set; }
         public ProductToScanResult.ScanResult Source { get; set; }
         public IEnumerable<string> VREZGroups { get; set; }
+
+        internal Product Clone() => (Product)MemberwiseClone();
     }
 }

@@ -529,7 +529,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         if (_valueParam != null)
                                         {
                                             string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
-                                            if (tStr.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
+                                            if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                             {
                                                 ElementId idType = T.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
@@ -548,7 +548,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     finalValue = "Pipeline_Not_Defined";
                                                 }
                                             }
-                                            else if (tStr.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
+                                            else if (value.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
                                             {
                                                 // The abbreviation dictionary is keyed by the
                                                 // element's "Name" display text and matches exactly.
@@ -1134,7 +1134,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         if (_valueParam != null)
                                         {
                                             string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
-                                            if (tStr.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
+                                            if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                             {
                                                 ElementId idType = T.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
@@ -1152,7 +1152,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     finalValue = "Pipeline_Not_Defined";
                                                 }
                                             }
-                                            else if (tStr.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
+                                            else if (value.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
                                             {
                                                 string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                 if (RoomAbbreviations.ContainsKey(roomName))
@@ -1380,7 +1380,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         valInfo = "Pipeline_Not_Defined";
                                                     }
                                                 }
-                                                else if (lstr == "Room Abbreviation" && string.IsNullOrWhiteSpace(valInfo))
+                                                else if (lstr.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
                                                     string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                     if (RoomAbbreviations.ContainsKey(roomName))
@@ -1862,7 +1862,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 if (_valueParam != null)
                                                 {
                                                     string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
-                                                    if (tStr.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
+                                                    if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                                     {
                                                         ElementId idType = T.Element.GetTypeId();
                                                         ElementType eType = _doc.GetElement(idType) as ElementType;
@@ -1880,7 +1880,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                             finalValue = "Pipeline_Not_Defined";
                                                         }
                                                     }
-                                                    else if (tStr.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
+                                                    else if (value.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
                                                     {
                                                         string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                         if (RoomAbbreviations.ContainsKey(roomName))
@@ -2060,10 +2060,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         case (int)ConditionalDescriptionParameters.TypeParameter: // Type parameter Description
                             try
                             {
-                                // This reads an instance parameter on the element. If it is
+                                // This reads the type parameter of the element's type. If it is
                                 // missing or cannot be read, the catch uses the condition's raw
                                 // description text.
-                                var productDescName = ParameterCollector.GetParameterInformation(T.Element.LookupParameter("Description"), _doc, categoryName, product.ProductCondition);
+                                var productDescName = ParameterCollector.GetParameterInformation(_doc.GetElement(T.Element.GetTypeId()).LookupParameter("Description"), _doc, categoryName, product.ProductCondition);
                                 product.Desc = productDescName.Item1;
                                 product.Source = productDescName.Item2;
                             }
@@ -2072,9 +2072,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         case (int)ConditionalDescriptionParameters.TypeComment:// Type Parameter Comments
                             try
                             {
-                                // This looks up "Type Comment" on the element. If that fails, the
-                                // raw condition description is used.
-                                var productCommName = ParameterCollector.GetParameterInformation(T.Element.LookupParameter("Type Comment"), _doc, categoryName, product.ProductCondition);
+                                // This looks up "Type Comments" on the element's type. If that
+                                // fails, the raw condition description is used.
+                                var productCommName = ParameterCollector.GetParameterInformation(_doc.GetElement(T.Element.GetTypeId()).LookupParameter("Type Comments"), _doc, categoryName, product.ProductCondition);
                                 product.Desc = productCommName.Item1;
                                 product.Source = productCommName.Item2;
                             }
@@ -2384,8 +2384,6 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         if (_valueParam != null)
                                         {
                                             string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
-                                            // This branch tests the resolved value text, not the
-                                            // whole if() body as the element branch does.
                                             if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                             {
                                                 ElementId idType = T.Element.GetTypeId();

@@ -116,6 +116,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             // error dialog is shown and nothing is written.
             if (_collectConditionedData)
             {
+                XmlTextWriter writer = null;
                 try
                 {
                     if (String.IsNullOrEmpty(mainModelKeyword))
@@ -149,7 +150,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     fileName = fileName_;
                     _lastFileGenerated = saveLocation;
                     // Whatever exists at this path is overwritten.
-                    XmlTextWriter writer = new XmlTextWriter(saveLocation, System.Text.Encoding.UTF8);
+                    writer = new XmlTextWriter(saveLocation, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("plusminus");
                     // Writing xmlns as a plain attribute sets the default namespace of plusminus
@@ -179,7 +180,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = "";
+                        string go = null;
                         int top = 0;
 
                         // Products must be sorted by OptionName before this loop so that each
@@ -204,9 +205,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string description_ = "";
                             string code_ = "";
 
-                            // go starts as an empty string, so the first product always opens an
-                            // option. A product whose OptionName is itself empty would not open
-                            // one.
+                            // go starts as null, so the first product always opens an option,
+                            // even one whose OptionName is empty.
                             if (item.OptionName != go)
                             {
                                 writer.WriteStartElement("option");
@@ -293,6 +293,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
                 catch (Exception ex)
                 {
+                    // Closing releases the file, which stays as far as it was written.
+                    if (writer != null) writer.Close();
                     Autodesk.Revit.UI.TaskDialog.Show("Error", ex.Message.ToString());
                     return false;
                 }
@@ -359,7 +361,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = "";
+                        string go = null;
                         int top = 0;
 
                         foreach (Product item in set)
@@ -470,6 +472,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             fileName = "";
             if (_collectConditionedData)
             {
+                XmlTextWriter writer = null;
                 try
                 {
                     if (String.IsNullOrEmpty(mainModelKeyword))
@@ -495,7 +498,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     fileName = fileName_;
                     _lastFileGenerated = saveLocation;
 
-                    XmlTextWriter writer = new XmlTextWriter(saveLocation,  System.Text.Encoding.UTF8);
+                    writer = new XmlTextWriter(saveLocation,  System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("plusminus");
                     writer.WriteAttributeString("xmlns", "urn:Pipeline-PlusMinus.xsd");
@@ -511,11 +514,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     if (_products.Count > 0)
                     {
                         List<Product> set = new List<Product>();
-                        foreach (Product item in _products)
+                        foreach (Product product in _products)
                         {
-                            // This overwrites OptionGroup and OptionName on the shared Product
-                            // objects in _products. Any export run later on the same collector
-                            // sees every product as BASE.
+                            // A copy takes the BASE option, so the products in _products keep
+                            // theirs for any later export on the same collector.
+                            Product item = product.Clone();
                             item.OptionGroup = "BASE";
                             item.OptionName = "BASE";
                             set.Add(item);
@@ -619,6 +622,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
                 catch (Exception ex)
                 {
+                    if (writer != null) writer.Close();
                     Autodesk.Revit.UI.TaskDialog.Show("Error", ex.Message.ToString());
                     return false;
                 }
@@ -639,6 +643,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             fileName = "";
             if (_collectConditionedData)
             {
+                XmlTextWriter writer = null;
                 try
                 {          
                     if (String.IsNullOrEmpty(mainModelKeyword))
@@ -664,7 +669,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     fileName = fileName_;
                     _lastFileGenerated = saveLocation;
 
-                    XmlTextWriter writer = new XmlTextWriter(saveLocation, System.Text.Encoding.UTF8);
+                    writer = new XmlTextWriter(saveLocation, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("as-builthouse");
                     
@@ -688,8 +693,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     if (_products.Count > 0)
                     {
                         List<Product> set = new List<Product>();
-                        foreach (Product item in _products)
+                        foreach (Product product in _products)
                         {
+                            Product item = product.Clone();
                             item.OptionGroup = "BASE";
                             item.OptionName = "BASE";
                             set.Add(item);
@@ -782,6 +788,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
                 catch (Exception ex)
                 {
+                    if (writer != null) writer.Close();
                     Autodesk.Revit.UI.TaskDialog.Show("Error", ex.Message.ToString());
                     return false;
                 }
@@ -802,6 +809,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             fileName = "";
             if (_collectConditionedData)
             {
+                XmlTextWriter writer = null;
                 try
                 {
                     if (String.IsNullOrEmpty(mainModelKeyword))
@@ -827,7 +835,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     fileName = fileName_;
                     _lastFileGenerated = saveLocation;
 
-                    XmlTextWriter writer = new XmlTextWriter(saveLocation,  System.Text.Encoding.UTF8);
+                    writer = new XmlTextWriter(saveLocation,  System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("plusminus");
                     writer.WriteAttributeString("xmlns", "urn:Pipeline-PlusMinus.xsd");
@@ -843,8 +851,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     if(_products.Count > 0)
                     {
                         List<Product> set = new List<Product>();
-                        foreach (Product item in _products)
+                        foreach (Product product in _products)
                         {
+                            Product item = product.Clone();
                             item.OptionGroup = "BASE";
                             item.OptionName = "BASE";
                             set.Add(item);
@@ -949,6 +958,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
                 catch (Exception ex)
                 {
+                    if (writer != null) writer.Close();
                     Autodesk.Revit.UI.TaskDialog.Show("Error", ex.Message.ToString());
                     return false;
                 }

@@ -312,6 +312,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
             if (_collectConditionedData)
             {
+                System.Xml.XmlTextWriter w = null;
                 try
                 {
                     //get date and time
@@ -361,7 +362,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                     fileName = xmlPathOutput;
 
-                    System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(saveLocation, System.Text.Encoding.UTF8);
+                    w = new System.Xml.XmlTextWriter(saveLocation, System.Text.Encoding.UTF8);
 
                     w.WriteStartDocument();
 
@@ -567,7 +568,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 catch (Exception e)
                 {
                     // Any failure in lookup, path building or writing ends up here as a dialog and
-                    // a false result.
+                    // a false result. Closing releases the file.
+                    if (w != null) w.Close();
                     TaskDialog.Show("Error", e.Message.ToString());
                     return false;
                 }
@@ -584,7 +586,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
         /// <summary>
         /// Writes the same job-start document as _sendProductsToJobXML, but to the caller's stream.
-        /// Errors are swallowed without a dialog.
+        /// Errors are shown in a dialog and not reported to the caller.
         /// </summary>
         internal void _sendProductsToJobXMLTextWriter(Stream stream_out, ref Autodesk.Revit.DB.Document _doc)
         {
@@ -811,9 +813,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     w.Close();
 
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    TaskDialog.Show("Error", e.Message.ToString());
                 }
             }
 
@@ -849,7 +851,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             byte[] bytes = lr.Render("EXCEL", null, out mimeType, out encoding, out extension, out streamids, out warnings);
 
             // The folder comes from the model's saved path, not from stream_out, so the report can
-            // land apart from the XML.
+            // land apart from the XML. A model that was never saved has no folder and gets no report.
+            if (string.IsNullOrEmpty(_doc.PathName)) return;
             FileInfo oFileInfo = new FileInfo(_doc.PathName);
             DirectoryInfo oDirectoryInfo = new DirectoryInfo(oFileInfo.DirectoryName);
 

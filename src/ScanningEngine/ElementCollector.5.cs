@@ -144,7 +144,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
             // A second merge across conditions: rows from different conditions with the same key
             // are summed without further rounding, so the total can carry more decimals than any
-            // single rounded row.
+            // single rounded row. The merged row takes the element ids of every row.
             var v = from prd in lstPrdComp_1.ToList()
                     group prd by new
                     {
@@ -162,6 +162,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 double sum = result.Select<Product, double>(prdTmp => Convert.ToDouble(prdTmp.Quantity)).Sum();
                 Product item = result.ToList()[0];
                 item.Quantity = Convert.ToString(sum);
+                foreach (Product uTmp in result.Skip(1))
+                {
+                    item.UniqueIds.AddRange(uTmp.UniqueIds);
+                    item.UniqueId += ";" + uTmp.UniqueId;
+                }
                 lstPrdComp_2.Add(item);
             }
 
@@ -185,6 +190,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             foreach (Element room in rooms)
             {
                 BoundingBoxXYZ bb = room.get_BoundingBox(null);
+                // An unplaced or unbounded space has no bounding box and holds no element.
+                if (bb == null) continue;
                 // The test uses axis-aligned boxes, not the space's true volume, so elements near
                 // a space can be tagged with it.
                 Outline outLin = new Outline(bb.Min, bb.Max);
@@ -197,9 +204,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 {
                    foreach (var _prd in iDimCollector)
                    {
-                      // This compares against the product's UniqueId. After SumProducts that field
-                      // may hold several ids joined by ';', which would then match no element.
-                      if (prd.UniqueId == _prd.UniqueId)
+                      // The product's UniqueId holds the element id as text. After SumProducts that
+                      // field may hold several ids joined by ';', which would then match no element.
+                      if (prd.UniqueId == _prd.Id.ToString())
                       {
                         prd.OptionGroup = room.Name;
                         prd.OptionName = room.Name;

@@ -79,9 +79,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             foreach (BuiltInCategory value in Enum.GetValues(typeof(BuiltInCategory)))
             {
                 // BuiltInCategory has several names that share one numeric value, but each
-                // ToString call yields one name. If two values print the same name, Add throws on
-                // the second.
-                RevitCategories.Add(value.ToString(), value);
+                // ToString call yields one name, so such values are stored once under that name.
+                RevitCategories[value.ToString()] = value;
             }
 
             foreach (DataRow row in ParameterAliasManager.GetAll().Rows)
@@ -533,15 +532,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     }
                     else
                     {
-                        // This branch has no WhereElementIsNotElementType, so type elements of the
-                        // category can be picked up along with instances.
                         if (designOption != null)
                         {
-                            filteredElements = collector.WherePasses(categoryFilter).ContainedInDesignOption(designOption.Id).ToElements();
+                            filteredElements = collector.WherePasses(categoryFilter).WhereElementIsNotElementType().ContainedInDesignOption(designOption.Id).ToElements();
                         }
                         else
                         {
-                            filteredElements = collector.WherePasses(categoryFilter).ToElements();
+                            filteredElements = collector.WherePasses(categoryFilter).WhereElementIsNotElementType().ToElements();
                         }
                     }
 

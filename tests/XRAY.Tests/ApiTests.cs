@@ -112,6 +112,20 @@ namespace XRAY.Tests
             Assert.Equal("35", option.Descendants(ns + "product").Single(p => (string)p.Attribute("name") == "EXT-WALL").Element(ns + "product_qnt").Value);
         }
 
+        [Fact]
+        public void ExportGenerateAfterABaseExportKeepsTheMainModelOption()
+        {
+            Document doc = ExampleModel();
+            string folder = Path.Combine(Path.GetTempPath(), "xray-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Engine engine = ScanAsTheExportDoes(doc);
+            Assert.True(engine.BaseToXML(folder, "", out _, ref doc));
+            Assert.True(engine.ToXML(folder, "", out string fileName, ref doc));
+
+            XNamespace ns = "urn:Pipeline-PlusMinus.xsd";
+            Assert.Equal("default", (string)XElement.Load(Path.Combine(folder, Path.GetFileName(fileName))).Element(ns + "option").Attribute("code"));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

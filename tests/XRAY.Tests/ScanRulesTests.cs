@@ -28,6 +28,7 @@ namespace XRAY.Tests
         {
             @class = "Wall", id, type, category = "OST_Walls",
             location = new { curve = new[] { new[] { 0.0, 0, 0 }, new[] { length, 0, 0 } } },
+            boundingBox = new { min = new[] { 0.0, 0, 0 }, max = new[] { length, 0.5, 8 } },
             parameters = new[] { P("Length", length, "length"), P("Area", length * 8, "area"), P("Fire Rating", fireRating) },
             materials = materials ?? new object[0],
         };
@@ -44,14 +45,14 @@ namespace XRAY.Tests
             location = new { point = new[] { 1.0, 0, 0 } },
         };
 
-        static Document Model(bool metric = false, bool materials = false)
+        static Document Model(bool metric = false, bool materials = false, params object[] more)
         {
             var elements = new object[]
             {
                 new { @class = "Level", id = 10, name = "Level 1" },
                 new { @class = "Material", id = 20, name = "Brick" },
                 new { @class = "Material", id = 21, name = "Gypsum" },
-                new { @class = "ElementType", id = 30, name = "Basic Wall 200", category = "OST_Walls", parameters = new[] { P("Width", 0.5, "length") } },
+                new { @class = "ElementType", id = 30, name = "Basic Wall 200", category = "OST_Walls", parameters = new[] { P("Width", 0.5, "length"), P("Description", "Brick wall"), P("Type Comments", "Face brick") } },
                 new { @class = "ElementType", id = 31, name = "Generic 100", category = "OST_Walls" },
                 Wall(100, 30, 10.25, "1 HR", materials ? new object[] { new { id = 20, area = 80.0, volume = 26.0 }, new { id = 21, area = 60.0, volume = 4.0 } } : null),
                 Wall(101, 31, 4, ""),
@@ -59,7 +60,7 @@ namespace XRAY.Tests
                 Room(300, "Kitchen", "101", 120, "KIT"), Room(301, "Bath", "102", 40, "BA"), Room(302, "Hall", "103", 60, "HL"),
                 new { @class = "FamilySymbol", id = 40, name = "Single 36", category = "OST_Doors" },
                 Door(200, 300, -1, -1), Door(201, -1, 302, 301),
-            };
+            }.Concat(more).ToArray();
             string path = Path.Combine(Path.GetTempPath(), "xray-scan-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, JsonConvert.SerializeObject(new { units = metric ? "Metric" : "Imperial", elements }));
             Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
@@ -194,6 +195,30 @@ namespace XRAY.Tests
             Condition(1, 1, rule, "\"M\"", qty);
             Product p = Assert.Single(Scan(Model(materials: true), 1));
             Assert.Equal(expected + ":100", p.Quantity + ":" + Ids(p));
+        }
+
+        [Theory]
+        [InlineData(1, "Brick wall")]
+        [InlineData(2, "Face brick")]
+        public void MaterialDescriptionComesFromTheWallType(int descSrc, string expected)
+        {
+            Db();
+            Condition(1, 1, "Material = Brick", "\"M\"", "'Area'");
+            Sql("UPDATE Conditions SET Conditions_DescSrc = @p0", descSrc);
+            Assert.Equal(expected, Assert.Single(Scan(Model(materials: true), 1)).Desc);
+        }
+
+        [Fact]
+        public void OptionInformationTagsTheProductsInASpace()
+        {
+            Db();
+            Condition(1, 1, "Type = *", "\"W\"", "'Length'");
+            Document doc = Model(false, false, new { @class = "Space", id = 310, name = "Unplaced" },
+                new { @class = "Space", id = 311, name = "Garage", boundingBox = new { min = new[] { 5.0, 0, 0 }, max = new[] { 20.0, 10, 10 } } });
+            var engine = new QuaveVex.Revit.XRAY.ScanningEngine.ElementCollector { CollectConditionedData = true };
+            engine.CollectTheConditionedData(new Component(ComponentsManager.GetComponents().Select("Components_Id = 1")[0]), doc);
+            engine.GetOptionInformation(ref doc);
+            Assert.Equal("100:Garage 101:Main Model 102:Garage", string.Join(" ", engine.Products.OrderBy(p => p.UniqueId).Select(p => p.UniqueId + ":" + p.OptionName)));
         }
     }
 }
