@@ -1575,7 +1575,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 
 			/// <summary>
 			/// This entropy must stay byte-for-byte the same. Strings protected with other bytes
-			/// can't be unprotected, and DecryptString then returns an empty SecureString.
+			/// can't be unprotected, and DecryptString then returns the stored text unchanged.
 			/// </summary>
 			private static byte[] entropy = Encoding.Unicode.GetBytes("Salt Is Not A Password");
 
@@ -1656,9 +1656,9 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				}
 				catch
 				{
-					// Any failure, such as bad Base64 or the wrong user or entropy, gives an empty
-					// SecureString rather than an exception.
-					return new SecureString();
+					// A value that can't be unprotected, such as a password saved as plain text
+					// before it was kept protected, is given back as it is rather than an exception.
+					return ToSecureString(encryptedData);
 				}
 			}
 
