@@ -55,7 +55,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
 
         internal static int MapConditionToConditionGroup(int Conditions_Id, int ConditionGroups_Id)
         {
-            string sql = "INSERT INTO ConditionsToConditionGroups (Conditions_Id, ConditionGroups_Id) VALUES (" + Conditions_Id + ", " + ConditionGroups_Id + " )";
+            string sql = "INSERT INTO ConditionsToConditionGroups (Conditions_Id, ConditionGroups_Id) VALUES (" + Conditions_Id + ", " + ConditionGroups_Id + " ); SELECT last_insert_rowid()";
             return EasyData.InsertPrimaryReturn(sql);
         }
     
