@@ -202,7 +202,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         // NeedUpgrade is recomputed against the stored database version rather
                         // than simply cleared, so the banner stays on if the two versions still
                         // differ after the script.
-                        if ((string)this.VersionNumber != Properties.Settings.Default.CurrentDatabaseVersion) { this.NeedUpgrade = true; } else { this.NeedUpgrade = false; }
+                        if (this.VersionNumber != Properties.Settings.Default.CurrentDatabaseVersion) { this.NeedUpgrade = true; } else { this.NeedUpgrade = false; }
                         MessageBox.Show("Your database has been upgraded. The Condition Browser will now be refreshed.",
                                         "Upgrade successful");
                         RefreshAll();
@@ -233,7 +233,7 @@ namespace QuaveVex.Revit.XRAY.Views
         /// </summary>
         public void RefreshCategories() {
 
-            List<Business.Component> tempRM = new List<Business.Component>();
+            List<Business.Component> components = new List<Business.Component>();
 
             DataTable dt = ComponentsManager.GetComponents();
 
@@ -249,13 +249,13 @@ namespace QuaveVex.Revit.XRAY.Views
                 cmp.RoundingValues.Add(new Business.Model.EnumModel(".001", 4));
                 // A category whose stored rounding matches none of the options keeps no selected
                 // rounding value.
-                var tempRV = from Business.Model.EnumModel em in cmp.RoundingValues where em.Value == Convert.ToInt32(cmp.Rounding) select em;
-                if (tempRV.Count() > 0)
-                    cmp.SelRoundingValue = tempRV.ToList()[0];
-                tempRM.Add(cmp);
+                var storedRounding = from Business.Model.EnumModel em in cmp.RoundingValues where em.Value == Convert.ToInt32(cmp.Rounding) select em;
+                if (storedRounding.Count() > 0)
+                    cmp.SelRoundingValue = storedRounding.ToList()[0];
+                components.Add(cmp);
             }
 
-            var c = from Business.Component cmp in tempRM orderby cmp.Name select cmp;
+            var c = from Business.Component cmp in components orderby cmp.Name select cmp;
 
             this.Categories = new ObservableCollection<Business.Component>(c.ToList());
 
@@ -276,7 +276,7 @@ namespace QuaveVex.Revit.XRAY.Views
         /// </summary>
         public void RefreshHandingCategories() {
 
-            List<Business.SwingAlias> tempRM = new List<Business.SwingAlias>();
+            List<Business.SwingAlias> handings = new List<Business.SwingAlias>();
 
             DataTable dt = SwingAliasManager.GetAll();
 
@@ -290,10 +290,10 @@ namespace QuaveVex.Revit.XRAY.Views
                 // same joined row.
                 swingAlias.Category = new Business.Component(dr);
 
-                tempRM.Add(swingAlias);
+                handings.Add(swingAlias);
             }
 
-            var c = from Business.SwingAlias cmp in tempRM orderby cmp.Name select cmp;
+            var c = from Business.SwingAlias cmp in handings orderby cmp.Name select cmp;
 
             this.SwingAlias = new ObservableCollection<Business.SwingAlias>(c.ToList());
             if (SwingAlias.Count > 0) dgHandings.SelectedItem = SwingAlias[0];
@@ -313,7 +313,7 @@ namespace QuaveVex.Revit.XRAY.Views
         }
 
         public void LoadUnits() {
-            List<Business.Unit> tempRM = new List<Business.Unit>();
+            List<Business.Unit> units = new List<Business.Unit>();
 
             try {
 
@@ -338,7 +338,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     unit2.Format = Convert.ToString(unit.Format);
                     unit2.Name = Convert.ToString(unit.Value);
 
-                    tempRM.Add(unit2);
+                    units.Add(unit2);
                 }
 
             }
@@ -346,7 +346,7 @@ namespace QuaveVex.Revit.XRAY.Views
                 MessageBox.Show(er.Message, "X-RAY");
             }
 
-            var u = from Business.Unit un in tempRM orderby un.Name select un;
+            var u = from Business.Unit un in units orderby un.Name select un;
 
             this.UnitsList = new ObservableCollection<Business.Unit>(u.ToList());
 
@@ -461,9 +461,9 @@ namespace QuaveVex.Revit.XRAY.Views
             this.PipelineVersionNumber = Properties.Settings.Default.CurrentPipelineVersion;
             // System.Version needs at least a major and minor part, so a malformed stored version
             // throws here and stops the refresh.
-            Version comparisonIntValue1 = new Version(this.PipelineVersionNumber);
-            Version comparisonIntValue2 = new Version(Properties.Settings.Default.MinimumPipelineVersion);
-            int versionCompare = comparisonIntValue1.CompareTo(comparisonIntValue2);
+            Version pipelineVersion = new Version(this.PipelineVersionNumber);
+            Version minimumVersion = new Version(Properties.Settings.Default.MinimumPipelineVersion);
+            int versionCompare = pipelineVersion.CompareTo(minimumVersion);
             if (versionCompare < 0) { this.PipelineMinReqMet = false; }
             else { this.PipelineMinReqMet = true; }
 
@@ -522,8 +522,8 @@ namespace QuaveVex.Revit.XRAY.Views
 
                     ElementCategoryFilter xrfFilter = new ElementCategoryFilter(BuiltInCategory.OST_RvtLinks);
                     FilteredElementCollector linkCollector = new FilteredElementCollector(doc);
-                    IList<Element> dictionaryRange = linkCollector.WherePasses(xrfFilter).WhereElementIsNotElementType().ToElements();
-                    if (dictionaryRange.Count() > 1) this.RDOIsChecked = true;
+                    IList<Element> linkInstances = linkCollector.WherePasses(xrfFilter).WhereElementIsNotElementType().ToElements();
+                    if (linkInstances.Count() > 1) this.RDOIsChecked = true;
                 }
             }
             catch (Exception) { }
@@ -558,7 +558,7 @@ namespace QuaveVex.Revit.XRAY.Views
             this.VersionNumber = MyApplication.getSetting("addin_version");
             // An upgrade is offered only when a database is present and its expected version
             // differs from the add-in version.
-            if ((string)this.VersionNumber != QuaveVex.Revit.XRAY.Properties.Settings.Default.CurrentDatabaseVersion && !NeedDatabase) { this.NeedUpgrade = true; } else { this.NeedUpgrade = false; }
+            if (this.VersionNumber != QuaveVex.Revit.XRAY.Properties.Settings.Default.CurrentDatabaseVersion && !NeedDatabase) { this.NeedUpgrade = true; } else { this.NeedUpgrade = false; }
 
             //Load Pipeline Auto-Upload Settings
             bool autouploadpipeline = QuaveVex.Revit.XRAY.Properties.Settings.Default.AutoUploadPipeline;
