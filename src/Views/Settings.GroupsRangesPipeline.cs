@@ -280,17 +280,17 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void EditSelectedRange()
         {
-            var RangForm = new EditRange(SelRanges[0]);
-            bool? result = RangForm.ShowDialog();
+            var rangeForm = new EditRange(SelRanges[0]);
+            bool? result = rangeForm.ShowDialog();
 
             if (result == true)
             {
-                var range = RangForm.ModifiedRange;
+                var range = rangeForm.ModifiedRange;
                 range.Save();
 
                 SelRangeGroup.Ranges = RefreshRanges(SelRangeGroup);
 
-                if (RangForm.SaveAddNew)
+                if (rangeForm.SaveAddNew)
                 {
                     AddNewRange(range);
                 }
@@ -356,12 +356,12 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void AddNewFormula()
         {
-            var FormForm = new EditConditionFormula(new Formula());
-            bool? result = FormForm.ShowDialog();
+            var formulaForm = new EditConditionFormula(new Formula());
+            bool? result = formulaForm.ShowDialog();
 
             if (result == true)
             {
-                var editCF = FormForm.ModifiedConditionFormula;
+                var editCF = formulaForm.ModifiedConditionFormula;
                 editCF.Create();
                 RefreshFormulas();
 
@@ -370,13 +370,13 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void EditSelectedFormula()
         {
-            var FormForm = new EditConditionFormula(SelFormulas[0]);
-            bool? result = FormForm.ShowDialog();
+            var formulaForm = new EditConditionFormula(SelFormulas[0]);
+            bool? result = formulaForm.ShowDialog();
 
             if (result == true)
             {
-                var editCG = FormForm.ModifiedConditionFormula;
-                editCG.Save();
+                var editCF = formulaForm.ModifiedConditionFormula;
+                editCF.Save();
                 RefreshFormulas();
 
             }
@@ -389,9 +389,9 @@ namespace QuaveVex.Revit.XRAY.Views
         {
             if (MessageBox.Show("Delete (" + SelFormulas.Count.ToString() + ") Condition Formulas?", "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                foreach (Formula tempCG in SelFormulas)
+                foreach (Formula formula in SelFormulas)
                 {
-                    tempCG.Delete();
+                    formula.Delete();
                 }
 
                 RefreshFormulas();
@@ -469,9 +469,9 @@ namespace QuaveVex.Revit.XRAY.Views
             Version version = new Version(PipelineVersionNumber);
             Version minVers = new Version(Properties.Settings.Default.MinimumPipelineVersion);
 
-            int test = version.CompareTo(minVers);
+            int versionCompare = version.CompareTo(minVers);
 
-            if (test < 0)
+            if (versionCompare < 0)
             {
                 PipelineMinReqMet = false;
             }
@@ -692,17 +692,17 @@ namespace QuaveVex.Revit.XRAY.Views
 
         private void EditSelectedPipelineAlias()
         {
-            var la_Form = new EditPipelineAlias(SelPipelineAliases[0], PipelineAliases);
-            bool? result = la_Form.ShowDialog();
+            var pipelineAliasForm = new EditPipelineAlias(SelPipelineAliases[0], PipelineAliases);
+            bool? result = pipelineAliasForm.ShowDialog();
 
             if (result == true)
             {
-                var editPA = la_Form.ModifiedPipelineAlias;
+                var editPA = pipelineAliasForm.ModifiedPipelineAlias;
                 editPA.Save();
 
                 RefreshPipelineAliases();
 
-                if (la_Form.SaveAndNew)
+                if (pipelineAliasForm.SaveAndNew)
                 {
                     //Build new ppa Model
                     var newPPA = new PipelineParameterAlias

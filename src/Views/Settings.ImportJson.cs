@@ -310,8 +310,8 @@ namespace QuaveVex.Revit.XRAY.Views
                         // aliases created above stay.
                         if (filteredAliases.Count() > 0)
                         {
-                            var overwriteRangeGroup = MessageBox.Show(string.Format("({0}) Pipeline Values already exist. Would you like to replace them?", filteredAliases.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                            if (overwriteRangeGroup == MessageBoxResult.Yes)
+                            var overwriteAliases = MessageBox.Show(string.Format("({0}) Pipeline Values already exist. Would you like to replace them?", filteredAliases.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                            if (overwriteAliases == MessageBoxResult.Yes)
                             {
                                 foreach (var ppa in filteredAliases)
                                 {
@@ -377,8 +377,8 @@ namespace QuaveVex.Revit.XRAY.Views
 
                         if (filteredAliases.Count() > 0)
                         {
-                            var overwriteRangeGroup = MessageBox.Show(string.Format("({0}) Type Aliases already exist. Would you like to replace them?", filteredAliases.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                            if (overwriteRangeGroup == MessageBoxResult.Yes)
+                            var overwriteAliases = MessageBox.Show(string.Format("({0}) Type Aliases already exist. Would you like to replace them?", filteredAliases.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                            if (overwriteAliases == MessageBoxResult.Yes)
                             {
                                 foreach (var ta in filteredAliases)
                                 {
@@ -442,8 +442,8 @@ namespace QuaveVex.Revit.XRAY.Views
 
                         if (filteredAliases.Count() > 0)
                         {
-                            var overwriteRangeGroup = MessageBox.Show(string.Format("({0}) Parameter Aliases already exist. Would you like to replace them?", filteredAliases.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                            if (overwriteRangeGroup == MessageBoxResult.Yes)
+                            var overwriteAliases = MessageBox.Show(string.Format("({0}) Parameter Aliases already exist. Would you like to replace them?", filteredAliases.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                            if (overwriteAliases == MessageBoxResult.Yes)
                             {
                                 foreach (var pa in filteredAliases)
                                 {
@@ -487,8 +487,8 @@ namespace QuaveVex.Revit.XRAY.Views
                         }
                         if (filteredRooms.Count() > 0)
                         {
-                            var overwriteRangeGroup = MessageBox.Show(string.Format("({0}) Rooms already exist. Would you like to replace them?", filteredRooms.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                            if (overwriteRangeGroup == MessageBoxResult.Yes)
+                            var overwriteRooms = MessageBox.Show(string.Format("({0}) Rooms already exist. Would you like to replace them?", filteredRooms.Count()), "X-RAY", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                            if (overwriteRooms == MessageBoxResult.Yes)
                             {
                                 foreach (var ra in filteredRooms)
                                 {
