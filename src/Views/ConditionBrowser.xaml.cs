@@ -602,7 +602,7 @@ namespace QuaveVex.Revit.XRAY.Views
             foreach (DataRow dataRow in ComponentsManager.GetComponents().Rows)
             {
                 var cmp = new Component(dataRow);
-                var conditions = lstAllConditions.Cast<Condition>().Where(tmpCond => tmpCond.Component.Id == cmp.Id);
+                var conditions = lstAllConditions.Where(tmpCond => tmpCond.Component.Id == cmp.Id);
                 cmp.ConditionCount = conditions.Count();
                 if (cmp.ConditionCount > 0 || ShowEmptyCategories)
                     categories.Add(cmp);
@@ -611,14 +611,14 @@ namespace QuaveVex.Revit.XRAY.Views
                     EmptyCategoryCount++;
             }
 
-            var newList = categories.Cast<Component>().OrderBy(cmp => cmp.Name);
+            var newList = categories.OrderBy(cmp => cmp.Name);
             // Carries each category's check state over from the previous list by Id, so a refresh
             // does not reset the user's filter.
             if (Categories != null && Categories.Count > 0)
             {
                 foreach (Component cmp in newList)
                 {
-                    var originalCategories = Categories.Cast<Component>().Where(component => component.Id == cmp.Id);
+                    var originalCategories = Categories.Where(component => component.Id == cmp.Id);
                     if (originalCategories.Count() > 0)
                     {
                         cmp.IsChecked = originalCategories.ToList()[0].IsChecked;
@@ -665,7 +665,7 @@ namespace QuaveVex.Revit.XRAY.Views
             var unassignedCG = new Business.ConditionGroup();
             unassignedCG.AlternateName = "Unassigned";
             // Only an assignment string equal to "" counts as unassigned.
-            var useUnassignedConditions = lstAllConditions.Cast<Condition>().Where(tmpCond => tmpCond.ConditionGroupAssignment == "");
+            var useUnassignedConditions = lstAllConditions.Where(tmpCond => tmpCond.ConditionGroupAssignment == "");
             unassignedCG.ConditionCount = useUnassignedConditions.Count();
             if (unassignedCG.ConditionCount > 0 || ShowUnusedGroups)
                 conditionGroups.Add(unassignedCG);
@@ -675,14 +675,14 @@ namespace QuaveVex.Revit.XRAY.Views
             if (unassignedCG.ConditionCount == 0)
                 UnusedGroupCount++;
 
-            var newList = conditionGroups.Cast<Business.ConditionGroup>().OrderBy(cg => cg.Name);
+            var newList = conditionGroups.OrderBy(cg => cg.Name);
             // Check states are carried over by Id, which includes the synthetic entry's default
             // Id.
             if (ConditionGroups != null && ConditionGroups.Count > 0)
             {
                 foreach (Business.ConditionGroup cg in newList)
                 {
-                    var originalConditionGroups = ConditionGroups.Cast<Business.ConditionGroup>().Where(conditionGroup => conditionGroup.Id == cg.Id);
+                    var originalConditionGroups = ConditionGroups.Where(conditionGroup => conditionGroup.Id == cg.Id);
                     if (originalConditionGroups.Count() > 0)
                     {
                         cg.IsChecked = originalConditionGroups.ToList()[0].IsChecked;
@@ -701,8 +701,8 @@ namespace QuaveVex.Revit.XRAY.Views
         public void RefreshConditions()
         {
             // Update list of categories
-            var chkCategories = Categories.Cast<Component>().Where(tmpCat => tmpCat.IsChecked == true).ToList();
-            var chkConditionGroups = ConditionGroups.Cast<Business.ConditionGroup>().Where(tmpCG => tmpCG.IsChecked == true).ToList();
+            var chkCategories = Categories.Where(tmpCat => tmpCat.IsChecked == true).ToList();
+            var chkConditionGroups = ConditionGroups.Where(tmpCG => tmpCG.IsChecked == true).ToList();
 
             // Get all conditions
             var tmpConditions = new List<Condition>();
@@ -713,10 +713,10 @@ namespace QuaveVex.Revit.XRAY.Views
                 cnd.Component = new Component(dataRow);
 
                 // Check if component category is checked
-                if (chkCategories.Cast<Component>().Where(tmpCat => tmpCat.Name == cnd.Component.Name).Count() > 0)
+                if (chkCategories.Where(tmpCat => tmpCat.Name == cnd.Component.Name).Count() > 0)
                 {
                     // Check if in range
-                    var inRange = cnd.ConditionGroups.Cast<Business.ConditionGroup>().Join(chkConditionGroups.Cast<Business.ConditionGroup>(), tmpCG => tmpCG.Id, acg => acg.Id, (tmpCG, acg) => tmpCG);
+                    var inRange = cnd.ConditionGroups.Join(chkConditionGroups, tmpCG => tmpCG.Id, acg => acg.Id, (tmpCG, acg) => tmpCG);
                     if (inRange.Count() > 0)
                     {
                         // Check Active
@@ -766,7 +766,7 @@ namespace QuaveVex.Revit.XRAY.Views
             }
 
             // Sorts by category name, then by condition text.
-            var newList = tmpConditions.Cast<Condition>().OrderBy(cnd => cnd.Component.Name).ThenBy(cnd => cnd.Value);
+            var newList = tmpConditions.OrderBy(cnd => cnd.Component.Name).ThenBy(cnd => cnd.Value);
             Conditions = new ObservableCollection<Condition>(newList.ToList());
 
             dgConditions.Focus();
@@ -975,7 +975,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     {
                         // Skips groups the condition already has, so no duplicate mapping row is
                         // written.
-                        var potConds = cnd.ConditionGroups.Cast<Business.ConditionGroup>().Where(tmpcg => tmpcg.Id == acg.Id);
+                        var potConds = cnd.ConditionGroups.Where(tmpcg => tmpcg.Id == acg.Id);
                         if (potConds.Count() == 0)
                         {
                             cnd.ConditionGroups.Add(acg);
@@ -1443,7 +1443,7 @@ namespace QuaveVex.Revit.XRAY.Views
                 }
 
                 // Remove Conditions
-                QuaveVex.Revit.XRAY.DataAccess.ConditionsManager.DeleteConditions(SelConditions.Cast<Condition>().ToList());
+                QuaveVex.Revit.XRAY.DataAccess.ConditionsManager.DeleteConditions(SelConditions.ToList());
 
                 // Refresh UI
                 RefreshConditionGroups();

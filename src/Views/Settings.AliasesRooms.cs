@@ -87,7 +87,7 @@ namespace QuaveVex.Revit.XRAY.Views
             // appended and the check runs again, so "Pipe A" becomes "Pipe A (Duplicate)", then
             // "Pipe A (Duplicate) (Duplicate)" if that also exists. The comparison is exact and
             // case-sensitive. Mutates ppa.Type in place.
-            var matchingAliases = PipelineAliases.Cast<PipelineParameterAlias>().Where((PipelineParameterAlias eppa) => eppa.Type == ppa.Type);
+            var matchingAliases = PipelineAliases.Where((PipelineParameterAlias eppa) => eppa.Type == ppa.Type);
             if (matchingAliases.Count() > 0)
             {
                 ppa.Type = ppa.Type + " (Duplicate)";
@@ -116,11 +116,11 @@ namespace QuaveVex.Revit.XRAY.Views
             // only that category's aliases are shown. Either way the list is sorted by Type.
             if (SelTypeCategory != null && SelTypeCategory.Id > 0)
             {
-                sortedList = list.Cast<TypeAlias>().Where((TypeAlias ta) => ta.Component == SelTypeCategory.Id).OrderBy((TypeAlias ta) => ta.Type);
+                sortedList = list.Where((TypeAlias ta) => ta.Component == SelTypeCategory.Id).OrderBy((TypeAlias ta) => ta.Type);
             }
             else
             {
-                sortedList = list.Cast<TypeAlias>().OrderBy((TypeAlias ta) => ta.Type);
+                sortedList = list.OrderBy((TypeAlias ta) => ta.Type);
             }
           
             // A new collection is assigned instead of clearing the old one, so bindings depend on
@@ -265,7 +265,7 @@ namespace QuaveVex.Revit.XRAY.Views
             // Recursive: appends " (Duplicate)" to ta.Type until no entry in TypeAliases has an
             // equal Type. Matching is exact and case-sensitive, and the passed object is changed
             // in place.
-            var matchingAliases = TypeAliases.Cast<TypeAlias>().Where((TypeAlias eta) => eta.Type == ta.Type);
+            var matchingAliases = TypeAliases.Where((TypeAlias eta) => eta.Type == ta.Type);
             if (matchingAliases.Count() > 0)
             {
                 ta.Type = ta.Type + " (Duplicate)";
@@ -294,11 +294,11 @@ namespace QuaveVex.Revit.XRAY.Views
             // sorted by Parameter.
             if (SelParameterCategory != null && SelParameterCategory.Id > 0)
             {
-                sortedList = list.Cast<ParameterAlias>().Where(pa => pa.Component == SelParameterCategory.Id).OrderBy((ParameterAlias pa) => pa.Parameter);
+                sortedList = list.Where(pa => pa.Component == SelParameterCategory.Id).OrderBy((ParameterAlias pa) => pa.Parameter);
             }
             else
             {
-                sortedList = list.Cast<ParameterAlias>().OrderBy((ParameterAlias pa) => pa.Parameter);
+                sortedList = list.OrderBy((ParameterAlias pa) => pa.Parameter);
             }
 
             ParameterAliases = new ObservableCollection<ParameterAlias>(sortedList.ToList());
@@ -466,7 +466,7 @@ namespace QuaveVex.Revit.XRAY.Views
             // Recursive: appends " (Duplicate)" to pa.Parameter until no entry in ParameterAliases
             // has an equal Parameter. Matching is exact and case-sensitive; the caller's object is
             // changed in place.
-            var matchingAliases = ParameterAliases.Cast<ParameterAlias>().Where((ParameterAlias epa) => epa.Parameter == pa.Parameter);
+            var matchingAliases = ParameterAliases.Where((ParameterAlias epa) => epa.Parameter == pa.Parameter);
             if (matchingAliases.Count() > 0)
             {
                 pa.Parameter = pa.Parameter + " (Duplicate)";
@@ -493,7 +493,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
             // Room abbreviations have no category, so all of them are always shown, sorted by
             // Name.
-            sortedList = list.Cast<RoomAbbreviation>().OrderBy((RoomAbbreviation ra) => ra.Name);
+            sortedList = list.OrderBy((RoomAbbreviation ra) => ra.Name);
 
             RoomAbbreviations = new ObservableCollection<RoomAbbreviation>(sortedList.ToList());
         }
@@ -627,7 +627,7 @@ namespace QuaveVex.Revit.XRAY.Views
             // Recursive: appends " (Duplicate)" to ra.Name until no entry in RoomAbbreviations has
             // an equal Name. Matching is exact and case-sensitive; the caller's object is changed
             // in place.
-            var matchingAliases = RoomAbbreviations.Cast<RoomAbbreviation>().Where((RoomAbbreviation era) => era.Name == ra.Name);
+            var matchingAliases = RoomAbbreviations.Where((RoomAbbreviation era) => era.Name == ra.Name);
             if (matchingAliases.Count() > 0)
             {
                 ra.Name = ra.Name + " (Duplicate)";

@@ -58,7 +58,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         units = JsonConvert.DeserializeObject<ObservableCollection<Unit>>(json);
                         foreach (Unit unit in units)
                         {
-                            var sameUnits = UnitsList.Cast<Unit>().Where(u => unit.Format == u.Format && unit.Name == u.Name);
+                            var sameUnits = UnitsList.Where(u => unit.Format == u.Format && unit.Name == u.Name);
                             if (sameUnits.Count() == 0)
                             {
                                 // Create is given the unit itself, unlike the other types, whose
@@ -107,7 +107,7 @@ namespace QuaveVex.Revit.XRAY.Views
                                 // A handing is a duplicate only when category name, L, R and Name
                                 // all match. A single differing field adds a second entry and does
                                 // not replace the first.
-                                var sameHandings = SwingAlias.Cast<SwingAlias>().Where(h => handing.Category.Name == h.Category.Name && handing.L == h.L && handing.R == h.R && handing.Name == h.Name);
+                                var sameHandings = SwingAlias.Where(h => handing.Category.Name == h.Category.Name && handing.L == h.L && handing.R == h.R && handing.Name == h.Name);
                                 if (sameHandings.Count() == 0)
                                 {
                                     handing.Create();
@@ -127,7 +127,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         levelAliasList = JsonConvert.DeserializeObject<ObservableCollection<LevelAlias>>(json);
                         foreach (LevelAlias levelAlias in levelAliasList)
                         {
-                            var sameLevelAlias = LevelAliases.Cast<LevelAlias>().Where(la => levelAlias.Name == la.Name && levelAlias.Alias == la.Alias);
+                            var sameLevelAlias = LevelAliases.Where(la => levelAlias.Name == la.Name && levelAlias.Alias == la.Alias);
                             if (sameLevelAlias.Count() == 0)
                             {
                                 levelAlias.Create();
@@ -144,7 +144,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         {
                             // Condition groups match on Name alone. An existing name is silently
                             // skipped and never offered for replacement.
-                            var sameConditionGroups = ConditionGroups.Cast<ConditionGroup>().Where(cg => conditionGroup.Name == cg.Name);
+                            var sameConditionGroups = ConditionGroups.Where(cg => conditionGroup.Name == cg.Name);
                             if (sameConditionGroups.Count() == 0)
                             {
                                 conditionGroup.Create();
@@ -192,7 +192,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             // A group counts as new only if both TargetParam and Name differ from
                             // every existing group. A group with the same Name but another
                             // TargetParam is created as a separate group.
-                            var sameRangeGroups = RangeGroups.Cast<RangeGroup>().Where(rg => rangeGroup.TargetParam == rg.TargetParam && rangeGroup.Name == rg.Name);
+                            var sameRangeGroups = RangeGroups.Where(rg => rangeGroup.TargetParam == rg.TargetParam && rangeGroup.Name == rg.Name);
                             if (sameRangeGroups.Count() == 0)
                             {
                                 rangeGroup.Create();
@@ -240,7 +240,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         {
                             // Formulas match on Value only. Two formulas with the same Value but
                             // different other fields count as the same.
-                            var sameFormulas = Formulas.Cast<Formula>().Where(f => formula.Value == f.Value);
+                            var sameFormulas = Formulas.Where(f => formula.Value == f.Value);
                             if (sameFormulas.Count() == 0)
                             {
                                 formula.Create();
@@ -266,7 +266,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 foreach (Component cat in selectCats.Categories)
                                 {
-                                    var catPipelineAliases = aliases.Cast<PipelineParameterAlias>().Where(ppa => ppa.Component == cat.Id && cat.IsChecked).ToList();
+                                    var catPipelineAliases = aliases.Where(ppa => ppa.Component == cat.Id && cat.IsChecked).ToList();
                                     foreach (var p in catPipelineAliases)
                                         addAliases.Add(p);
                                 }
@@ -285,7 +285,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         {
                             // Identity is Component plus Type. A new alias gets its Id by looking
                             // it up again after Create, since the lookup uses that same pair.
-                            var samePipelineAliases = PipelineAliases.Cast<PipelineParameterAlias>().Where(ppa => alias.Component == ppa.Component && alias.Type == ppa.Type);
+                            var samePipelineAliases = PipelineAliases.Where(ppa => alias.Component == ppa.Component && alias.Type == ppa.Type);
                             if (samePipelineAliases.Count() == 0)
                             {
                                 alias.Create();
@@ -297,7 +297,7 @@ namespace QuaveVex.Revit.XRAY.Views
                                 // An existing alias is queued for replacement only if Alias or
                                 // DescriptionAlias differs. Identical entries are skipped and are
                                 // not counted in the prompt.
-                                var existingAliases = PipelineAliases.Cast<PipelineParameterAlias>().Where(ppa => alias.Component == ppa.Component && alias.Type == ppa.Type && alias.DescriptionAlias == ppa.DescriptionAlias && alias.Alias == ppa.Alias);
+                                var existingAliases = PipelineAliases.Where(ppa => alias.Component == ppa.Component && alias.Type == ppa.Type && alias.DescriptionAlias == ppa.DescriptionAlias && alias.Alias == ppa.Alias);
                                 if (existingAliases.Count() == 0)
                                 {
                                     filteredAliases.Add(alias);
@@ -318,7 +318,7 @@ namespace QuaveVex.Revit.XRAY.Views
                                     // Only the first existing match is updated. Since creation is
                                     // keyed on the same Component and Type pair, one match is
                                     // expected.
-                                    var existingPPA = PipelineAliases.Cast<PipelineParameterAlias>().Where(eppa => eppa.Component == ppa.Component && eppa.Type == ppa.Type).ToList();
+                                    var existingPPA = PipelineAliases.Where(eppa => eppa.Component == ppa.Component && eppa.Type == ppa.Type).ToList();
                                     existingPPA[0].Alias = ppa.Alias;
                                     existingPPA[0].DescriptionAlias = ppa.DescriptionAlias;
                                     existingPPA[0].Save();
@@ -341,7 +341,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 foreach (Component cat in selectCats.Categories)
                                 {
-                                    var catTypeAliases = aliases.Cast<TypeAlias>().Where(ta => ta.Component == cat.Id && cat.IsChecked).ToList();
+                                    var catTypeAliases = aliases.Where(ta => ta.Component == cat.Id && cat.IsChecked).ToList();
                                     foreach (var t in catTypeAliases)
                                         addAliases.Add(t);
                                 }
@@ -356,7 +356,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         filteredAliases = new ObservableCollection<TypeAlias>();
                         foreach (var alias in addAliases)
                         {
-                            var sameTypeAliases = TypeAliases.Cast<TypeAlias>().Where(ta => alias.Component == ta.Component && alias.Type == ta.Type);
+                            var sameTypeAliases = TypeAliases.Where(ta => alias.Component == ta.Component && alias.Type == ta.Type);
                             if (sameTypeAliases.Count() == 0)
                             {
                                 alias.Create();
@@ -367,7 +367,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 // Only Alias is compared and copied for type aliases. There is no
                                 // description field involved here.
-                                var existingAliases = TypeAliases.Cast<TypeAlias>().Where(ta => alias.Component == ta.Component && alias.Type == ta.Type && alias.Alias == ta.Alias);
+                                var existingAliases = TypeAliases.Where(ta => alias.Component == ta.Component && alias.Type == ta.Type && alias.Alias == ta.Alias);
                                 if (existingAliases.Count() == 0)
                                 {
                                     filteredAliases.Add(alias);
@@ -382,7 +382,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 foreach (var ta in filteredAliases)
                                 {
-                                    var existingTA = TypeAliases.Cast<TypeAlias>().Where(eta => eta.Component == ta.Component && eta.Type == ta.Type).ToList();
+                                    var existingTA = TypeAliases.Where(eta => eta.Component == ta.Component && eta.Type == ta.Type).ToList();
                                     existingTA[0].Alias = ta.Alias;
                                     existingTA[0].Save();
                                 }
@@ -406,7 +406,7 @@ namespace QuaveVex.Revit.XRAY.Views
                                 {
                                     // cat.IsChecked is tested twice, which has the same effect as
                                     // testing it once.
-                                    var catParamAliases = aliases.Cast<ParameterAlias>().Where(pa => pa.Component == cat.Id && cat.IsChecked && cat.IsChecked).ToList();
+                                    var catParamAliases = aliases.Where(pa => pa.Component == cat.Id && cat.IsChecked && cat.IsChecked).ToList();
                                     foreach (var p in catParamAliases)
                                         addAliases.Add(p);
                                 }
@@ -421,7 +421,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         filteredAliases = new ObservableCollection<ParameterAlias>();
                         foreach (var alias in addAliases)
                         {
-                            var sameParamAliases = ParameterAliases.Cast<ParameterAlias>().Where(pa => alias.Component == pa.Component && alias.Parameter == pa.Parameter);
+                            var sameParamAliases = ParameterAliases.Where(pa => alias.Component == pa.Component && alias.Parameter == pa.Parameter);
                             if (sameParamAliases.Count() == 0)
                             {
                                 alias.Create();
@@ -432,7 +432,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             }
                             else
                             {
-                                var existingAliases = ParameterAliases.Cast<ParameterAlias>().Where(pa => alias.Component == pa.Component && alias.Parameter == pa.Parameter && alias.Alias == pa.Alias);
+                                var existingAliases = ParameterAliases.Where(pa => alias.Component == pa.Component && alias.Parameter == pa.Parameter && alias.Alias == pa.Alias);
                                 if (existingAliases.Count() == 0)
                                 {
                                     filteredAliases.Add(alias);
@@ -447,7 +447,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 foreach (var pa in filteredAliases)
                                 {
-                                    var existingPA = ParameterAliases.Cast<ParameterAlias>().Where(epa => epa.Component == pa.Component && epa.Parameter == pa.Parameter).ToList();
+                                    var existingPA = ParameterAliases.Where(epa => epa.Component == pa.Component && epa.Parameter == pa.Parameter).ToList();
                                     existingPA[0].Alias = pa.Alias;
                                     existingPA[0].Save();
                                 }
@@ -467,7 +467,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         ObservableCollection<RoomAbbreviation> filteredRooms = new ObservableCollection<RoomAbbreviation>();
                         foreach (var room in addRooms)
                         {
-                            var sameRooms = RoomAbbreviations.Cast<RoomAbbreviation>().Where(ra => room.Name == ra.Name);
+                            var sameRooms = RoomAbbreviations.Where(ra => room.Name == ra.Name);
                             if (sameRooms.Count() == 0)
                             {
                                 room.Create();
@@ -478,7 +478,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 // An existing room is queued for replacement only when its
                                 // Abbreviation differs, and only Abbreviation is overwritten.
-                                var existingRoomAliases = RoomAbbreviations.Cast<RoomAbbreviation>().Where(ra => room.Name == ra.Name && room.Abbreviation == ra.Abbreviation);
+                                var existingRoomAliases = RoomAbbreviations.Where(ra => room.Name == ra.Name && room.Abbreviation == ra.Abbreviation);
                                 if (existingRoomAliases.Count() == 0)
                                 {
                                     filteredRooms.Add(room);
@@ -492,7 +492,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             {
                                 foreach (var ra in filteredRooms)
                                 {
-                                    var existingRA = RoomAbbreviations.Cast<RoomAbbreviation>().Where(era => era.Name == ra.Name).ToList();
+                                    var existingRA = RoomAbbreviations.Where(era => era.Name == ra.Name).ToList();
                                     existingRA[0].Abbreviation = ra.Abbreviation;
                                     existingRA[0].Save();
                                 }
