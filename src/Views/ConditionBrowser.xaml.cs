@@ -715,9 +715,9 @@ namespace QuaveVex.Revit.XRAY.Views
                 // Check if component category is checked
                 if (chkCategories.Where(tmpCat => tmpCat.Name == cnd.Component.Name).Count() > 0)
                 {
-                    // Check if in range
-                    var inRange = cnd.ConditionGroups.Join(chkConditionGroups, tmpCG => tmpCG.Id, acg => acg.Id, (tmpCG, acg) => tmpCG);
-                    if (inRange.Count() > 0)
+                    // Check if in a checked group
+                    var checkedGroups = cnd.ConditionGroups.Join(chkConditionGroups, tmpCG => tmpCG.Id, acg => acg.Id, (tmpCG, acg) => tmpCG);
+                    if (checkedGroups.Count() > 0)
                     {
                         // Check Active
                         if (!ShowInactiveConditions && !Convert.ToBoolean(dataRow["Conditions_Active"]))
@@ -975,8 +975,8 @@ namespace QuaveVex.Revit.XRAY.Views
                     {
                         // Skips groups the condition already has, so no duplicate mapping row is
                         // written.
-                        var potConds = cnd.ConditionGroups.Where(tmpcg => tmpcg.Id == acg.Id);
-                        if (potConds.Count() == 0)
+                        var sameGroups = cnd.ConditionGroups.Where(tmpcg => tmpcg.Id == acg.Id);
+                        if (sameGroups.Count() == 0)
                         {
                             cnd.ConditionGroups.Add(acg);
                             QuaveVex.Revit.XRAY.DataAccess.ConditionGroupsManager.MapConditionToConditionGroup(cnd.Id, acg.Id);
@@ -1047,11 +1047,11 @@ namespace QuaveVex.Revit.XRAY.Views
 
                 try
                 {
-                    string xmlPath = fop.FileName;
+                    string filePath = fop.FileName;
 
                     // File.OpenRead shares read access only, so it fails while another program
                     // holds the workbook open for writing. That case ends in the catch below.
-                    using (FileStream stream = File.OpenRead(xmlPath))
+                    using (FileStream stream = File.OpenRead(filePath))
                     {
                         using (XLWorkbook xlWorkbook = new XLWorkbook(stream))
                         {
@@ -1077,18 +1077,13 @@ namespace QuaveVex.Revit.XRAY.Views
                                     rowsAffected = 1;
                                 }
 
-                                var lstCondTestPaths = new List<Tuple<int, string>>();
+                                var lstInsertedConds = new List<Tuple<int, string>>();
 
                                 if (rowsAffected > 0)
                                 {
-                                    int rowCounter = 0;
-                                    int dataCount = xlTableConditions.DataRange.Rows().Count();
                                     foreach (IXLTableRow dataRow in xlTableConditions.DataRange.Rows())
                                     {
-                                        rowCounter++;
-
                                         // Create condition
-                                        string  CondValue = dataRow.Field("Conditions_Value").GetString();
                                         string strCondition = "INSERT INTO Conditions "
                                                             + "(Components_Id, Conditions_Value, Conditions_Name, Conditions_Desc, Conditions_Qty, Conditions_Unit, Conditions_ParameterName, Conditions_ParameterValue, Conditions_Active, Conditions_Round, Conditions_DescSrc) ";
                                         // Numeric columns go in bare through ToSqlNumber and text
@@ -1112,7 +1107,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
                                         // Return this inserted Id
                                         int condId = EasyData.InsertPrimaryReturn(strCondition);
-                                        lstCondTestPaths.Add(new Tuple<int, string>(condId, strCondition));
+                                        lstInsertedConds.Add(new Tuple<int, string>(condId, strCondition));
 
                                         // Add Conditions_ScanningOptions
                                         foreach (string so in dataRow.Field("ScanningOptions_Ids").GetString().Split('|'))
@@ -1125,14 +1120,14 @@ namespace QuaveVex.Revit.XRAY.Views
                                                                  + condId.ToString()
                                                                  + ")";
 
-                                                int condSOId = EasyData.InsertPrimaryReturn(strCondSO);
+                                                EasyData.InsertPrimaryReturn(strCondSO);
                                             }
                                         }
                                     }
 
                                     // Rows whose insert gave no positive Id are reported once for
                                     // the whole file. Later rows are still inserted.
-                                    if (lstCondTestPaths.Any(x => x.Item1 <= 0))
+                                    if (lstInsertedConds.Any(x => x.Item1 <= 0))
                                     {
                                         MessageBox.Show("Some conditions did not repopulate successfully to the X-Ray database. Please review Excel rows for correct format and missing information.", "Error");
                                     }
