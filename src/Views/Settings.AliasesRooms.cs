@@ -44,7 +44,6 @@ namespace QuaveVex.Revit.XRAY.Views
             // Keeps one element per Name, the first one found, so the bulk dialog lists each type
             // name once.
             List<Element> distinctElements = l
-                .Select(e => e)
                 .GroupBy(n => n.Name)
                 .Select(g => g.FirstOrDefault())
                 .ToList();
@@ -142,7 +141,7 @@ namespace QuaveVex.Revit.XRAY.Views
                 RefreshTypeAliases();
                 if (editTypeAliasDialog.SaveAndNew)
                 {
-                    TypeAlias newTADialog = new TypeAlias()
+                    TypeAlias nextTA = new TypeAlias()
                     {
                         Alias = newTA.Alias,
                         Component = newTA.Component,
@@ -152,7 +151,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     // Save-and-New recurses with a fresh alias that has no Id but carries over
                     // Alias, Component and Type, so the next dialog opens pre-filled. Each further
                     // "save and new" adds one stack frame.
-                    AddNewTypeAlias(newTADialog);
+                    AddNewTypeAlias(nextTA);
                 }
             }
         }
@@ -170,7 +169,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
                 if (dialog.SaveAndNew)
                 {
-                    TypeAlias newTADialog = new TypeAlias()
+                    TypeAlias nextTA = new TypeAlias()
                     {
                         Alias = newTA.Alias,
                         Component = newTA.Component,
@@ -179,7 +178,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
                     // The follow-up entry goes through AddNewTypeAlias, so it is created as a new
                     // row rather than saved over the edited one.
-                    AddNewTypeAlias(newTADialog);
+                    AddNewTypeAlias(nextTA);
                 }
             }
         }
@@ -226,7 +225,6 @@ namespace QuaveVex.Revit.XRAY.Views
 
             //Filter out the family duplicates, only one per family type is ok.
             List<Element> distinctElements = l
-                .Select(e => e)
                 .GroupBy(n => n.Name)
                 .Select(g => g.FirstOrDefault())
                 .ToList();
@@ -320,14 +318,14 @@ namespace QuaveVex.Revit.XRAY.Views
                 RefreshParameterAliases();
                 if (editParameterAliasDialog.SaveAndNew)
                 {
-                    ParameterAlias newPADialog = new ParameterAlias()
+                    ParameterAlias nextPA = new ParameterAlias()
                     {
                         Alias = newPA.Alias,
                         Component = newPA.Component,
                         Parameter = newPA.Parameter
                     };
 
-                    AddNewParameterAlias(newPADialog);
+                    AddNewParameterAlias(nextPA);
                 }
                 // EditParameterAlias is given this window, and this window may be hidden by the
                 // time it closes; it is shown again modally here on both the accepted and the
@@ -360,14 +358,14 @@ namespace QuaveVex.Revit.XRAY.Views
 
                 if (dialog.SaveAndNew)
                 {
-                    ParameterAlias newPADialog = new ParameterAlias()
+                    ParameterAlias nextPA = new ParameterAlias()
                     {
                         Alias = newPA.Alias,
                         Component = newPA.Component,
                         Parameter = newPA.Parameter
                     };
 
-                    AddNewParameterAlias(newPADialog);
+                    AddNewParameterAlias(nextPA);
                 }
 
                 // Same re-show as in AddNewParameterAlias: the window may be hidden while the edit
@@ -427,7 +425,6 @@ namespace QuaveVex.Revit.XRAY.Views
 
             //Filter out the family duplicates, only one per instance parameter type is ok.
             List<Element> distinctElements = l
-                .Select(e => e)
                 .GroupBy(n => n.Name)
                 .Select(g => g.FirstOrDefault())
                 .ToList();
@@ -512,7 +509,7 @@ namespace QuaveVex.Revit.XRAY.Views
                 RefreshRoomAbbreviations();
                 if (editRoomAbbreviationDialog.SaveAndNew)
                 {
-                    RoomAbbreviation newRADialog = new RoomAbbreviation()
+                    RoomAbbreviation nextRA = new RoomAbbreviation()
                     {
                         Name = newRA.Name,
                         Abbreviation = newRA.Abbreviation
@@ -520,7 +517,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
                     // Recursive Save-and-New: the next dialog opens with the last Name and
                     // Abbreviation but no Id, so it is created as a new row.
-                    AddNewRoomAbbreviation(newRADialog);
+                    AddNewRoomAbbreviation(nextRA);
                 }
             }
         }
@@ -540,13 +537,13 @@ namespace QuaveVex.Revit.XRAY.Views
 
                 if (dialog.SaveAndNew)
                 {
-                    RoomAbbreviation newRADialog = new RoomAbbreviation()
+                    RoomAbbreviation nextRA = new RoomAbbreviation()
                     {
                         Name = newRA.Name,
                         Abbreviation = newRA.Abbreviation
                     };
 
-                    AddNewRoomAbbreviation(newRADialog);
+                    AddNewRoomAbbreviation(nextRA);
                 }
             }
         }
@@ -592,7 +589,6 @@ namespace QuaveVex.Revit.XRAY.Views
             // One entry per room name, the first found. Rooms whose name is null all group
             // together.
             List<RoomModel> distinctElements = l
-                .Select(e => e)
                 .GroupBy(n => n.RoomName)
                 .Select(g => g.FirstOrDefault())
                 .ToList();

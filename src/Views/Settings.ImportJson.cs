@@ -167,7 +167,7 @@ namespace QuaveVex.Revit.XRAY.Views
                             // before they are offered for selection. For example, a file holding
                             // A, A, B shows two choices, A and B, and the second A is never
                             // imported.
-                            var groups = rangeGroups.Select(rg => rg).GroupBy(n => n.Name).Select(g => g.First()).ToList();
+                            var groups = rangeGroups.GroupBy(n => n.Name).Select(g => g.First()).ToList();
                             SelectRangeGroups selectRangeGroups = new SelectRangeGroups(groups.ToList());
                             // Closing or cancelling the selection dialog leaves addRangeGroups
                             // empty, so nothing is added and the list is only refreshed.
