@@ -51,11 +51,10 @@ namespace QuaveVex.Revit.XRAY.Views
                     var json = File.ReadAllText(fileName);
                     if (type == "Unit")
                     {
-                        ObservableCollection<Unit> units = new ObservableCollection<Unit>();
                         // A unit is skipped only when both Format and Name match an existing one.
                         // A file that parses to null makes the loop throw, which ends up in the
                         // generic error box.
-                        units = JsonConvert.DeserializeObject<ObservableCollection<Unit>>(json);
+                        ObservableCollection<Unit> units = JsonConvert.DeserializeObject<ObservableCollection<Unit>>(json);
                         foreach (Unit unit in units)
                         {
                             var sameUnits = UnitsList.Where(u => unit.Format == u.Format && unit.Name == u.Name);
@@ -72,8 +71,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     else if (type == "Handing")
                     {
                         List<string> errors = new List<string>();
-                        ObservableCollection<SwingAlias> handings = new ObservableCollection<SwingAlias>();
-                        handings = JsonConvert.DeserializeObject<ObservableCollection<SwingAlias>>(json, new JsonSerializerSettings
+                        ObservableCollection<SwingAlias> handings = JsonConvert.DeserializeObject<ObservableCollection<SwingAlias>>(json, new JsonSerializerSettings
                         {
                             Error = (sender, args) =>
                             {
@@ -123,8 +121,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "LevelAlias")
                     {
-                        ObservableCollection<LevelAlias> levelAliasList = new ObservableCollection<LevelAlias>();
-                        levelAliasList = JsonConvert.DeserializeObject<ObservableCollection<LevelAlias>>(json);
+                        ObservableCollection<LevelAlias> levelAliasList = JsonConvert.DeserializeObject<ObservableCollection<LevelAlias>>(json);
                         foreach (LevelAlias levelAlias in levelAliasList)
                         {
                             var sameLevelAlias = LevelAliases.Where(la => levelAlias.Name == la.Name && levelAlias.Alias == la.Alias);
@@ -138,8 +135,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "ConditionGroups")
                     {
-                        ObservableCollection<ConditionGroup> conditionGroups = new ObservableCollection<ConditionGroup>();
-                        conditionGroups = JsonConvert.DeserializeObject<ObservableCollection<ConditionGroup>>(json);
+                        ObservableCollection<ConditionGroup> conditionGroups = JsonConvert.DeserializeObject<ObservableCollection<ConditionGroup>>(json);
                         foreach (ConditionGroup conditionGroup in conditionGroups)
                         {
                             // Condition groups match on Name alone. An existing name is silently
@@ -158,9 +154,8 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "RangeGroups")
                     {
-                        ObservableCollection<RangeGroup> rangeGroups = new ObservableCollection<RangeGroup>();
                         ObservableCollection<RangeGroup> addRangeGroups = new ObservableCollection<RangeGroup>();
-                        rangeGroups = JsonConvert.DeserializeObject<ObservableCollection<RangeGroup>>(json);
+                        ObservableCollection<RangeGroup> rangeGroups = JsonConvert.DeserializeObject<ObservableCollection<RangeGroup>>(json);
                         if (rangeGroups.Count > 1)
                         {
                             // Groups with the same Name are reduced to the first one in file order
@@ -233,8 +228,7 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "QuantityFormulas")
                     {
-                        ObservableCollection<Formula> formulas = new ObservableCollection<Formula>();
-                        formulas = JsonConvert.DeserializeObject<ObservableCollection<Formula>>(json);
+                        ObservableCollection<Formula> formulas = JsonConvert.DeserializeObject<ObservableCollection<Formula>>(json);
 
                         foreach (Formula formula in formulas)
                         {
@@ -251,9 +245,8 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "PipelineAlias")
                     {
-                        ObservableCollection<PipelineParameterAlias> aliases = new ObservableCollection<PipelineParameterAlias>();
                         ObservableCollection<PipelineParameterAlias> addAliases = new ObservableCollection<PipelineParameterAlias>();
-                        aliases = JsonConvert.DeserializeObject<ObservableCollection<PipelineParameterAlias>>(json);
+                        ObservableCollection<PipelineParameterAlias> aliases = JsonConvert.DeserializeObject<ObservableCollection<PipelineParameterAlias>>(json);
                         ObservableCollection<PipelineParameterAlias> filteredAliases;
                         // With more than one alias the user picks categories. An alias is kept
                         // only when its Component equals the Id of a checked category. Aliases
@@ -330,9 +323,8 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "TypeAlias")
                     {
-                        ObservableCollection<TypeAlias> aliases = new ObservableCollection<TypeAlias>();
                         ObservableCollection<TypeAlias> addAliases = new ObservableCollection<TypeAlias>();
-                        aliases = JsonConvert.DeserializeObject<ObservableCollection<TypeAlias>>(json);
+                        ObservableCollection<TypeAlias> aliases = JsonConvert.DeserializeObject<ObservableCollection<TypeAlias>>(json);
                         ObservableCollection<TypeAlias> filteredAliases;
                         if (aliases.Count > 1)
                         {
@@ -393,9 +385,8 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "ParameterAlias")
                     {
-                        ObservableCollection<ParameterAlias> aliases = new ObservableCollection<ParameterAlias>();
                         ObservableCollection<ParameterAlias> addAliases = new ObservableCollection<ParameterAlias>();
-                        aliases = JsonConvert.DeserializeObject<ObservableCollection<ParameterAlias>>(json);
+                        ObservableCollection<ParameterAlias> aliases = JsonConvert.DeserializeObject<ObservableCollection<ParameterAlias>>(json);
                         ObservableCollection<ParameterAlias> filteredAliases;
                         if (aliases.Count > 1)
                         {
@@ -458,9 +449,8 @@ namespace QuaveVex.Revit.XRAY.Views
                     }
                     else if (type == "RoomAbbreviation")
                     {
-                        ObservableCollection<RoomAbbreviation> rooms = new ObservableCollection<RoomAbbreviation>();
                         ObservableCollection<RoomAbbreviation> addRooms = new ObservableCollection<RoomAbbreviation>();
-                        rooms = JsonConvert.DeserializeObject<ObservableCollection<RoomAbbreviation>>(json);
+                        ObservableCollection<RoomAbbreviation> rooms = JsonConvert.DeserializeObject<ObservableCollection<RoomAbbreviation>>(json);
                         // Room abbreviations have no selection step. Every entry in the file is
                         // processed, keyed by Name alone.
                         addRooms = rooms;

@@ -792,11 +792,9 @@ namespace QuaveVex.Revit.XRAY.Views
 
             if (dialogResult == true)
             {
-                ObservableCollection<Range> selRanges = new ObservableCollection<Range>();
-                // This assigns the same collection reference as SelRanges, so the new collection
-                // created on the line above is discarded; changes to the selection during the loop
+                // The same collection as SelRanges, so changes to the selection during the loop
                 // are seen here.
-                selRanges = SelRanges;
+                ObservableCollection<Range> selRanges = SelRanges;
 
                 // Every checked target group gets a copy of every selected range, so choosing
                 // three groups for two ranges creates six new ranges.
