@@ -184,7 +184,7 @@ namespace QuaveVex.Revit.XRAY.Views
                         return;
                     }
 
-                    using (StreamReader sr = new StreamReader(ofd.FileName.ToString())) {
+                    using (StreamReader sr = new StreamReader(ofd.FileName)) {
                         string sql = sr.ReadToEnd();
                         sr.Close();
 
@@ -319,7 +319,7 @@ namespace QuaveVex.Revit.XRAY.Views
 
                 // This load only checks that the file parses as XML; the result is not used, and
                 // the real read is the serializer below.
-                XDocument myXml = XDocument.Load(@xmlpath);
+                XDocument.Load(xmlpath);
 
                 var serializer = new XmlSerializer(typeof(Unitcollection));
                 Unitcollection unitCollection;
@@ -335,8 +335,8 @@ namespace QuaveVex.Revit.XRAY.Views
 
                 foreach (Unit unit in unitCollection.units) {
                     Business.Unit unit2 = new Business.Unit();
-                    unit2.Format = Convert.ToString(unit.Format);
-                    unit2.Name = Convert.ToString(unit.Value);
+                    unit2.Format = unit.Format;
+                    unit2.Name = unit.Value;
 
                     units.Add(unit2);
                 }
