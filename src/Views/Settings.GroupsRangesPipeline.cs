@@ -85,7 +85,7 @@ namespace QuaveVex.Revit.XRAY.Views
         }
 
         /// <summary>
-        /// Manually called to update the condition list
+        /// Manually called to update the condition group list
         /// </summary>
         public void RefreshConditionGroups()
         {
@@ -414,12 +414,12 @@ namespace QuaveVex.Revit.XRAY.Views
 
             }
 
-            var sorted_cd_list = from Formula cmp in formulas
+            var sorted_list = from Formula cmp in formulas
                                  orderby cmp.Value
                                  select cmp;
 
 
-            Formulas = new ObservableCollection<Formula>(sorted_cd_list.ToList());
+            Formulas = new ObservableCollection<Formula>(sorted_list.ToList());
         }
 
         #region "Pipeline Integration"

@@ -1715,7 +1715,7 @@ namespace QuaveVex.Revit.XRAY.Views
         }
         private void ImportRangeGroupsCommand_Execute(object obj)
         {
-            // Range groups can be imported here, but this block has no matching export command.
+            // The matching ExportRangeGroupsCommand is declared in another part of this class.
             ImportJSONFile("RangeGroups");
         }
         #endregion
