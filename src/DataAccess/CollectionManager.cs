@@ -50,8 +50,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
                 sql = "UPDATE Collection_" + TypeId +
                           " SET " + Name.Replace(" ", "_") + " = '" + ReplaceSingleQuote(Value) + "'" +
                           " WHERE Collection_Id = " + Collection_Id;
-                var x = EasyData.Insert(sql);
-                return x;
+                return EasyData.Insert(sql);
             }
             catch
             {

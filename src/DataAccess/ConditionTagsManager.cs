@@ -36,7 +36,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
         {
             foreach (DataRow drParam in ConditionTagParamsManager.GetTagParamsByTagId(Id).Rows)
             {
-                int ParamId = ConditionTagParamsManager.DeleteTagParam(System.Convert.ToInt32(drParam["ConditionTagParams_Id"]));
+                ConditionTagParamsManager.DeleteTagParam(System.Convert.ToInt32(drParam["ConditionTagParams_Id"]));
             }
             string sqlComm = "DELETE FROM ConditionTags WHERE ConditionTags_Id = " + Id.ToString();
             return EasyData.Delete(sqlComm);

@@ -63,7 +63,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
             DataTable ranges = RangesManager.GetRangesByRangeGroupId(Id);
             foreach (DataRow r in ranges.Rows)
             {
-                int nada = RangesManager.DeleteRange(Convert.ToInt32(r["Ranges_Id"]));
+                RangesManager.DeleteRange(Convert.ToInt32(r["Ranges_Id"]));
             }
 
             string sql = "DELETE FROM RangeGroups WHERE RangeGroups_Id = " + Id;

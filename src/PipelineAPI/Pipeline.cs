@@ -649,7 +649,6 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
                                                                         compare_type.ToString());
 
             int config_id = 0;
-            int option_id = 0;
             // Each config row must be inserted before its options, because the options reference
             // the returned config_id.
             foreach (BIMImportConfig config in import.Configs)
@@ -659,7 +658,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
                 {
                     foreach (BIMImportOption o in config.Options)
                     {
-                        option_id = DataAccess.BIMImportOptionManager.InsertBIMImportOption(import_id, o.Name, o.Abbreviation, o.Code, o.Condition, config_id, "0", "");
+                        DataAccess.BIMImportOptionManager.InsertBIMImportOption(import_id, o.Name, o.Abbreviation, o.Code, o.Condition, config_id, "0", "");
                     }
                 }
             }
@@ -677,7 +676,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
                     {
                         // Element ids hang off product_id, so they are written right after their
                         // product.
-                        int productElementId = DataAccess.BIMImportProductElementIdsManager.InsertBIMImportElementIds(product_id, Id.Value);
+                        DataAccess.BIMImportProductElementIdsManager.InsertBIMImportElementIds(product_id, Id.Value);
                     }
                 }
             }

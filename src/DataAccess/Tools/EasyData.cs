@@ -204,8 +204,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess.Tools
                         cn.Open();
                         // Returns the scalar of the last statement, which is the new row id when
                         // the SQL ends in last_insert_rowid().
-                        int rowCount = Convert.ToInt32(cmd.ExecuteScalar());
-                        return rowCount;
+                        return Convert.ToInt32(cmd.ExecuteScalar());
                     }
                     catch
                     {

@@ -71,15 +71,15 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess
 			foreach (DataRow Product in BIMImportProductManager.GetBIMImportProductsByImportId(Id).Rows)
 			{
 				// Convert.ToInt32 throws on a DBNull id, which stops the cascade partway through.
-				int rslt = BIMImportProductManager.DeleteBIMImportProduct(Convert.ToInt32(Product["BIMImportProduct_Id"]));
+				BIMImportProductManager.DeleteBIMImportProduct(Convert.ToInt32(Product["BIMImportProduct_Id"]));
 			}
 			foreach (DataRow Config in BIMImportConfigManager.GetBIMImportConfigByImportId(Id).Rows)
 			{
-				int rslt = BIMImportConfigManager.DeleteBIMImportConfig(Convert.ToInt32(Config["BIMImportConfig_Id"]));
+				BIMImportConfigManager.DeleteBIMImportConfig(Convert.ToInt32(Config["BIMImportConfig_Id"]));
 			}
 			foreach (DataRow Option in BIMImportOptionManager.GetBIMImportOptionByImportId(Id).Rows)
 			{
-				int rslt = BIMImportOptionManager.DeleteBIMImportOption(Convert.ToInt32(Option["BIMImportOption_Id"]));
+				BIMImportOptionManager.DeleteBIMImportOption(Convert.ToInt32(Option["BIMImportOption_Id"]));
 			}
 			return EasyDataPL.Delete("DELETE FROM BIMImport WHERE BIMImport_Id = " + Id);
 		}

@@ -75,7 +75,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess
 		/// </summary>
 		public static int DeleteBIMImportProduct(int Id)
 		{
-			int ret = BIMImportProductElementIdsManager.DeleteBIMImportElementIdsByProductId(Id);
+			BIMImportProductElementIdsManager.DeleteBIMImportElementIdsByProductId(Id);
 			return EasyDataPL.Delete("DELETE FROM BIMImportProduct WHERE BIMImportProduct_Id = " + Id);
 		}
 	}
