@@ -3,7 +3,6 @@ using QuaveVex.Revit.XRAY.DataAccess.Tools;
 using Formatting = QuaveVex.Revit.XRAY.Helpers.Utils.Formatting;
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Data;
 using System.Data.SQLite;
 using System.Linq;
@@ -74,49 +73,48 @@ namespace QuaveVex.Revit.XRAY.DataAccess
             return dt;
 
         }
-        internal static LL_Conditions GetActiveConditions_LL(string type, DataTable dtConditions, List<ConditionGroup> conditionGroups = null)
+        internal static LL_Conditions GetActiveConditions_LL(string type, DataTable dtConditions, List<ConditionGroup> activeConditionGroups = null)
         {
             LL_Conditions ConditionsHead = null;
             // Builds a singly linked list by prepending, so rows taken in ascending Conditions_Id
             // come out with the highest Id at the head. An empty result, or no row of this type,
             // returns null.
             var rows = dtConditions.AsEnumerable()
-                            .Cast<DataRow>()
                             .Where(dr => Convert.ToString(dr["Components_Type"]) == type)
                             .OrderBy(dr => Convert.ToInt32(dr["Conditions_Id"]));
 
             foreach (DataRow dr in rows)
             {
                 //Check to see if conditions have Condition Groups
-                var condition_groups = new ObservableCollection<ConditionGroup>(ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(Convert.ToInt32(dr["Conditions_Id"])));
+                var assignedGroups = ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(Convert.ToInt32(dr["Conditions_Id"]));
                 
                 // A condition with no assigned group gets one group from the parameterless
                 // constructor. It is then matched by Id against the entry built the same way and
-                // appended to conditionGroups below.
-                if (condition_groups.Count() == 0)
+                // appended to activeConditionGroups below.
+                if (assignedGroups.Count() == 0)
                 {
                     ConditionGroup cg = new ConditionGroup();
-                    condition_groups.Add(cg);
+                    assignedGroups.Add(cg);
                 }
                 // Loaded only once, on the first row, when the caller passes null. Later rows
                 // reuse the same list.
-                if (conditionGroups == null)
+                if (activeConditionGroups == null)
                 {
-                    conditionGroups = new List<ConditionGroup>();
+                    activeConditionGroups = new List<ConditionGroup>();
                     DataTable cgDT = ConditionGroupsManager.GetAll();
                     foreach (DataRow dr2 in cgDT.Rows)
                     {
                         ConditionGroup cg = new ConditionGroup(dr2);
-                        conditionGroups.Add(cg);
+                        activeConditionGroups.Add(cg);
                     }
                     ConditionGroup defaultCondGroup = new ConditionGroup();
-                    conditionGroups.Add(defaultCondGroup);
+                    activeConditionGroups.Add(defaultCondGroup);
                 }
 
-                foreach (ConditionGroup cg in condition_groups)
+                foreach (ConditionGroup cg in assignedGroups)
                 {
                     //Only care about active condition groups
-                    IEnumerable<ConditionGroup> activeGroups = conditionGroups.Cast<ConditionGroup>().Where(tmpCG => tmpCG.Id == cg.Id);
+                    IEnumerable<ConditionGroup> activeGroups = activeConditionGroups.Where(tmpCG => tmpCG.Id == cg.Id);
                     
                     if (activeGroups.Count() > 0)
                     {
