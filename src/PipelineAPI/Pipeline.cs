@@ -266,19 +266,17 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
                 group.Options.Add(opt);
             }
 
-            {
-                var queryId = comparisonGroupModel.HouseId;
-                var client = new RestClient(PipelineSitePath + "/builderbom/AddUpdateComparisonGroup/" + queryId
-                                            +"?Signature=" + Properties.Settings.Default.PipelineSignature);
-                client.Timeout = -1;
-                var request = new RestRequest(Method.POST);
-                request.AddHeader("Content-Type", "application/json");
-                var body = JsonConvert.SerializeObject(group);
-                request.AddParameter("application/json", body, ParameterType.RequestBody);
-                IRestResponse response = client.Execute(request);
-                var result = response.Content;
-                return result;
-            }
+            var queryId = comparisonGroupModel.HouseId;
+            var client = new RestClient(PipelineSitePath + "/builderbom/AddUpdateComparisonGroup/" + queryId
+                                        +"?Signature=" + Properties.Settings.Default.PipelineSignature);
+            client.Timeout = -1;
+            var request = new RestRequest(Method.POST);
+            request.AddHeader("Content-Type", "application/json");
+            var body = JsonConvert.SerializeObject(group);
+            request.AddParameter("application/json", body, ParameterType.RequestBody);
+            IRestResponse response = client.Execute(request);
+            var result = response.Content;
+            return result;
         }
 
         internal static string InitiateComparisonInPipeline(BIMImportCalculateComparisonData import)
@@ -354,15 +352,15 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
         {
             string jobPipelineId = "";
 
-            var client1 = new RestClient(PipelineSitePath + "/jobs/GetJobById/" 
-                                        + 1340 + "?Signature=" + resource.Signature);
-            client1.Timeout = -1;
-            var request1 = new RestRequest(Method.GET);
-            request1.AddHeader("Content-Type", "application/json; charset=utf-8");
-            request1.AddHeader("Accept", "application/json");
-            IRestResponse response1 = client1.Execute(request1);
-            Console.WriteLine(response1.Content);
-            Job job = JsonConvert.DeserializeObject<Job>(response1.Content);
+            var client = new RestClient(PipelineSitePath + "/jobs/GetJobById/" 
+                                       + 1340 + "?Signature=" + resource.Signature);
+            client.Timeout = -1;
+            var request = new RestRequest(Method.GET);
+            request.AddHeader("Content-Type", "application/json; charset=utf-8");
+            request.AddHeader("Accept", "application/json");
+            IRestResponse response = client.Execute(request);
+            Console.WriteLine(response.Content);
+            Job job = JsonConvert.DeserializeObject<Job>(response.Content);
             // Throws NullReferenceException if the body deserializes to null, for example when it
             // is empty.
             jobPipelineId = job.Number.ToString();
@@ -577,23 +575,23 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
 
             import.SourceName = Properties.Settings.Default.QtySrc;
 
-            // These integer codes go to InsertBIMImport unchanged. jobstart_type becomes 2 for
-            // asset type "Job" and stays 1 otherwise. compare_id becomes 1 for "PlusMinus" and 8
+            // These integer codes go to InsertBIMImport unchanged. asset_type_id becomes 2 for
+            // asset type "Job" and stays 1 otherwise. import_type_id becomes 1 for "PlusMinus" and 8
             // for "No Modifications", and stays 4 for anything else.
-            int jobstart_type = 1;
-            int status_id = 2;
-            int compare_id = 4;
-            int compare_type = 2;  //2 = BIM
+            int asset_type_id = 1;
+            int source_type_id = 2;
+            int import_type_id = 4;
+            int source_types_id = 2;  //2 = BIM
 
             if (_assetType == "Job")
             {
                 import.ImportType = "Job Start";
-                jobstart_type = 2;
+                asset_type_id = 2;
             }
             if (_exportType == "PlusMinus")
             {
                 import.ImportType = "Pre-Import Modification";
-                compare_id = 1;
+                import_type_id = 1;
             }
             else if (_exportType == "As Built")
             {
@@ -602,7 +600,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
             else if (_exportType == "No Modifications")
             {
                 import.ImportType = "No Modifications";
-                compare_id = 8;
+                import_type_id = 8;
             }
 
             import.Configs = new List<BIMImportConfig>();
@@ -643,10 +641,10 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
             import.Products = ConvertProductsToPipeline(_ec);
 
             // Start saving to SQL
-            int import_id = DataAccess.BIMImportManager.InsertBIMImport(jobstart_type, status_id, compare_id, _assetID, import.Configs[0].Name
+            int import_id = DataAccess.BIMImportManager.InsertBIMImport(asset_type_id, source_type_id, import_type_id, _assetID, import.Configs[0].Name
                                                                         + "-" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString(),
                                                                         DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString(),
-                                                                        compare_type.ToString());
+                                                                        source_types_id.ToString());
 
             int config_id = 0;
             // Each config row must be inserted before its options, because the options reference
