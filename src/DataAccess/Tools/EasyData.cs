@@ -69,14 +69,14 @@ namespace QuaveVex.Revit.XRAY.DataAccess.Tools
                 using (SQLiteCommand cmd = new(SQL, cn))
                 {
                     if (parameters != null) cmd.Parameters.AddRange(parameters);
-                    using (SQLiteDataAdapter db = new(cmd))
+                    using (SQLiteDataAdapter adapter = new(cmd))
                     {
                         DataTable dt = new();
                         // A failed query leaves dt empty or partly filled and still returns it.
                         try
                         {
                             cn.Open();
-                            db.Fill(dt);
+                            adapter.Fill(dt);
                         }
                         catch
                         { }

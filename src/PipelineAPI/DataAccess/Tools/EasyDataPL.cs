@@ -136,8 +136,7 @@ internal static class EasyDataPL
                     connection.Open();
                     // Convert.ToInt32 turns null (no row) into 0. DBNull or a value outside the
                     // int range throws and also ends as 0, so 0 is ambiguous.
-                    int index = Convert.ToInt32(cmd.ExecuteScalar());
-                    return index;
+                    return Convert.ToInt32(cmd.ExecuteScalar());
                 }
                 catch {
                     return 0;
