@@ -47,7 +47,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
             // stop at 2. Every set of that size becomes a base candidate.
             while (notBaseFound)
             {
-                baseOptSetOptions = OptSets.Cast<OptSet>().Where(os => os.OptSels.Count() == baseOptSetOptCount).ToList();
+                baseOptSetOptions = OptSets.Where(os => os.OptSels.Count() == baseOptSetOptCount).ToList();
                 if (baseOptSetOptions.Count > 0)
                 {
                     notBaseFound = false;
@@ -224,7 +224,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
                         // Processes sets by size 2, 3, 4 and so on, and stops at the first size
                         // with no sets. With sizes 2 and 4 but no 3, the 4-option sets are never
                         // reached.
-                        List<OptSet> tempOptSets = OptSets.Cast<OptSet>().Where(os => os.OptSels.Count() == optSelCount).ToList();
+                        List<OptSet> tempOptSets = OptSets.Where(os => os.OptSels.Count() == optSelCount).ToList();
                         if (tempOptSets.Count() > 0)
                         {
                             foreach (ComparisonGroupModel newCgm in cgmColl)
@@ -283,7 +283,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
                     int optSelCount = baseOptSetOptCount;
                     while (notDone)
                     {
-                        List<OptSet> tempOptSets = OptSets.Cast<OptSet>().Where(os => os.OptSels.Count() == optSelCount).ToList();
+                        List<OptSet> tempOptSets = OptSets.Where(os => os.OptSels.Count() == optSelCount).ToList();
 
                         // Skips sets whose name already belongs to a group, so that a size shared
                         // with the base level is not rebuilt.
@@ -345,12 +345,12 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
                 // A later match overwrites the condition, and each match saves the group again.
                 foreach (ComparisonGroupModel cgm2 in CompGroups)
                 {
-                    IEnumerable<ComparisonGroupModel> tempCGMs = CompGroups.Cast<ComparisonGroupModel>().Where(tempCGM => tempCGM.OptionName == cgm2.OptionName);
+                    IEnumerable<ComparisonGroupModel> tempCGMs = CompGroups.Where(tempCGM => tempCGM.OptionName == cgm2.OptionName);
                     if (tempCGMs.Count() > 1)
                     {
                         foreach (OptSet os in baseOptSetOptions)
                         {
-                            List<OptSel> conditionOptions = cgm2.OptSet.OptSels.Cast<OptSel>().Where(optsel => os.OptSels[0].Code == optsel.Code).ToList();
+                            List<OptSel> conditionOptions = cgm2.OptSet.OptSels.Where(optsel => os.OptSels[0].Code == optsel.Code).ToList();
                             //set the new condition
                             if (conditionOptions.Count() > 0)
                             {
@@ -386,7 +386,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
                 int optSelCount = 2;
                 while (notDone)
                 {
-                    List<OptSet> tempOptSets = OptSets.Cast<OptSet>().Where(os => os.OptSels.Count() == optSelCount).ToList();
+                    List<OptSet> tempOptSets = OptSets.Where(os => os.OptSels.Count() == optSelCount).ToList();
                     if (tempOptSets.Count() > 0)
                     {
                         foreach (ComparisonGroupModel cgm in comparisonGroupModels)
@@ -417,12 +417,12 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
 
                 foreach (ComparisonGroupModel cgm2 in CompGroups)
                 {
-                    IEnumerable<ComparisonGroupModel> tempCGMs = CompGroups.Cast<ComparisonGroupModel>().Where(tempCGM => tempCGM.OptionName == cgm2.OptionName);
+                    IEnumerable<ComparisonGroupModel> tempCGMs = CompGroups.Where(tempCGM => tempCGM.OptionName == cgm2.OptionName);
                     if (tempCGMs.Count() > 1)
                     {
                         foreach (OptSet os in baseOptSetOptions)
                         {
-                            List<OptSel> conditionOptions = cgm2.OptSet.OptSels.Cast<OptSel>().Where(optsel => os.OptSels[0].Code == optsel.Code).ToList();
+                            List<OptSel> conditionOptions = cgm2.OptSet.OptSels.Where(optsel => os.OptSels[0].Code == optsel.Code).ToList();
                             //set the new condition
                             if (conditionOptions.Count() > 0)
                             {
@@ -491,7 +491,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI.DataAccess.Tools
             }
 
             //find the new option in the new optionset that doesn't exist in the parent optionset
-            List<OptSel> tempOpts = newCGM.OptSet.OptSels.Cast<OptSel>().Where(a => !newCGM.ParentCGM.OptSet.OptSels.Any(x => x.Code == a.Code)).ToList();
+            List<OptSel> tempOpts = newCGM.OptSet.OptSels.Where(a => !newCGM.ParentCGM.OptSet.OptSels.Any(x => x.Code == a.Code)).ToList();
             if (tempOpts.Count == 1)
             {
                 foreach (StructuralOption opt in newCGM.PipelineOptions)
