@@ -64,7 +64,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
             string sql = "INSERT INTO Collection_" + TypeId + " (";
             for (int count = 1; count < dt.Columns.Count; count++)
             {
-                sql = sql + dt.Columns[count].ColumnName.ToString() + ",";
+                sql = sql + dt.Columns[count].ColumnName + ",";
             }
             sql = sql.TrimEnd(new char[] { ',' });
             sql += ") VALUES(";

@@ -30,20 +30,15 @@ namespace QuaveVex.Revit.XRAY.LotSpecCommon
         }
         public static ObservableCollection<OptSet> GetLotSpecOptionSets(string _path)
         {
-            string lsPath = _path;
-            ObservableCollection<OptSet> os = LotSpecXml.GetOptSets(lsPath);
-            return os;
+            return LotSpecXml.GetOptSets(_path);
         }
         public static ObservableCollection<OptSel> GetLotSpecOptions(string _path)
         {
-            string lsPath = _path;
-            ObservableCollection<OptSel> optSels = LotSpecXml.GetOptSels(lsPath, true);
-            return optSels;
+            return LotSpecXml.GetOptSels(_path, true);
         }
         public static OptGroup GetOptionGroupOptions(string _path, OptGroup _og)
         {
-            OptGroup og = LotSpecXml.GetOptGroup(_path, _og, true);
-            return og;
+            return LotSpecXml.GetOptGroup(_path, _og, true);
         }
         /// <summary>
         /// The observable collection is copied to a list before it goes to the library lookup.

@@ -53,7 +53,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
                 // Only an exception whose message is exactly "invalid user", ignoring case, maps
                 // to InvalidUser. Every other failure, including network errors, is reported as
                 // InvalidSite.
-                if (ex.Message.ToString().ToLower() == "invalid user")
+                if (ex.Message.ToLower() == "invalid user")
                 {
                     error_reason = "InvalidUser";
                 }
