@@ -71,10 +71,10 @@ namespace QuaveVex.Revit.XRAY.DataAccess
             foreach (DataRow r in dt.Rows)
             {
                 int count = 0;
-                foreach (object i in r.ItemArray)
+                foreach (object item in r.ItemArray)
                 {
                     if (count != 0)
-                        sql = sql + "'" + ReplaceSingleQuote(Convert.ToString(i)) + "',";
+                        sql = sql + "'" + ReplaceSingleQuote(Convert.ToString(item)) + "',";
                     count++;
                 }
             }

@@ -32,11 +32,11 @@ namespace QuaveVex.Revit.XRAY.Pipeline
                 string username = Settings.Default.PipelineUser;
                 string password = Helpers.Utils.Conversion.ToInsecureString(Helpers.Utils.Conversion.DecryptString(Settings.Default.PipelinePass));
                 resource.RootUri = PipelineSitePath;
-                var signiture = resource.Logon(username, password);
+                var logonResult = resource.Logon(username, password);
                 // The signature is kept in two places. GetJobFromPipeline reads it from resource,
                 // while the other calls read it from Settings. This method must therefore succeed
                 // before either kind of call.
-                resource.Signature = signiture.Signature;
+                resource.Signature = logonResult.Signature;
                 Settings.Default.PipelineSignature = resource.Signature;
                 return true;
             }
@@ -139,11 +139,11 @@ namespace QuaveVex.Revit.XRAY.Pipeline
                 newProduct.Style = product.Style;
                 newProduct.ElementIds = new List<BIMImportProductElementIds>();
                 // Each import product carries exactly one element id, the product's UniqueId.
-                BIMImportProductElementIds Element_Ids = new BIMImportProductElementIds()
+                BIMImportProductElementIds elementId = new BIMImportProductElementIds()
                 {
                     Value=product.UniqueId
                 };
-                newProduct.ElementIds.Add(Element_Ids);
+                newProduct.ElementIds.Add(elementId);
                 // Config, Option and Parameters are sent empty per product. Configurations and
                 // options are attached only at the import level.
                 newProduct.Config = null;

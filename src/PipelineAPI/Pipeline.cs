@@ -428,18 +428,18 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
             foreach (QuaveVex.Revit.XRAY.Business.Product product in ec.FullProducts)
             {
                 BIMImportProduct bimProduct = new BIMImportProduct();
-                 bimProduct.Name = product.Name;
-                 bimProduct.Description = product.Desc;
-                 bimProduct.Level = product.ParameterValue;
-                 bimProduct.SKU = product.SKU;
-                 bimProduct.Unit = product.Unit;
-                 // Convert.ToDecimal throws if Quantity cannot be represented, for example a
-                 // non-numeric string.
-                 bimProduct.Quantity = Convert.ToDecimal(product.Quantity);
-                 bimProduct.Use = product.Use;
-                 bimProduct.Phase = product.Phase;
-                 bimProduct.Style = product.Style;
-                 bimProduct.ElementIds = new List<BIMImportProductElementIds>();
+                bimProduct.Name = product.Name;
+                bimProduct.Description = product.Desc;
+                bimProduct.Level = product.ParameterValue;
+                bimProduct.SKU = product.SKU;
+                bimProduct.Unit = product.Unit;
+                // Convert.ToDecimal throws if Quantity cannot be represented, for example a
+                // non-numeric string.
+                bimProduct.Quantity = Convert.ToDecimal(product.Quantity);
+                bimProduct.Use = product.Use;
+                bimProduct.Phase = product.Phase;
+                bimProduct.Style = product.Style;
+                bimProduct.ElementIds = new List<BIMImportProductElementIds>();
 
                 foreach (string id in product.UniqueIds)
                 {
@@ -464,7 +464,7 @@ namespace QuaveVex.Revit.XRAY.PipelineAPI
                 {
                     bimProduct.Parameters = null;
                 }
-                 products.Add(bimProduct);
+                products.Add(bimProduct);
             }
 
             return products;
