@@ -50,8 +50,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess
                 sql = "UPDATE Collection_" + TypeId +
                           " SET " + Name.Replace(" ", "_") + " = '" + ReplaceSingleQuote(Value) + "'" +
                           " WHERE Collection_Id = " + Collection_Id;
-                var x = EasyData.Insert(sql);
-                return x;
+                return EasyData.Insert(sql);
             }
             catch
             {
@@ -65,17 +64,17 @@ namespace QuaveVex.Revit.XRAY.DataAccess
             string sql = "INSERT INTO Collection_" + TypeId + " (";
             for (int count = 1; count < dt.Columns.Count; count++)
             {
-                sql = sql + dt.Columns[count].ColumnName.ToString() + ",";
+                sql = sql + dt.Columns[count].ColumnName + ",";
             }
             sql = sql.TrimEnd(new char[] { ',' });
             sql += ") VALUES(";
             foreach (DataRow r in dt.Rows)
             {
                 int count = 0;
-                foreach (object i in r.ItemArray)
+                foreach (object item in r.ItemArray)
                 {
                     if (count != 0)
-                        sql = sql + "'" + ReplaceSingleQuote(Convert.ToString(i)) + "',";
+                        sql = sql + "'" + ReplaceSingleQuote(Convert.ToString(item)) + "',";
                     count++;
                 }
             }

@@ -69,14 +69,14 @@ namespace QuaveVex.Revit.XRAY.DataAccess.Tools
                 using (SQLiteCommand cmd = new(SQL, cn))
                 {
                     if (parameters != null) cmd.Parameters.AddRange(parameters);
-                    using (SQLiteDataAdapter db = new(cmd))
+                    using (SQLiteDataAdapter adapter = new(cmd))
                     {
                         DataTable dt = new();
                         // A failed query leaves dt empty or partly filled and still returns it.
                         try
                         {
                             cn.Open();
-                            db.Fill(dt);
+                            adapter.Fill(dt);
                         }
                         catch
                         { }
@@ -204,8 +204,7 @@ namespace QuaveVex.Revit.XRAY.DataAccess.Tools
                         cn.Open();
                         // Returns the scalar of the last statement, which is the new row id when
                         // the SQL ends in last_insert_rowid().
-                        int rowCount = Convert.ToInt32(cmd.ExecuteScalar());
-                        return rowCount;
+                        return Convert.ToInt32(cmd.ExecuteScalar());
                     }
                     catch
                     {
