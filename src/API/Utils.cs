@@ -23,10 +23,10 @@ public static class Utils
         var housecode = "";
         try
         {
-            var projInfo2 = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList();
+            var projInfo = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList();
             // Throws when the collector finds no project information element; the outer catch then
             // keeps the default.
-            var element = projInfo2[0];
+            var element = projInfo[0];
             try
             {
                 // If reading the schema entity throws, the project parameter is read instead.
@@ -48,24 +48,24 @@ public static class Utils
     /// </summary>
     public static string getHouseNameFromProject(Document doc)
     {
-        var housecode = "";
+        var housename = "";
         try
         {
-            var projInfo2 = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList();
-            var element = projInfo2[0];
+            var projInfo = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList();
+            var element = projInfo[0];
             try
             {
                 var entity = element.GetEntity(MySchemas.PipelineAssetSchema());
-                housecode = entity.Get<string>(MySchemas.PipelineAssetSchema().GetField("PipelineAssetName"));
+                housename = entity.Get<string>(MySchemas.PipelineAssetSchema().GetField("PipelineAssetName"));
             }
             catch
             {
-                housecode = doc.ProjectInformation.ParametersMap["Pipeline House Name"].AsString();
+                housename = doc.ProjectInformation.ParametersMap["Pipeline House Name"].AsString();
             }
           
         }
         catch{ }
-        return housecode;
+        return housename;
     }
 
     /// <summary>
@@ -77,8 +77,8 @@ public static class Utils
         var jobcode = "";
         try
         {
-            var projInfo2 = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList();
-            var element = projInfo2[0];
+            var projInfo = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList();
+            var element = projInfo[0];
             try
             {
                 var entity = element.GetEntity(MySchemas.PipelineAssetSchema());
@@ -157,29 +157,29 @@ public static class Utils
         {
             List<Models.asbuilthouseConfigurationProduct> products = new List<Models.asbuilthouseConfigurationProduct>();
 
-            foreach (Product newProduct in arg)
+            foreach (Product product in arg)
             {
                 // Null entries are skipped and produce no product.
-                if (newProduct != null)
+                if (product != null)
                 {
                     // This changes the caller's product: with the setting on, the phase is
                     // overwritten by the parameter value.
-                    if (Settings.Default.UseLevelAsPhase) { newProduct.Phase = newProduct.ParameterValue; }
+                    if (Settings.Default.UseLevelAsPhase) { product.Phase = product.ParameterValue; }
 
                     products.Add(new asbuilthouseConfigurationProduct
                     {
-                        name = newProduct.Name,
+                        name = product.Name,
                         product_code = "",
-                        product_unit = newProduct.Unit,
-                        product_qnt = Convert.ToDecimal(newProduct.Quantity),
-                        product_description = newProduct.Desc,
-                        phase_code = newProduct.Phase,
+                        product_unit = product.Unit,
+                        product_qnt = Convert.ToDecimal(product.Quantity),
+                        product_description = product.Desc,
+                        phase_code = product.Phase,
                         parameters = new asbuilthouseConfigurationProductParameters
                         {
                             parameter = new asbuilthouseConfigurationProductParametersParameter
                             {
-                                id = newProduct.ParameterName,
-                                value = newProduct.ParameterValue
+                                id = product.ParameterName,
+                                value = product.ParameterValue
                             }
                         }
                     });
@@ -194,17 +194,17 @@ public static class Utils
         /// </summary>
         public static List<Models.asbuilthouseConfigurationOption> convertOptionNames(List<Models.OptionInformation> options)
         {
-            List<Models.asbuilthouseConfigurationOption> options1 = new List<Models.asbuilthouseConfigurationOption>();
+            List<Models.asbuilthouseConfigurationOption> configurationOptions = new List<Models.asbuilthouseConfigurationOption>();
 
-            foreach (Models.OptionInformation oName in options)
+            foreach (Models.OptionInformation option in options)
             {
-                options1.Add(new asbuilthouseConfigurationOption
+                configurationOptions.Add(new asbuilthouseConfigurationOption
                 {
-                    code = oName.code,
-                    description = oName.description,
+                    code = option.code,
+                    description = option.description,
                 });
             }
-            return options1;
+            return configurationOptions;
         }
     }
     #endregion
