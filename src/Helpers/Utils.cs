@@ -32,8 +32,8 @@ namespace QuaveVex.Revit.XRAY.Helpers
 		
 		public static void UpdateHanding(Document doc)
 		{
-			string handingFrom = "";
-			string handingTo = "";
+			string handingLeft = "";
+			string handingRight = "";
 			string handedParameterName = "";
 			int numChanged = 0;
 			// All alias rows share one transaction, so every handing change commits or fails
@@ -46,8 +46,8 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				foreach (DataRow dr in SwingAliasManager.GetAll().Rows)
 				{
 					Business.Component component = new Business.Component(dr);
-					handingFrom = Convert.ToString(dr["L"]);
-					handingTo = Convert.ToString(dr["R"]);
+					handingLeft = Convert.ToString(dr["L"]);
+					handingRight = Convert.ToString(dr["R"]);
 					handedParameterName = Convert.ToString(dr["Name"]);
 
 					// An unknown category string maps to INVALID here.
@@ -95,7 +95,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 							// The ParametersMap lookup or Set throws when the instance lacks the
 							// parameter or it is read-only. That instance is skipped and not
 							// counted.
-							fi.ParametersMap[handedParameterName].Set(handingFrom);
+							fi.ParametersMap[handedParameterName].Set(handingLeft);
 							numChanged++;
 						}
 						catch { }
@@ -104,7 +104,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					{
 						try
 						{
-							fi.ParametersMap[handedParameterName].Set(handingTo);
+							fi.ParametersMap[handedParameterName].Set(handingRight);
 							numChanged++;
 						}
 						catch { }
@@ -176,23 +176,23 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					}
 
 					//get rooms associated with Element
-					Autodesk.Revit.DB.Architecture.Room room_onedimensional = RoomSupport.GetAssociatedRoomForElement(ref elem, doc);
-					Autodesk.Revit.DB.Architecture.Room room_twodimensional = RoomSupport.GetUnifiedRoomForElement(ref elem, doc);
-					Autodesk.Revit.DB.Architecture.Room room_twodimensionalTo = RoomSupport.GetAssociatedToRoomForElement(ref elem, doc);
-					Autodesk.Revit.DB.Architecture.Room room_twodimensionalFrom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room explicitRoom = RoomSupport.GetAssociatedRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room unifiedRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room toRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room fromRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, doc);
 
 
 					// Each label comes from roomAvailableKeys. First throws if a ScanType used
 					// here is removed from that list, so every used type needs an entry.
-					if (room_twodimensional != null && room_twodimensional.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_twodimensional)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + Environment.NewLine;
-					if (room_onedimensional != null && room_onedimensional.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_onedimensional)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + Environment.NewLine;
-					if (room_twodimensionalTo != null && room_twodimensionalTo.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_twodimensionalTo)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + Environment.NewLine;
-					if (room_twodimensionalFrom != null && room_twodimensionalFrom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_twodimensionalFrom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + Environment.NewLine;
+					if (unifiedRoom != null && unifiedRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(unifiedRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + Environment.NewLine;
+					if (explicitRoom != null && explicitRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(explicitRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + Environment.NewLine;
+					if (toRoom != null && toRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(toRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + Environment.NewLine;
+					if (fromRoom != null && fromRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(fromRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + Environment.NewLine;
 
 					// The extra room data is listed only for the unified room, not for the To,
 					// From or explicit rooms.
-					if (room_twodimensional != null && room_twodimensional.Name != null)
-						parametersString += ListOtherRoomData(room_twodimensional);
+					if (unifiedRoom != null && unifiedRoom.Name != null)
+						parametersString += ListOtherRoomData(unifiedRoom);
 				}
 
 				Views.StringViewer sv = new Views.StringViewer("Object Parameters", parametersString, WindowStartupLocation.Manual);
@@ -206,18 +206,18 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			}
 		}
 
-		private static string ListOtherRoomData(Room arg)
+		private static string ListOtherRoomData(Room room)
 		{
 			string revealString = "";
 
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key + ": " + RoomSupport.GetRoomAbbreviation(arg) + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key + ": " + arg.Number + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key + ": " + arg.UniqueId + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key + ": " + RoomSupport.GetRoomAbbreviation(room) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key + ": " + room.Number + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key + ": " + room.UniqueId + Environment.NewLine;
 			// Area, perimeter and volume are in Revit internal units, rounded to the user's
 			// GlobalRoundingValue setting.
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key + ": " + Math.Round(arg.Area, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key + ": " + Math.Round(arg.Perimeter, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key + ": " + Math.Round(arg.Volume, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key + ": " + Math.Round(room.Area, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key + ": " + Math.Round(room.Perimeter, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key + ": " + Math.Round(room.Volume, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
 
 			return revealString;
 		}
