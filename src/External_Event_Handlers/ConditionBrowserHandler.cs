@@ -36,9 +36,9 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                         break;
                     case ConditionBrowserRequest.FilterBySelection:
                         {
-                            ElementCollector FI = new ElementCollector() { CollectConditionedData = true };
-                            FI.CollectTheConditionedData(Utils.Conversion.SelElementsSetToIList(uiDoc), dbDoc);
-                            List<int> ids = FI.Products.Where(p => p.ProductCondition != null).Select(p => p.ProductCondition.Id).Distinct().ToList();
+                            ElementCollector elemCollector = new ElementCollector() { CollectConditionedData = true };
+                            elemCollector.CollectTheConditionedData(Utils.Conversion.SelElementsSetToIList(uiDoc), dbDoc);
+                            List<int> ids = elemCollector.Products.Where(p => p.ProductCondition != null).Select(p => p.ProductCondition.Id).Distinct().ToList();
                             vConditionBrowser.Conditions = new ObservableCollection<Business.Condition>(ConditionsManager.GetConditions().AsEnumerable()
                                 .Where(dr => ids.Contains(Convert.ToInt32(dr["Conditions_Id"])))
                                 .Select(dr => new Business.Condition(dr) { Component = new Component(dr) }));
@@ -46,17 +46,17 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                         break;
                     case ConditionBrowserRequest.RefreshConditionProducts:
                         {
-                            ElementCollector FI = new ElementCollector() { CollectConditionedData = true };
+                            ElementCollector elemCollector = new ElementCollector() { CollectConditionedData = true };
                             foreach (Business.Condition cnd in vConditionBrowser.SelConditions)
                             {
                                 // As the export does, a condition with "Report Gross Area" scans gross areas.
                                 cnd.UseGrossArea = ScanningOptionsManager.GetAllScanningOptionsForCondition(cnd.Id).Rows.Cast<DataRow>()
                                     .Any(dr => Convert.ToString(dr["ScanningOptions_Name"]) == "Report Gross Area");
-                                FI.Condition = cnd;
-                                FI.CollectPreview(cnd.Component, dbDoc);
+                                elemCollector.Condition = cnd;
+                                elemCollector.CollectPreview(cnd.Component, dbDoc);
                             }
-                            FI.SumProducts(ref dbDoc);
-                            vConditionBrowser.Products = new ObservableCollection<Product>(FI.Products);
+                            elemCollector.SumProducts(ref dbDoc);
+                            vConditionBrowser.Products = new ObservableCollection<Product>(elemCollector.Products);
                         }
                         break;
                     case ConditionBrowserRequest.SelectElements:

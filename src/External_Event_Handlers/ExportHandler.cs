@@ -70,14 +70,14 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
                             string path = "", fileName = "";
                             DoExport(fsd, out path, out fileName, doc);
-                            string msg = path + @"\" + fileName;
-                            string vMsg = $"The XML file has been saved to {msg}.\nDo you want to open it?";
+                            string filePath = path + @"\" + fileName;
+                            string vMsg = $"The XML file has been saved to {filePath}.\nDo you want to open it?";
                             TaskDialogResult TDResult = TaskDialog.Show("BOM Generated", vMsg, TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No, TaskDialogResult.Yes);
                             if (TDResult == TaskDialogResult.Yes)
                             {
                                 try
                                 {
-                                    Process.Start(msg);
+                                    Process.Start(filePath);
                                 }
                                 catch (Exception ex)
                                 {
@@ -191,8 +191,8 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                 {
                     List<Component> list = new List<Component>();
                     List<Component> suplist = new List<Component>();
-                    string[] sscategory1 = new string[categories.Rows.Count];
-                    int sscategoryi = 0;
+                    string[] categoryNames = new string[categories.Rows.Count];
+                    int categoryIndex = 0;
 
                     foreach (DataRow dr in categories.Rows)
                     {
@@ -220,8 +220,8 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             suplist.Add(cat);
                         }
 
-                        sscategory1[sscategoryi] = cat.Name;
-                        sscategoryi++;
+                        categoryNames[categoryIndex] = cat.Name;
+                        categoryIndex++;
                     }
 
                     List<Component> templist = new List<Component>();
@@ -229,8 +229,8 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                     {
                         templist.Add(new Component(sc));
                     }
-                    IEnumerable<Component> xx = from cmp in templist orderby cmp.Name select cmp;
-                    vExport.Categories = new ObservableCollection<Component>(xx);
+                    IEnumerable<Component> sortedCategories = from cmp in templist orderby cmp.Name select cmp;
+                    vExport.Categories = new ObservableCollection<Component>(sortedCategories);
 
                 }
                 //Collecting Conditions
@@ -259,18 +259,18 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                     {
                         Condition condition = new Condition(dr);
                         ConditionGroup cg = new ConditionGroup();
-                        bool or = false;
+                        bool inGroup = false;
                         foreach (ConditionGroup tempcg in templist)
                         {
                             if ((from ConditionGroup tmpCG in condition.ConditionGroups.Cast<ConditionGroup>()
                                 where tempcg.Id == tmpCG.Id
                                 select tmpCG).Count() > 0)
-                            { or = true;
+                            { inGroup = true;
                                 cg = tempcg;
                             }
 
 
-                            if (or && (from ConditionGroup tmpCG in suplist
+                            if (inGroup && (from ConditionGroup tmpCG in suplist
                                       where tmpCG.Id == cg.Id
                                       select tmpCG).Count() == 0)
                                      {
@@ -291,11 +291,11 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
         private void DoExport(Document doc)
         {
             UIDocument uidoc = new UIDocument(doc);
-            ElementCollector FI = new ElementCollector();
-            FI.CollectConditionedData = true;
+            ElementCollector elemCollector = new ElementCollector();
+            elemCollector.CollectConditionedData = true;
             if (vExport.IsJobRDOChecked == true || vExport.IsJobLSChecked == true || vExport.IsBaseRDOChecked == true)
             {
-                FI.Job = true;
+                elemCollector.Job = true;
             }
 
             DateTime dt2;
@@ -313,10 +313,10 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
                     foreach (Element li in RevitLinkInstances)
                     {
-                        var my_rte = li as RevitLinkInstance;
-                        var linkType = doc.GetElement(my_rte.GetTypeId()) as RevitLinkType;
+                        var linkInstance = li as RevitLinkInstance;
+                        var linkType = doc.GetElement(linkInstance.GetTypeId()) as RevitLinkType;
                         if (linkType.GetLinkedFileStatus() == LinkedFileStatus.Loaded)
-                            lstDocs.Add(my_rte.GetLinkDocument());
+                            lstDocs.Add(linkInstance.GetLinkDocument());
                     }
 
                     List<Component> lstCategories = new List<Component>();
@@ -331,7 +331,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             switch (Settings.Default.OptionsSupport)
                             {
                                 case "Revit":
-                                    if (vExport.Categories.Any(x => x.IsChecked && x.Id == c.Id)) FI.CollectTheConditionedData(c, d, vExport.ConditionGroups.Where(cg => cg.IsChecked).ToList());
+                                    if (vExport.Categories.Any(x => x.IsChecked && x.Id == c.Id)) elemCollector.CollectTheConditionedData(c, d, vExport.ConditionGroups.Where(cg => cg.IsChecked).ToList());
                                     break;
                             }
                         }
@@ -339,13 +339,13 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                 }
                 foreach (Component c in vExport.Categories)
                 {
-                    IEnumerable<ConditionGroup> CGs = from cg in vExport.ConditionGroups
+                    IEnumerable<ConditionGroup> checkedGroups = from cg in vExport.ConditionGroups
                                                       where cg.IsChecked == true
                                                       select cg;
                     switch (Settings.Default.OptionsSupport)
                     {
                         case "Revit":
-                            if (c.IsChecked) FI.CollectTheConditionedData(c, doc, CGs.ToList<ConditionGroup>());
+                            if (c.IsChecked) elemCollector.CollectTheConditionedData(c, doc, checkedGroups.ToList<ConditionGroup>());
                             break;
                     }
                 }
@@ -353,22 +353,22 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             else if (vExport.ExportBySelectedObjects)
             {
                 var query = from Element item in Utils.Conversion.SelElementsSetToIList(uidoc) select item;
-                FI.CollectTheConditionedData(query.ToArray<Element>(), doc);
+                elemCollector.CollectTheConditionedData(query.ToArray<Element>(), doc);
             }
             else if (vExport.ExportByView)
             {
                 var collector = new FilteredElementCollector(doc, doc.ActiveView.Id);
                 var query = from Element item in collector where item.Category != null select item;
                 MessageBox.Show(query.Count().ToString());
-                FI.CollectTheConditionedData(query.ToArray<Element>(), doc);
+                elemCollector.CollectTheConditionedData(query.ToArray<Element>(), doc);
                 MessageBox.Show("Test text");
             }
 
-            FI.SumProducts(ref doc);
+            elemCollector.SumProducts(ref doc);
             if (vExport.IsHouseRDOChecked)
             {
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
-                vExport.bs.DataSource = FI.Products;
+                vExport.bs.DataSource = elemCollector.Products;
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
 
                 Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
@@ -384,7 +384,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             if (vExport.IsJobRDOChecked || vExport.IsJobLSChecked)
             {
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
-                vExport.bs.DataSource = FI.Products;
+                vExport.bs.DataSource = elemCollector.Products;
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
 
 
@@ -401,7 +401,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
             {
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
-                vExport.bs.DataSource = FI.Products;
+                vExport.bs.DataSource = elemCollector.Products;
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
 
                 Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
@@ -417,7 +417,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
 
             dt2 = DateTime.Now;
-            vExport.ElemCollector = FI;
+            vExport.ElemCollector = elemCollector;
         }
 
         private void DoExport(FolderSelectDialog fsd, out string path, out string fileName, Document _doc)
@@ -455,8 +455,8 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
         private void DoExport(Document _doc, int AssetId)
         {
             ElementCollector el = vExport.ElemCollector;
-            Configuration Configuration = new Configuration();
-            Configuration.options = new List<OptionInformation>();
+            Configuration configuration = new Configuration();
+            configuration.options = new List<OptionInformation>();
             string QtyType = "";
             if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
             {
@@ -467,7 +467,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             {
                 QtyType = "PlusMinus";
             }
-            bool success = PipelineAPI.Pipeline.CreateBIMImportToPipeline(el, vExport.AssetType, vExport.AssetName, vExport.AssetCode, vExport.AssetId, Configuration, QtyType);
+            bool success = PipelineAPI.Pipeline.CreateBIMImportToPipeline(el, vExport.AssetType, vExport.AssetName, vExport.AssetCode, vExport.AssetId, configuration, QtyType);
             if (success)
             {
                 MessageBox.Show("Materials successfully sent to Pipeline", "X-RAY", MessageBoxButtons.OK, MessageBoxIcon.Information);
