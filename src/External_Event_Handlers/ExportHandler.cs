@@ -43,7 +43,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             {
                 try
                 {
-                    UIApplication uiapp = app.ActiveUIDocument.Application;
                     UIDocument uidoc = app.ActiveUIDocument;
                     Document doc = uidoc.Document;
                     if (request == ExportRequest.RefreshAll)
@@ -298,16 +297,14 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                 elemCollector.Job = true;
             }
 
-            DateTime dt2;
             if (vExport.ExportByCategory)
             {
                 if (vExport.ExportLinkedModels)
                 {
-                    var collector1 = new FilteredElementCollector(doc);
-
-                    var RevitLinkInstances = collector1.OfCategory(BuiltInCategory.OST_RvtLinks).OfClass(typeof(RevitLinkInstance)).ToElements();
-
                     var collector = new FilteredElementCollector(doc);
+
+                    var RevitLinkInstances = collector.OfCategory(BuiltInCategory.OST_RvtLinks).OfClass(typeof(RevitLinkInstance)).ToElements();
+
 
                     List<Document> lstDocs = new List<Document>();
 
@@ -416,7 +413,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             }
 
 
-            dt2 = DateTime.Now;
             vExport.ElemCollector = elemCollector;
         }
 
@@ -447,7 +443,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             }
 
             path = dirName;
-            DateTime dt2 = DateTime.Now;
 
 
         }
@@ -478,7 +473,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             }
 
 
-            DateTime dt2 = DateTime.Now;
 
 
         }

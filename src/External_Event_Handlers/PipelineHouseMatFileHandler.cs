@@ -22,7 +22,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
         {
             try
             {
-                UIApplication uiApp = app.ActiveUIDocument.Application;
 
                 UIDocument uiDoc = app.ActiveUIDocument;
                 Document dbDoc = uiDoc.Document;
