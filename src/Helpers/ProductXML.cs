@@ -9,11 +9,11 @@ namespace QuaveVex.Revit.XRAY.Helpers
     internal class ProductXML
     {
         /// <summary>
-        /// Builds one opening option tag and leaves it open for the caller to close. With ch set,
-        /// "Slab (2 car)" gives code "Slab" and condition "2 car"; without ch, the whole name fills
-        /// both attributes.
+        /// Builds one opening option tag and leaves it open for the caller to close. With
+        /// splitCondition set, "Slab (2 car)" gives code "Slab" and condition "2 car"; without it,
+        /// the whole name fills both attributes.
         /// </summary>
-        internal static string getOptionCodeString(string optName, bool ch)
+        internal static string getOptionCodeString(string optName, bool splitCondition)
 
         {
             // "(primary)" is removed before the split so that marker never ends up in a code or
@@ -21,26 +21,24 @@ namespace QuaveVex.Revit.XRAY.Helpers
             optName = optName.Replace("(primary)", "");
             optName = optName.Trim();
             string opt = "";
-            string result1 = "";
-            string result2 = "";
+            string code = "";
+            string condition = "";
 
-            if (ch == true)
+            if (splitCondition)
             {
                 if (optName.Contains("("))
                 {
-                    // Split replaces this array. Only the text before the first "(" and the piece
-                    // after it are read.
-                    string[] result = new string[optName.Length];
-                    result = optName.Split('(');
-                    result1 = result[0].Trim();
-                    result2 = result[1].Trim();
-                    result2 = result2.TrimEnd(')');
+                    // Only the text before the first "(" and the piece after it are read.
+                    string[] parts = optName.Split('(');
+                    code = parts[0].Trim();
+                    condition = parts[1].Trim();
+                    condition = condition.TrimEnd(')');
                 }
                 else
                 {
-                    result1 = optName;
+                    code = optName;
                 }
-                opt = "\t<option code=\"" + Formatting.CleanTextForXML(result1) + "\" description=\"\" condition=\"" + Formatting.CleanTextForXML(result2) + "\">\n";
+                opt = "\t<option code=\"" + Formatting.CleanTextForXML(code) + "\" description=\"\" condition=\"" + Formatting.CleanTextForXML(condition) + "\">\n";
             }
             else
             {
@@ -50,32 +48,32 @@ namespace QuaveVex.Revit.XRAY.Helpers
         }
 
         /// <summary>
-        /// With ch set, returns the text before the first "(", so "Slab (2 car)" gives "Slab".
+        /// With splitCondition set, returns the text before the first "(", so "Slab (2 car)" gives
+        /// "Slab".
         /// </summary>
-        internal static string getOptionCodeBasic(string optName, bool ch)
+        internal static string getOptionCodeBasic(string optName, bool splitCondition)
 
         {
             optName = optName.Replace("(primary)", "");
             optName = optName.Trim();
 
-            string result1 = "";
-            string result2 = "";
+            string code = "";
+            string condition = "";
 
-            if (ch == true)
+            if (splitCondition)
             {
                 if (optName.Contains("("))
                 {
-                    string[] result = new string[optName.Length - 1];
-                    result = optName.Split('(');
-                    result1 = result[0].Trim();
-                    result2 = result[1].Trim();
-                    result2 = result2.TrimEnd(')');
+                    string[] parts = optName.Split('(');
+                    code = parts[0].Trim();
+                    condition = parts[1].Trim();
+                    condition = condition.TrimEnd(')');
                 }
                 else
                 {
-                    result1 = optName;
+                    code = optName;
                 }
-                return result1;
+                return code;
             }
             else
             {
@@ -86,9 +84,9 @@ namespace QuaveVex.Revit.XRAY.Helpers
 
         /// <summary>
         /// For a name with " : ", only the text after it is used, so "Floors : Slab (2 car)
-        /// (primary)" gives "Slab (2 car)", and then "Slab" when ch is set.
+        /// (primary)" gives "Slab (2 car)", and then "Slab" when splitCondition is set.
         /// </summary>
-        internal static string getOptionCode(string optName, bool ch)
+        internal static string getOptionCode(string optName, bool splitCondition)
 
         {
             // "(primary)" is stripped only on this branch; a name without ":" keeps it.
@@ -99,21 +97,20 @@ namespace QuaveVex.Revit.XRAY.Helpers
                 optName = optName.Trim();
             }
 
-            string result1 = "";
+            string code = "";
 
-            if (ch == true)
+            if (splitCondition)
             {
                 if (optName.Contains("("))
                 {
-                    string[] result = new string[optName.Length - 1];
-                    result = optName.Split('(');
-                    result1 = result[0].Trim();
+                    string[] parts = optName.Split('(');
+                    code = parts[0].Trim();
                 }
                 else
                 {
-                    result1 = optName;
+                    code = optName;
                 }
-                return result1;
+                return code;
             }
             else
             {
@@ -123,10 +120,11 @@ namespace QuaveVex.Revit.XRAY.Helpers
         }
 
         /// <summary>
-        /// With ch set, returns the text inside the first parentheses, so "Slab (2 car)" gives "2
-        /// car", or an empty string if there is no "(". Without ch, the name is returned whole.
+        /// With splitCondition set, returns the text inside the first parentheses, so "Slab (2 car)"
+        /// gives "2 car", or an empty string if there is no "(". Without it, the name is returned
+        /// whole.
         /// </summary>
-        internal static string getOptionCondition(string optName, bool ch)
+        internal static string getOptionCondition(string optName, bool splitCondition)
 
         {
             if (optName.Contains(":"))
@@ -135,18 +133,17 @@ namespace QuaveVex.Revit.XRAY.Helpers
                 optName = optName.Replace("(primary)", "");
                 optName = optName.Trim();
             }
-            string result2 = "";
+            string condition = "";
 
-            if (ch == true)
+            if (splitCondition)
             {
                 if (optName.Contains("("))
                 {
-                    string[] result = new string[optName.Length - 1];
-                    result = optName.Split('(');
-                    result2 = result[1].Trim();
-                    result2 = result2.TrimEnd(')');
+                    string[] parts = optName.Split('(');
+                    condition = parts[1].Trim();
+                    condition = condition.TrimEnd(')');
                 }
-                return result2;
+                return condition;
             }
             else
             {
