@@ -536,15 +536,15 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					: base(message) { }
 			}
 
-			internal static (string, QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult) CalculateGrossArea(Document doc, Parameter para, ElementId materialId, ElementId hostObject, Business.Condition cond)
+			internal static (string, QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult) CalculateGrossArea(Document doc, Parameter para, ElementId materialId, ElementId hostId, Business.Condition cond)
 			{
 				var mode = QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.unspecified;
-				Element revealedhostObject = doc.GetElement(hostObject);
+				Element hostObject = doc.GetElement(hostId);
 				// Only host objects such as walls, floors and roofs are accepted; anything else
 				// throws NonHostObjectException.
-				if (typeof(HostObject).IsAssignableFrom(revealedhostObject.GetType()))//limit to host objects only
+				if (typeof(HostObject).IsAssignableFrom(hostObject.GetType()))//limit to host objects only
 				{
-					var inserts = ((HostObject)revealedhostObject).FindInserts(true, true, true, true);
+					var inserts = ((HostObject)hostObject).FindInserts(true, true, true, true);
 					// Without inserts the area is read directly, with no transaction.
 					if(inserts.Count > 0)
 					{
@@ -567,7 +567,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 
 							try
 							{
-								foreach (Autodesk.Revit.DB.ElementId anInsert in ((HostObject)revealedhostObject).FindInserts(true, true, true, true))
+								foreach (Autodesk.Revit.DB.ElementId anInsert in ((HostObject)hostObject).FindInserts(true, true, true, true))
 								{
 									try
 									{
@@ -1062,7 +1062,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				List<XYZ> point_collection = new List<XYZ>(1);
 				// The spacing is compared with DistanceTo, which measures in the curve's internal
 				// units. A point is kept each time the walked distance reaches 5 of those units.
-				double insertpointdistance_inch = 5;
+				double insertpointdistance = 5;
 				double currentlengthsum = 0;
 				XYZ point_p = locCurve.Curve.GetEndPoint(0);
 				foreach (XYZ point_q in tesselation)
@@ -1078,7 +1078,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					else
 					{
 						currentlengthsum += point_p.DistanceTo(point_q);
-						if (currentlengthsum >= insertpointdistance_inch)
+						if (currentlengthsum >= insertpointdistance)
 						{
 							point_collection.Add(point_q);
 							currentlengthsum = 0;
@@ -1768,9 +1768,9 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					if (containsDefinition(defGroup, paramName)) return true; //if the group already contains the definition you are trying to add, return boolean=true, so we can gracefully proceed.
 
 					BindingMap bindingMap = doc.ParameterBindings;
-					Definition definiton = defGroup.Definitions.Create(
+					Definition definition = defGroup.Definitions.Create(
 						 new ExternalDefinitionCreationOptions(paramName, paramType));
-					bindingMap.Insert(definiton, instanceBinding);
+					bindingMap.Insert(definition, instanceBinding);
 
 					return true;
 				}
@@ -1792,7 +1792,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				}
 			}
 
-			public static void RawAddFamilyParamterAndSetValue(Dimension dim, FamilyManager famMan, FamilyType ft, string name, BuiltInParameterGroup group, Category type, bool isInstance, Object value)
+			public static void RawAddFamilyParameterAndSetValue(Dimension dim, FamilyManager famMan, FamilyType ft, string name, BuiltInParameterGroup group, Category type, bool isInstance, Object value)
 			{
 				FamilyParameter parm = famMan.AddParameter(name, group, type, isInstance);
 				if (value != null) RawSetFamilyParameterValue(famMan, ft, parm, value);
@@ -2421,14 +2421,14 @@ namespace QuaveVex.Revit.XRAY.Helpers
 		{			
 			internal Autodesk.Revit.DB.Element GetSuperComponent(Autodesk.Revit.DB.Element elem)
 			{
-				Element isSuperNoNull = null;
+				Element superComponent = null;
 				// Non-family elements, and instances with no parent, give null.
 				if (elem is FamilyInstance)
 				{
 					FamilyInstance fInst = (FamilyInstance)elem; //Casting type of element of (FamilyInstance) to it.
-					isSuperNoNull = fInst.SuperComponent;
+					superComponent = fInst.SuperComponent;
 				}
-				return isSuperNoNull;
+				return superComponent;
 			}
 
 		}
