@@ -184,8 +184,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                 connString = "Data Source=" + Settings.Default.SQLiteDbDirectory;
 
                 //Collecting Categories
-                DataTable categories = new DataTable();
-                categories = ComponentsManager.GetComponents();
+                DataTable categories = ComponentsManager.GetComponents();
                 if (categories.Rows.Count > 0)
                 {
                     List<Component> list = new List<Component>();
@@ -233,8 +232,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
                 }
                 //Collecting Conditions
-                DataTable conditions = new DataTable();
-                conditions = ConditionsManager.GetActiveConditions();
+                DataTable conditions = ConditionsManager.GetActiveConditions();
                 if (conditions.Rows.Count > 0)
                 {
 

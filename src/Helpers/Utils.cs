@@ -225,7 +225,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 		internal static BuiltInCategory FindOSTByString(string OST)
 		{
 			BuiltInCategory result = BuiltInCategory.INVALID;
-			foreach (BuiltInCategory builtInCategory in (BuiltInCategory[])Enum.GetValues(typeof(BuiltInCategory)))
+			foreach (BuiltInCategory builtInCategory in Enum.GetValues(typeof(BuiltInCategory)))
 			{
 				if (builtInCategory.ToString() == OST)
 				{
@@ -2264,7 +2264,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			{
 				FilteredElementCollector projInfoCollector = new FilteredElementCollector(doc);
 				projInfoCollector.OfCategory(BuiltInCategory.OST_ProjectInformation);
-				return projInfoCollector.FirstElement() as Element;
+				return projInfoCollector.FirstElement();
 			}
 			internal static string GetParameterValue(Parameter param)
 			{
@@ -2296,7 +2296,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			private static void SetMinAndMaxBuiltInCategory()
 			{
 				Array bics
-				  = Enum.GetValues(typeof(BuiltInCategory)) as Array;
+				  = Enum.GetValues(typeof(BuiltInCategory));
 
 				_max_bic = bics.Cast<int>().Max();
 				_min_bic = bics.Cast<int>().Min();
