@@ -268,7 +268,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				
 				Business.Condition newCondition = new Business.Condition
 				{
-					DescSrc = 1,
+					DescSrc = (int)Business.ConditionalDescriptionParameters.TypeParameter,
 					Name = "\"" + selectedObject.Name + "\"",
 					Value = "Type = " + selectedObject.Name,
 					Component = linkedComponent
@@ -346,7 +346,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					{
 						// When the description comes from the family type, which is value 1, any
 						// typed text is discarded.
-						if (eModel.UseItemDescription == 1) eModel.Description = ""; //forced clear description if its bound to type name
+						if (eModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter) eModel.Description = ""; //forced clear description if its bound to type name
 
 						int isConditionActive = 0;//set as unchecked by default
 						// A condition starts active only if key measure, quantity and unit are all
@@ -354,7 +354,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 						// type. Otherwise it is stored inactive.
 						if (!string.IsNullOrWhiteSpace(eModel.KeyMeasureID) && !string.IsNullOrWhiteSpace(eModel.Quantity) && !string.IsNullOrWhiteSpace(eModel.Unit))
 						{// if the item has an essential parameter missing, it must be set as inactive. 
-							if (!string.IsNullOrWhiteSpace(eModel.Description) || eModel.UseItemDescription == 1)
+							if (!string.IsNullOrWhiteSpace(eModel.Description) || eModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter)
 							{//description can ONLY be empty if the description source is from family type, [value = 1]
 								isConditionActive = 1;
 							}
@@ -412,11 +412,11 @@ namespace QuaveVex.Revit.XRAY.Helpers
 						IEnumerable<Business.ElementModel> matelements = dlg.Elems.Where(em => em.IsMaterialChecked);
 						foreach (Business.ElementModel emModel in matelements)
 						{
-							if (emModel.UseItemDescription == 1) emModel.Description = ""; //forced clear description if its bound to type name
+							if (emModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter) emModel.Description = ""; //forced clear description if its bound to type name
 							int isConditionActive = 0;//set as unchecked by default
 							if (!string.IsNullOrWhiteSpace(emModel.KeyMeasureID) && !string.IsNullOrWhiteSpace(emModel.Quantity) && !string.IsNullOrWhiteSpace(emModel.Unit))
 							{   // if the item has an essential parameter missing, it must be set as inactive. 
-								if (!string.IsNullOrWhiteSpace(emModel.Description) || emModel.UseItemDescription == 1)
+								if (!string.IsNullOrWhiteSpace(emModel.Description) || emModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter)
 								{   //description can ONLY be empty if the description source is from family type, [value = 1]
 									isConditionActive = 1;
 								}
