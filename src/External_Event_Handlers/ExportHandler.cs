@@ -178,17 +178,16 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
 
 
-            string connString = Settings.Default.SQLiteDbDirectory;
-            if (connString != "")
+            string dbPath = Settings.Default.SQLiteDbDirectory;
+            if (dbPath != "")
             {
-                connString = "Data Source=" + Settings.Default.SQLiteDbDirectory;
 
                 //Collecting Categories
                 DataTable categories = ComponentsManager.GetComponents();
                 if (categories.Rows.Count > 0)
                 {
-                    List<Component> list = new List<Component>();
-                    List<Component> suplist = new List<Component>();
+                    List<Component> foundCategories = new List<Component>();
+                    List<Component> missingCategories = new List<Component>();
                     string[] categoryNames = new string[categories.Rows.Count];
                     int categoryIndex = 0;
 
@@ -211,23 +210,23 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                         }
                         if (foundcat)
                         {
-                            list.Add(cat);
+                            foundCategories.Add(cat);
                         }
                         else
                         {
-                            suplist.Add(cat);
+                            missingCategories.Add(cat);
                         }
 
                         categoryNames[categoryIndex] = cat.Name;
                         categoryIndex++;
                     }
 
-                    List<Component> templist = new List<Component>();
-                    foreach (Component sc in list)
+                    List<Component> categoryCopies = new List<Component>();
+                    foreach (Component sc in foundCategories)
                     {
-                        templist.Add(new Component(sc));
+                        categoryCopies.Add(new Component(sc));
                     }
-                    IEnumerable<Component> sortedCategories = from cmp in templist orderby cmp.Name select cmp;
+                    IEnumerable<Component> sortedCategories = from cmp in categoryCopies orderby cmp.Name select cmp;
                     vExport.Categories = new ObservableCollection<Component>(sortedCategories);
 
                 }
@@ -236,13 +235,13 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                 if (conditions.Rows.Count > 0)
                 {
 
-                    List<ConditionGroup> suplist = new List<ConditionGroup>();
-                    List<ConditionGroup> templist = new List<ConditionGroup>();
+                    List<ConditionGroup> usedGroups = new List<ConditionGroup>();
+                    List<ConditionGroup> allGroups = new List<ConditionGroup>();
 
                     foreach (DataRow dr in ConditionGroupsManager.GetAll().Rows)
                     {
                         ConditionGroup cg = new ConditionGroup(dr);
-                        templist.Add(cg);
+                        allGroups.Add(cg);
                     }
 
 
@@ -250,14 +249,14 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                     {
                         AlternateName = "Unassigned"
                     };
-                    templist.Add(ucg);
+                    allGroups.Add(ucg);
 
                     foreach (DataRow dr in conditions.Rows)
                     {
                         Condition condition = new Condition(dr);
                         ConditionGroup cg = new ConditionGroup();
                         bool inGroup = false;
-                        foreach (ConditionGroup tempcg in templist)
+                        foreach (ConditionGroup tempcg in allGroups)
                         {
                             if ((from ConditionGroup tmpCG in condition.ConditionGroups.Cast<ConditionGroup>()
                                 where tempcg.Id == tmpCG.Id
@@ -267,20 +266,20 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             }
 
 
-                            if (inGroup && (from ConditionGroup tmpCG in suplist
+                            if (inGroup && (from ConditionGroup tmpCG in usedGroups
                                       where tmpCG.Id == cg.Id
                                       select tmpCG).Count() == 0)
                                      {
-                                         suplist.Add(cg);
+                                         usedGroups.Add(cg);
                                      }
                         }
                     }
 
-                    IEnumerable<ConditionGroup> sortedcg = from cg in suplist
+                    IEnumerable<ConditionGroup> sortedGroups = from cg in usedGroups
                                                            orderby cg.Name
                                                            select cg;
 
-                    vExport.ConditionGroups = new ObservableCollection<ConditionGroup>(sortedcg);
+                    vExport.ConditionGroups = new ObservableCollection<ConditionGroup>(sortedGroups);
                 }
             }
         }
