@@ -92,9 +92,9 @@ namespace QuaveVex.Revit.XRAY.Helpers
             // longer depends on the source.
             ICollection<T> icollection = new List<T>();
 
-            foreach (var query in enumerableCollection)
+            foreach (var item in enumerableCollection)
             {
-                icollection.Add(query);
+                icollection.Add(item);
             }
 
             return icollection;

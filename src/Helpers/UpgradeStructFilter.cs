@@ -43,9 +43,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 
         public static bool PerformUpgrade(string version)
         {
-            bool rv = false;
-
-            return rv;
+            return false;
         }
     }
 }

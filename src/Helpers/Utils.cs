@@ -2150,8 +2150,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			}
 			private static Category FamilyCategory(Family f)
 			{
-				Category cat = f.FamilyCategory;
-				return cat;
+				return f.FamilyCategory;
 			}
 			internal static IEnumerable<Family> GetFamilies(Document doc, BuiltInCategory bic)
 			{
