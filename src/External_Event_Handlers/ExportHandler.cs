@@ -43,7 +43,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             {
                 try
                 {
-                    UIApplication uiapp = app.ActiveUIDocument.Application;
                     UIDocument uidoc = app.ActiveUIDocument;
                     Document doc = uidoc.Document;
                     if (request == ExportRequest.RefreshAll)
@@ -70,14 +69,14 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
                             string path = "", fileName = "";
                             DoExport(fsd, out path, out fileName, doc);
-                            string msg = path + @"\" + fileName;
-                            string vMsg = $"The XML file has been saved to {msg}.\nDo you want to open it?";
+                            string filePath = path + @"\" + fileName;
+                            string vMsg = $"The XML file has been saved to {filePath}.\nDo you want to open it?";
                             TaskDialogResult TDResult = TaskDialog.Show("BOM Generated", vMsg, TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No, TaskDialogResult.Yes);
                             if (TDResult == TaskDialogResult.Yes)
                             {
                                 try
                                 {
-                                    Process.Start(msg);
+                                    Process.Start(filePath);
                                 }
                                 catch (Exception ex)
                                 {
@@ -179,20 +178,18 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
 
 
 
-            string connString = Settings.Default.SQLiteDbDirectory;
-            if (connString != "")
+            string dbPath = Settings.Default.SQLiteDbDirectory;
+            if (dbPath != "")
             {
-                connString = "Data Source=" + Settings.Default.SQLiteDbDirectory;
 
                 //Collecting Categories
-                DataTable categories = new DataTable();
-                categories = ComponentsManager.GetComponents();
+                DataTable categories = ComponentsManager.GetComponents();
                 if (categories.Rows.Count > 0)
                 {
-                    List<Component> list = new List<Component>();
-                    List<Component> suplist = new List<Component>();
-                    string[] sscategory1 = new string[categories.Rows.Count];
-                    int sscategoryi = 0;
+                    List<Component> foundCategories = new List<Component>();
+                    List<Component> missingCategories = new List<Component>();
+                    string[] categoryNames = new string[categories.Rows.Count];
+                    int categoryIndex = 0;
 
                     foreach (DataRow dr in categories.Rows)
                     {
@@ -213,39 +210,38 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                         }
                         if (foundcat)
                         {
-                            list.Add(cat);
+                            foundCategories.Add(cat);
                         }
                         else
                         {
-                            suplist.Add(cat);
+                            missingCategories.Add(cat);
                         }
 
-                        sscategory1[sscategoryi] = cat.Name;
-                        sscategoryi++;
+                        categoryNames[categoryIndex] = cat.Name;
+                        categoryIndex++;
                     }
 
-                    List<Component> templist = new List<Component>();
-                    foreach (Component sc in list)
+                    List<Component> categoryCopies = new List<Component>();
+                    foreach (Component sc in foundCategories)
                     {
-                        templist.Add(new Component(sc));
+                        categoryCopies.Add(new Component(sc));
                     }
-                    IEnumerable<Component> xx = from cmp in templist orderby cmp.Name select cmp;
-                    vExport.Categories = new ObservableCollection<Component>(xx);
+                    IEnumerable<Component> sortedCategories = from cmp in categoryCopies orderby cmp.Name select cmp;
+                    vExport.Categories = new ObservableCollection<Component>(sortedCategories);
 
                 }
                 //Collecting Conditions
-                DataTable conditions = new DataTable();
-                conditions = ConditionsManager.GetActiveConditions();
+                DataTable conditions = ConditionsManager.GetActiveConditions();
                 if (conditions.Rows.Count > 0)
                 {
 
-                    List<ConditionGroup> suplist = new List<ConditionGroup>();
-                    List<ConditionGroup> templist = new List<ConditionGroup>();
+                    List<ConditionGroup> usedGroups = new List<ConditionGroup>();
+                    List<ConditionGroup> allGroups = new List<ConditionGroup>();
 
                     foreach (DataRow dr in ConditionGroupsManager.GetAll().Rows)
                     {
                         ConditionGroup cg = new ConditionGroup(dr);
-                        templist.Add(cg);
+                        allGroups.Add(cg);
                     }
 
 
@@ -253,37 +249,37 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                     {
                         AlternateName = "Unassigned"
                     };
-                    templist.Add(ucg);
+                    allGroups.Add(ucg);
 
                     foreach (DataRow dr in conditions.Rows)
                     {
                         Condition condition = new Condition(dr);
                         ConditionGroup cg = new ConditionGroup();
-                        bool or = false;
-                        foreach (ConditionGroup tempcg in templist)
+                        bool inGroup = false;
+                        foreach (ConditionGroup tempcg in allGroups)
                         {
                             if ((from ConditionGroup tmpCG in condition.ConditionGroups.Cast<ConditionGroup>()
                                 where tempcg.Id == tmpCG.Id
                                 select tmpCG).Count() > 0)
-                            { or = true;
+                            { inGroup = true;
                                 cg = tempcg;
                             }
 
 
-                            if (or && (from ConditionGroup tmpCG in suplist
+                            if (inGroup && (from ConditionGroup tmpCG in usedGroups
                                       where tmpCG.Id == cg.Id
                                       select tmpCG).Count() == 0)
                                      {
-                                         suplist.Add(cg);
+                                         usedGroups.Add(cg);
                                      }
                         }
                     }
 
-                    IEnumerable<ConditionGroup> sortedcg = from cg in suplist
+                    IEnumerable<ConditionGroup> sortedGroups = from cg in usedGroups
                                                            orderby cg.Name
                                                            select cg;
 
-                    vExport.ConditionGroups = new ObservableCollection<ConditionGroup>(sortedcg);
+                    vExport.ConditionGroups = new ObservableCollection<ConditionGroup>(sortedGroups);
                 }
             }
         }
@@ -291,32 +287,30 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
         private void DoExport(Document doc)
         {
             UIDocument uidoc = new UIDocument(doc);
-            ElementCollector FI = new ElementCollector();
-            FI.CollectConditionedData = true;
+            ElementCollector elemCollector = new ElementCollector();
+            elemCollector.CollectConditionedData = true;
             if (vExport.IsJobRDOChecked == true || vExport.IsJobLSChecked == true || vExport.IsBaseRDOChecked == true)
             {
-                FI.Job = true;
+                elemCollector.Job = true;
             }
 
-            DateTime dt2;
             if (vExport.ExportByCategory)
             {
                 if (vExport.ExportLinkedModels)
                 {
-                    var collector1 = new FilteredElementCollector(doc);
-
-                    var RevitLinkInstances = collector1.OfCategory(BuiltInCategory.OST_RvtLinks).OfClass(typeof(RevitLinkInstance)).ToElements();
-
                     var collector = new FilteredElementCollector(doc);
+
+                    var RevitLinkInstances = collector.OfCategory(BuiltInCategory.OST_RvtLinks).OfClass(typeof(RevitLinkInstance)).ToElements();
+
 
                     List<Document> lstDocs = new List<Document>();
 
                     foreach (Element li in RevitLinkInstances)
                     {
-                        var my_rte = li as RevitLinkInstance;
-                        var linkType = doc.GetElement(my_rte.GetTypeId()) as RevitLinkType;
+                        var linkInstance = li as RevitLinkInstance;
+                        var linkType = doc.GetElement(linkInstance.GetTypeId()) as RevitLinkType;
                         if (linkType.GetLinkedFileStatus() == LinkedFileStatus.Loaded)
-                            lstDocs.Add(my_rte.GetLinkDocument());
+                            lstDocs.Add(linkInstance.GetLinkDocument());
                     }
 
                     List<Component> lstCategories = new List<Component>();
@@ -331,7 +325,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                             switch (Settings.Default.OptionsSupport)
                             {
                                 case "Revit":
-                                    if (vExport.Categories.Any(x => x.IsChecked && x.Id == c.Id)) FI.CollectTheConditionedData(c, d, vExport.ConditionGroups.Where(cg => cg.IsChecked).ToList());
+                                    if (vExport.Categories.Any(x => x.IsChecked && x.Id == c.Id)) elemCollector.CollectTheConditionedData(c, d, vExport.ConditionGroups.Where(cg => cg.IsChecked).ToList());
                                     break;
                             }
                         }
@@ -339,13 +333,13 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
                 }
                 foreach (Component c in vExport.Categories)
                 {
-                    IEnumerable<ConditionGroup> CGs = from cg in vExport.ConditionGroups
+                    IEnumerable<ConditionGroup> checkedGroups = from cg in vExport.ConditionGroups
                                                       where cg.IsChecked == true
                                                       select cg;
                     switch (Settings.Default.OptionsSupport)
                     {
                         case "Revit":
-                            if (c.IsChecked) FI.CollectTheConditionedData(c, doc, CGs.ToList<ConditionGroup>());
+                            if (c.IsChecked) elemCollector.CollectTheConditionedData(c, doc, checkedGroups.ToList<ConditionGroup>());
                             break;
                     }
                 }
@@ -353,22 +347,22 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             else if (vExport.ExportBySelectedObjects)
             {
                 var query = from Element item in Utils.Conversion.SelElementsSetToIList(uidoc) select item;
-                FI.CollectTheConditionedData(query.ToArray<Element>(), doc);
+                elemCollector.CollectTheConditionedData(query.ToArray<Element>(), doc);
             }
             else if (vExport.ExportByView)
             {
                 var collector = new FilteredElementCollector(doc, doc.ActiveView.Id);
                 var query = from Element item in collector where item.Category != null select item;
                 MessageBox.Show(query.Count().ToString());
-                FI.CollectTheConditionedData(query.ToArray<Element>(), doc);
+                elemCollector.CollectTheConditionedData(query.ToArray<Element>(), doc);
                 MessageBox.Show("Test text");
             }
 
-            FI.SumProducts(ref doc);
+            elemCollector.SumProducts(ref doc);
             if (vExport.IsHouseRDOChecked)
             {
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
-                vExport.bs.DataSource = FI.Products;
+                vExport.bs.DataSource = elemCollector.Products;
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
 
                 Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
@@ -384,7 +378,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             if (vExport.IsJobRDOChecked || vExport.IsJobLSChecked)
             {
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
-                vExport.bs.DataSource = FI.Products;
+                vExport.bs.DataSource = elemCollector.Products;
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
 
 
@@ -401,7 +395,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
             {
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
-                vExport.bs.DataSource = FI.Products;
+                vExport.bs.DataSource = elemCollector.Products;
                 ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
 
                 Microsoft.Reporting.WinForms.ReportDataSource source = new Microsoft.Reporting.WinForms.ReportDataSource
@@ -416,8 +410,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             }
 
 
-            dt2 = DateTime.Now;
-            vExport.ElemCollector = FI;
+            vExport.ElemCollector = elemCollector;
         }
 
         private void DoExport(FolderSelectDialog fsd, out string path, out string fileName, Document _doc)
@@ -447,7 +440,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             }
 
             path = dirName;
-            DateTime dt2 = DateTime.Now;
 
 
         }
@@ -455,8 +447,8 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
         private void DoExport(Document _doc, int AssetId)
         {
             ElementCollector el = vExport.ElemCollector;
-            Configuration Configuration = new Configuration();
-            Configuration.options = new List<OptionInformation>();
+            Configuration configuration = new Configuration();
+            configuration.options = new List<OptionInformation>();
             string QtyType = "";
             if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
             {
@@ -467,7 +459,7 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             {
                 QtyType = "PlusMinus";
             }
-            bool success = PipelineAPI.Pipeline.CreateBIMImportToPipeline(el, vExport.AssetType, vExport.AssetName, vExport.AssetCode, vExport.AssetId, Configuration, QtyType);
+            bool success = PipelineAPI.Pipeline.CreateBIMImportToPipeline(el, vExport.AssetType, vExport.AssetName, vExport.AssetCode, vExport.AssetId, configuration, QtyType);
             if (success)
             {
                 MessageBox.Show("Materials successfully sent to Pipeline", "X-RAY", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -478,7 +470,6 @@ namespace QuaveVex.Revit.XRAY.External_Event_Handlers
             }
 
 
-            DateTime dt2 = DateTime.Now;
 
 
         }

@@ -32,8 +32,8 @@ namespace QuaveVex.Revit.XRAY.Helpers
 		
 		public static void UpdateHanding(Document doc)
 		{
-			string handingFrom = "";
-			string handingTo = "";
+			string handingLeft = "";
+			string handingRight = "";
 			string handedParameterName = "";
 			int numChanged = 0;
 			// All alias rows share one transaction, so every handing change commits or fails
@@ -46,8 +46,8 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				foreach (DataRow dr in SwingAliasManager.GetAll().Rows)
 				{
 					Business.Component component = new Business.Component(dr);
-					handingFrom = Convert.ToString(dr["L"]);
-					handingTo = Convert.ToString(dr["R"]);
+					handingLeft = Convert.ToString(dr["L"]);
+					handingRight = Convert.ToString(dr["R"]);
 					handedParameterName = Convert.ToString(dr["Name"]);
 
 					// An unknown category string maps to INVALID here.
@@ -95,7 +95,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 							// The ParametersMap lookup or Set throws when the instance lacks the
 							// parameter or it is read-only. That instance is skipped and not
 							// counted.
-							fi.ParametersMap[handedParameterName].Set(handingFrom);
+							fi.ParametersMap[handedParameterName].Set(handingLeft);
 							numChanged++;
 						}
 						catch { }
@@ -104,7 +104,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					{
 						try
 						{
-							fi.ParametersMap[handedParameterName].Set(handingTo);
+							fi.ParametersMap[handedParameterName].Set(handingRight);
 							numChanged++;
 						}
 						catch { }
@@ -176,23 +176,23 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					}
 
 					//get rooms associated with Element
-					Autodesk.Revit.DB.Architecture.Room room_onedimensional = RoomSupport.GetAssociatedRoomForElement(ref elem, doc);
-					Autodesk.Revit.DB.Architecture.Room room_twodimensional = RoomSupport.GetUnifiedRoomForElement(ref elem, doc);
-					Autodesk.Revit.DB.Architecture.Room room_twodimensionalTo = RoomSupport.GetAssociatedToRoomForElement(ref elem, doc);
-					Autodesk.Revit.DB.Architecture.Room room_twodimensionalFrom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room explicitRoom = RoomSupport.GetAssociatedRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room unifiedRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room toRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, doc);
+					Autodesk.Revit.DB.Architecture.Room fromRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, doc);
 
 
 					// Each label comes from roomAvailableKeys. First throws if a ScanType used
 					// here is removed from that list, so every used type needs an entry.
-					if (room_twodimensional != null && room_twodimensional.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_twodimensional)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + Environment.NewLine;
-					if (room_onedimensional != null && room_onedimensional.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_onedimensional)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + Environment.NewLine;
-					if (room_twodimensionalTo != null && room_twodimensionalTo.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_twodimensionalTo)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + Environment.NewLine;
-					if (room_twodimensionalFrom != null && room_twodimensionalFrom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room_twodimensionalFrom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + Environment.NewLine;
+					if (unifiedRoom != null && unifiedRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(unifiedRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key + ": " + Environment.NewLine;
+					if (explicitRoom != null && explicitRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(explicitRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key + ": " + Environment.NewLine;
+					if (toRoom != null && toRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(toRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key + ": " + Environment.NewLine;
+					if (fromRoom != null && fromRoom.Name != null) parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(fromRoom)) + Environment.NewLine; else parametersString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key + ": " + Environment.NewLine;
 
 					// The extra room data is listed only for the unified room, not for the To,
 					// From or explicit rooms.
-					if (room_twodimensional != null && room_twodimensional.Name != null)
-						parametersString += ListOtherRoomData(room_twodimensional);
+					if (unifiedRoom != null && unifiedRoom.Name != null)
+						parametersString += ListOtherRoomData(unifiedRoom);
 				}
 
 				Views.StringViewer sv = new Views.StringViewer("Object Parameters", parametersString, WindowStartupLocation.Manual);
@@ -206,18 +206,18 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			}
 		}
 
-		private static string ListOtherRoomData(Room arg)
+		private static string ListOtherRoomData(Room room)
 		{
 			string revealString = "";
 
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key + ": " + RoomSupport.GetRoomAbbreviation(arg) + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key + ": " + arg.Number + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key + ": " + arg.UniqueId + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key + ": " + RoomSupport.GetRoomAbbreviation(room) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key + ": " + room.Number + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key + ": " + room.UniqueId + Environment.NewLine;
 			// Area, perimeter and volume are in Revit internal units, rounded to the user's
 			// GlobalRoundingValue setting.
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key + ": " + Math.Round(arg.Area, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key + ": " + Math.Round(arg.Perimeter, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
-			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key + ": " + Math.Round(arg.Volume, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key + ": " + Math.Round(room.Area, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key + ": " + Math.Round(room.Perimeter, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
+			revealString += "R: " + RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key + ": " + Math.Round(room.Volume, Properties.Settings.Default.GlobalRoundingValue) + Environment.NewLine;
 
 			return revealString;
 		}
@@ -225,7 +225,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 		internal static BuiltInCategory FindOSTByString(string OST)
 		{
 			BuiltInCategory result = BuiltInCategory.INVALID;
-			foreach (BuiltInCategory builtInCategory in (BuiltInCategory[])Enum.GetValues(typeof(BuiltInCategory)))
+			foreach (BuiltInCategory builtInCategory in Enum.GetValues(typeof(BuiltInCategory)))
 			{
 				if (builtInCategory.ToString() == OST)
 				{
@@ -268,7 +268,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				
 				Business.Condition newCondition = new Business.Condition
 				{
-					DescSrc = 1,
+					DescSrc = (int)Business.ConditionalDescriptionParameters.TypeParameter,
 					Name = "\"" + selectedObject.Name + "\"",
 					Value = "Type = " + selectedObject.Name,
 					Component = linkedComponent
@@ -346,7 +346,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					{
 						// When the description comes from the family type, which is value 1, any
 						// typed text is discarded.
-						if (eModel.UseItemDescription == 1) eModel.Description = ""; //forced clear description if its bound to type name
+						if (eModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter) eModel.Description = ""; //forced clear description if its bound to type name
 
 						int isConditionActive = 0;//set as unchecked by default
 						// A condition starts active only if key measure, quantity and unit are all
@@ -354,7 +354,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 						// type. Otherwise it is stored inactive.
 						if (!string.IsNullOrWhiteSpace(eModel.KeyMeasureID) && !string.IsNullOrWhiteSpace(eModel.Quantity) && !string.IsNullOrWhiteSpace(eModel.Unit))
 						{// if the item has an essential parameter missing, it must be set as inactive. 
-							if (!string.IsNullOrWhiteSpace(eModel.Description) || eModel.UseItemDescription == 1)
+							if (!string.IsNullOrWhiteSpace(eModel.Description) || eModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter)
 							{//description can ONLY be empty if the description source is from family type, [value = 1]
 								isConditionActive = 1;
 							}
@@ -412,11 +412,11 @@ namespace QuaveVex.Revit.XRAY.Helpers
 						IEnumerable<Business.ElementModel> matelements = dlg.Elems.Where(em => em.IsMaterialChecked);
 						foreach (Business.ElementModel emModel in matelements)
 						{
-							if (emModel.UseItemDescription == 1) emModel.Description = ""; //forced clear description if its bound to type name
+							if (emModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter) emModel.Description = ""; //forced clear description if its bound to type name
 							int isConditionActive = 0;//set as unchecked by default
 							if (!string.IsNullOrWhiteSpace(emModel.KeyMeasureID) && !string.IsNullOrWhiteSpace(emModel.Quantity) && !string.IsNullOrWhiteSpace(emModel.Unit))
 							{   // if the item has an essential parameter missing, it must be set as inactive. 
-								if (!string.IsNullOrWhiteSpace(emModel.Description) || emModel.UseItemDescription == 1)
+								if (!string.IsNullOrWhiteSpace(emModel.Description) || emModel.UseItemDescription == (int)Business.ConditionalDescriptionParameters.TypeParameter)
 								{   //description can ONLY be empty if the description source is from family type, [value = 1]
 									isConditionActive = 1;
 								}
@@ -536,15 +536,15 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					: base(message) { }
 			}
 
-			internal static (string, QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult) CalculateGrossArea(Document doc, Parameter para, ElementId materialId, ElementId hostObject, Business.Condition cond)
+			internal static (string, QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult) CalculateGrossArea(Document doc, Parameter para, ElementId materialId, ElementId hostId, Business.Condition cond)
 			{
 				var mode = QuaveVex.Revit.XRAY.Business.ProductToScanResult.ScanResult.unspecified;
-				Element revealedhostObject = doc.GetElement(hostObject);
+				Element hostObject = doc.GetElement(hostId);
 				// Only host objects such as walls, floors and roofs are accepted; anything else
 				// throws NonHostObjectException.
-				if (typeof(HostObject).IsAssignableFrom(revealedhostObject.GetType()))//limit to host objects only
+				if (typeof(HostObject).IsAssignableFrom(hostObject.GetType()))//limit to host objects only
 				{
-					var inserts = ((HostObject)revealedhostObject).FindInserts(true, true, true, true);
+					var inserts = ((HostObject)hostObject).FindInserts(true, true, true, true);
 					// Without inserts the area is read directly, with no transaction.
 					if(inserts.Count > 0)
 					{
@@ -567,7 +567,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 
 							try
 							{
-								foreach (Autodesk.Revit.DB.ElementId anInsert in ((HostObject)revealedhostObject).FindInserts(true, true, true, true))
+								foreach (Autodesk.Revit.DB.ElementId anInsert in ((HostObject)hostObject).FindInserts(true, true, true, true))
 								{
 									try
 									{
@@ -1062,7 +1062,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				List<XYZ> point_collection = new List<XYZ>(1);
 				// The spacing is compared with DistanceTo, which measures in the curve's internal
 				// units. A point is kept each time the walked distance reaches 5 of those units.
-				double insertpointdistance_inch = 5;
+				double insertpointdistance = 5;
 				double currentlengthsum = 0;
 				XYZ point_p = locCurve.Curve.GetEndPoint(0);
 				foreach (XYZ point_q in tesselation)
@@ -1078,7 +1078,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					else
 					{
 						currentlengthsum += point_p.DistanceTo(point_q);
-						if (currentlengthsum >= insertpointdistance_inch)
+						if (currentlengthsum >= insertpointdistance)
 						{
 							point_collection.Add(point_q);
 							currentlengthsum = 0;
@@ -1768,9 +1768,9 @@ namespace QuaveVex.Revit.XRAY.Helpers
 					if (containsDefinition(defGroup, paramName)) return true; //if the group already contains the definition you are trying to add, return boolean=true, so we can gracefully proceed.
 
 					BindingMap bindingMap = doc.ParameterBindings;
-					Definition definiton = defGroup.Definitions.Create(
+					Definition definition = defGroup.Definitions.Create(
 						 new ExternalDefinitionCreationOptions(paramName, paramType));
-					bindingMap.Insert(definiton, instanceBinding);
+					bindingMap.Insert(definition, instanceBinding);
 
 					return true;
 				}
@@ -1792,7 +1792,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 				}
 			}
 
-			public static void RawAddFamilyParamterAndSetValue(Dimension dim, FamilyManager famMan, FamilyType ft, string name, BuiltInParameterGroup group, Category type, bool isInstance, Object value)
+			public static void RawAddFamilyParameterAndSetValue(Dimension dim, FamilyManager famMan, FamilyType ft, string name, BuiltInParameterGroup group, Category type, bool isInstance, Object value)
 			{
 				FamilyParameter parm = famMan.AddParameter(name, group, type, isInstance);
 				if (value != null) RawSetFamilyParameterValue(famMan, ft, parm, value);
@@ -2150,8 +2150,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			}
 			private static Category FamilyCategory(Family f)
 			{
-				Category cat = f.FamilyCategory;
-				return cat;
+				return f.FamilyCategory;
 			}
 			internal static IEnumerable<Family> GetFamilies(Document doc, BuiltInCategory bic)
 			{
@@ -2264,7 +2263,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			{
 				FilteredElementCollector projInfoCollector = new FilteredElementCollector(doc);
 				projInfoCollector.OfCategory(BuiltInCategory.OST_ProjectInformation);
-				return projInfoCollector.FirstElement() as Element;
+				return projInfoCollector.FirstElement();
 			}
 			internal static string GetParameterValue(Parameter param)
 			{
@@ -2296,7 +2295,7 @@ namespace QuaveVex.Revit.XRAY.Helpers
 			private static void SetMinAndMaxBuiltInCategory()
 			{
 				Array bics
-				  = Enum.GetValues(typeof(BuiltInCategory)) as Array;
+				  = Enum.GetValues(typeof(BuiltInCategory));
 
 				_max_bic = bics.Cast<int>().Max();
 				_min_bic = bics.Cast<int>().Min();
@@ -2421,14 +2420,14 @@ namespace QuaveVex.Revit.XRAY.Helpers
 		{			
 			internal Autodesk.Revit.DB.Element GetSuperComponent(Autodesk.Revit.DB.Element elem)
 			{
-				Element isSuperNoNull = null;
+				Element superComponent = null;
 				// Non-family elements, and instances with no parent, give null.
 				if (elem is FamilyInstance)
 				{
 					FamilyInstance fInst = (FamilyInstance)elem; //Casting type of element of (FamilyInstance) to it.
-					isSuperNoNull = fInst.SuperComponent;
+					superComponent = fInst.SuperComponent;
 				}
-				return isSuperNoNull;
+				return superComponent;
 			}
 
 		}
