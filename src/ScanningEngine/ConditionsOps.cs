@@ -43,7 +43,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // The element must have a category, at least one parameter and a positive
                         // "Area" value. If that lookup throws, the exception is not caught here
                         // and reaches the caller.
-                        if (eCore.Category != null && eCore.Parameters.Size > 0 && System.Convert.ToDouble(eCore.LookupParameter("Area").AsDouble()) > 0)
+                        if (eCore.Category != null && eCore.Parameters.Size > 0 && eCore.LookupParameter("Area").AsDouble() > 0)
                         {
                             i = true;
                         }
@@ -307,10 +307,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             while (TryForPrime != 0)
             {
                 TryPrime++;
-                double double_TryPrime = System.Convert.ToDouble(TryPrime);
                 // The +1 makes the loop bound include the rounded square root. Example: for 25 the
                 // bound is 6, so 5 is tested.
-                int Iterations = System.Convert.ToInt32(Math.Sqrt(double_TryPrime)) + 1;
+                int Iterations = System.Convert.ToInt32(Math.Sqrt(TryPrime)) + 1;
                 bool isPrime = true;
                 for (int i = 2; i < Iterations; i++)
                 {

@@ -143,7 +143,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             else
               defValue = valueId.IntegerValue.ToString();
 
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
           case StorageType.Integer:
             // Yes/No is stored as an integer. Only 0 reads as False, and any other value reads as
@@ -162,7 +162,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 defValue = para.AsInteger().ToString();
             }
 
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
           case StorageType.String:
             if (para.HasValue)
@@ -170,12 +170,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               defValue = para.AsString();
             }
 
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
           default:
             // Storage types with no readable value become this marker string, tagged direct.
             defValue = "UnexposedParameter";
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
         }
 
