@@ -31,10 +31,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 {
                     // If no room is found and the helper returns null or throws, the catch
                     // swallows it and the result stays empty.
-                    var roomAnyName = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                     // The room number is stripped from the name first, so "Office 101" compares as
                     // the bare name rather than name plus number.
-                    strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(roomAnyName));
+                    strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room));
                     
                 }
                 else if (Parameters.ParameterName.ToLower() ==
@@ -43,16 +43,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     {
                         // Uses the room on the element's "to" side, which can differ from the room
                         // used by the other name keys.
-                        var roomToName = RoomSupport.GetAssociatedToRoomForElement(ref Elements.Element, _doc);
-                        strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(roomToName));
+                        var room = RoomSupport.GetAssociatedToRoomForElement(ref Elements.Element, _doc);
+                        strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room));
                     }
                     else if (Parameters.ParameterName.ToLower() ==
                         RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key
                             .ToLower())
                     {
                         // Uses the room on the element's "from" side.
-                        var roomFromName = RoomSupport.GetAssociatedFromRoomForElement(ref Elements.Element, _doc);
-                        strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(roomFromName));
+                        var room = RoomSupport.GetAssociatedFromRoomForElement(ref Elements.Element, _doc);
+                        strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room));
                     }
                     else if (Parameters.ParameterName.ToLower() ==
                         RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key
@@ -61,8 +61,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     {
                         // Uses the room explicitly associated with the element rather than the
                         // unified lookup.
-                        var roomExplicitName = RoomSupport.GetAssociatedRoomForElement(ref Elements.Element, _doc);
-                        strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(roomExplicitName));
+                        var room = RoomSupport.GetAssociatedRoomForElement(ref Elements.Element, _doc);
+                        strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(room));
                     }
                     
             }
@@ -72,9 +72,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
             // Name results are lower-cased so comparisons ignore case; number, unique ID and the
             // measured values are returned as read.
-            var valToCompare = strCheckValue.ToLower();
-     
-            return valToCompare;
+            return strCheckValue.ToLower();
         }
     }
 
@@ -98,8 +96,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key
                         .ToLower())
                 {
-                    var roomAbbreviated = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
-                    strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.GetRoomAbbreviation(roomAbbreviated));
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    strCheckValue = RoomSupport.revealNewlinesFriendly(RoomSupport.GetRoomAbbreviation(room));
                 }
             }
             catch
@@ -107,8 +105,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             }
 
             // Lower-cased like room names, so abbreviation checks ignore case.
-            var valToCompare = strCheckValue.ToLower();
-            return valToCompare;
+            return strCheckValue.ToLower();
         }
     }
 
@@ -130,10 +127,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 if (Parameters.ParameterName.ToLower() ==
                     RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key.ToLower())
                 {
-                    var roomNumbered = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                     // A null room makes this line throw; the catch leaves the empty string in
                     // place.
-                    strCheckValue = RoomSupport.revealNewlinesFriendly(roomNumbered.Number);
+                    strCheckValue = RoomSupport.revealNewlinesFriendly(room.Number);
                 }
             }
             catch
@@ -163,12 +160,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 if (Parameters.ParameterName.ToLower() ==
                     RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key.ToLower())
                 {
-                    var roomAreaed = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                     // Area is the raw Revit value in its internal units and is not converted.
                     // Rounding uses the shared precision, e.g. 12.3456 with a setting of 2 gives
                     // "12.35". ToString uses the current culture, so the decimal separator may be
                     // a comma.
-                    strCheckValue = Math.Round(roomAreaed.Area, Settings.Default.GlobalRoundingValue).ToString();
+                    strCheckValue = Math.Round(room.Area, Settings.Default.GlobalRoundingValue).ToString();
                 }
             }
             catch
@@ -197,10 +194,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key
                         .ToLower())
                 {
-                    var roomPerimetered = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                     // Same rounding and culture rules as area, e.g. 40.004 with a setting of 2
                     // gives "40".
-                    strCheckValue = Math.Round(roomPerimetered.Perimeter, Settings.Default.GlobalRoundingValue)
+                    strCheckValue = Math.Round(room.Perimeter, Settings.Default.GlobalRoundingValue)
                         .ToString();
                 }
             }
@@ -232,8 +229,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key
                         .ToLower())
                 {
-                    var roomUniqueIded = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
-                    strCheckValue = RoomSupport.revealNewlinesFriendly(roomUniqueIded.UniqueId);
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    strCheckValue = RoomSupport.revealNewlinesFriendly(room.UniqueId);
                 }
             }
             catch
@@ -262,10 +259,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key
                         .ToLower())
                 {
-                    var roomVolumed = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
+                    var room = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                     // Volume is rounded with the same shared precision; a room with no computed
                     // volume reports 0, which rounds to "0" rather than an empty string.
-                    strCheckValue = Math.Round(roomVolumed.Volume, Settings.Default.GlobalRoundingValue).ToString();
+                    strCheckValue = Math.Round(room.Volume, Settings.Default.GlobalRoundingValue).ToString();
                 }
             }
             catch
