@@ -27,7 +27,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// </summary>
         static bool _isElementInModel(ref Element eCore, string Category)
         {
-            bool i = true;
+            bool inModel = true;
 
             foreach (DataRow dr in App.thisApp.dtComponents.Rows)
             {
@@ -45,11 +45,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // and reaches the caller.
                         if (eCore.Category != null && eCore.Parameters.Size > 0 && eCore.LookupParameter("Area").AsDouble() > 0)
                         {
-                            i = true;
+                            inModel = true;
                         }
                         else
                         {
-                            i = false;
+                            inModel = false;
                         }
                     }
                     else if (Category == "Doors" || Category == "Windows")
@@ -62,16 +62,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             Autodesk.Revit.DB.Parameter typeNameOrSize = eCore.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ALL_MODEL_FAMILY_AND_TYPE);
                             if (typeNameOrSize.AsValueString() != "")
                             {
-                                i = true;
+                                inModel = true;
                             }
                             else
                             {
-                                i = false;
+                                inModel = false;
                             }
                         }
                         catch
                         {
-                            i = false;
+                            inModel = false;
                         }
 
 
@@ -81,11 +81,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         try
                         {
                             // Any exception while reading Location also excludes the element.
-                            if (eCore.Location.Equals(null)) i = false;
+                            if (eCore.Location.Equals(null)) inModel = false;
                         }
                         catch
                         {
-                            i = false;
+                            inModel = false;
                         }
                     }
 
@@ -94,7 +94,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     else if (Category == "Detail Items" || Category == "Electrical Fixtures" || Category == "Parts")
                     {
                         // These categories are accepted without any property check.
-                        i = true;
+                        inModel = true;
                     }
                     else
                     {
@@ -103,7 +103,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // parameter and a created phase. Its Location must also be non-null.
                         if (!(eCore.Category != null && eCore.Parameters.Size != 0 && eCore.CreatedPhaseId.IntegerValue != -1) || eCore.Location == null)
                         {
-                            i = false;
+                            inModel = false;
 
                         }
 
@@ -115,7 +115,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
             }
 
-            return i;
+            return inModel;
         }
         #endregion
 
@@ -171,10 +171,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         // Only the first two pieces of the split are used, as the
                                         // parameter name and the value.
-                                        string[] operatorisValue = System.Text.RegularExpressions.Regex.Split(execANDValue, operators[i]);
-                                        string parameter = operatorisValue[0];
+                                        string[] sides = System.Text.RegularExpressions.Regex.Split(execANDValue, operators[i]);
+                                        string parameter = sides[0];
                                         string cursorOperator = operators[i];
-                                        string value = operatorisValue[1];
+                                        string value = sides[1];
 
                                         #region "ValidValues"
 
@@ -674,8 +674,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             //do the scan, see if the parameter is in the element type parameters set
                                             ElementId ElementTypeId = ElementsCursor.Element.GetTypeId();
                                             // Elements without a type skip the type search.
-                                            Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
-                                            if (Element != null) foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                                            Autodesk.Revit.DB.ElementType elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                                            if (elementType != null) foreach (Autodesk.Revit.DB.Parameter param in elementType.Parameters)
                                             {
                                                 if (param.Definition.Name.ToLower() == ParametersCursor.ParameterName)
                                                 {
@@ -800,12 +800,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 {
                     //do the scan, see if the parameter is in the element type parameters set
                     ElementId ElementTypeId = Elements.Element.GetTypeId();
-                    Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                    Autodesk.Revit.DB.ElementType elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
                     // Elements without a type skip the type search and go on to the alias search.
-                    if (Element != null)
+                    if (elementType != null)
                     {
 
-                        foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                        foreach (Autodesk.Revit.DB.Parameter param in elementType.Parameters)
                         {
 
                             if (param.Definition.Name.ToLower() == parameters.ParameterName)
@@ -858,13 +858,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             // A wildcard alias becomes an anchored, case-insensitive regex, with *
                             // meaning any run and ? meaning one character. Example: "fire*"
                             // matches "firerating".
-                            Regex THISAliasRegexado =
+                            Regex aliasPattern =
                                 new Regex("^" + Regex.Escape(thisAlias).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                                 RegexOptions.IgnoreCase);
                             #endregion
 
                             //if the rule calls upon a parameter alias found in that element
-                            if (THISAliasRegexado.IsMatch(parameters.ParameterName))
+                            if (aliasPattern.IsMatch(parameters.ParameterName))
                             {
 
                                 //figure out what it is...
@@ -903,12 +903,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 {
                                     //do the scan, see if the parameter is in the element type parameters set
                                     ElementTypeId = Elements.Element.GetTypeId();
-                                    Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                                    elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
 
                                     try
                                     {
                                         //go find it in the element!
-                                        Autodesk.Revit.DB.Parameter param = Element.ParametersMap[Microsoft.VisualBasic.Strings.Trim(parameterNamesString)];
+                                        Autodesk.Revit.DB.Parameter param = elementType.ParametersMap[Microsoft.VisualBasic.Strings.Trim(parameterNamesString)];
 
                                         for (LL_PrimeOperatorValues ValidValueCursor = parameters.ValidValueHead; ValidValueCursor != null; ValidValueCursor = ValidValueCursor.link)
                                         {
@@ -993,26 +993,26 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                             foreach (DataRow rTypeAlias in aliases)
                             {
-                                string systemIdentity = Convert.ToString(rTypeAlias["TypeAlias_SourceType"]);
+                                string sourceType = Convert.ToString(rTypeAlias["TypeAlias_SourceType"]);
 
                                 #region "<WildcardProcessing>"
-                                Regex SYSTEMIdentityRegexado =
-                                    new Regex("^" + Regex.Escape(systemIdentity).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+                                Regex sourceTypePattern =
+                                    new Regex("^" + Regex.Escape(sourceType).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                                     RegexOptions.IgnoreCase);
                                 #endregion
 
                                 // The source-type pattern is matched against the element name. On
                                 // a match, the atom is tested against that row's alias text.
-                                bool foundKey = SYSTEMIdentityRegexado.IsMatch(Elements.Element.Name);
+                                bool foundKey = sourceTypePattern.IsMatch(Elements.Element.Name);
 
 
                                 if (foundKey)
                                 {
-                                    string thisCategorySpecies = Convert.ToString(rTypeAlias["TypeAlias_Alias"]).ToLower();
+                                    string typeAlias = Convert.ToString(rTypeAlias["TypeAlias_Alias"]).ToLower();
 
                                     // Matching rows are tried until one alias matches the value, so a
                                     // later row cannot undo that match.
-                                    if (!IsValid) IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, thisCategorySpecies, IsValid);
+                                    if (!IsValid) IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, typeAlias, IsValid);
                                 }
 
 
@@ -1055,12 +1055,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     {
                         //do the scan, see if the parameter is in the element type parameters set
                         ElementId ElementTypeId = Elements.Element.GetTypeId();
-                        Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                        Autodesk.Revit.DB.ElementType elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
 
-                        if (Element != null)
+                        if (elementType != null)
                         {
 
-                            foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                            foreach (Autodesk.Revit.DB.Parameter param in elementType.Parameters)
                             {
 
                                 if (param.Definition.Name.ToLower() == Parameters.ParameterName)
@@ -1225,15 +1225,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// bracket is inclusive. Example: "(1,5]" passes 5 but not 1. A value without a comma never
         /// passes.
         /// </summary>
-        static private void EvalOperators_IN(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter Parameters, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
+        static private void EvalOperators_IN(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter param, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
         {
-            if (Parameters.StorageType == StorageType.Integer || Parameters.StorageType == StorageType.Double)
+            if (param.StorageType == StorageType.Integer || param.StorageType == StorageType.Double)
             {
                 string parentheticalValue = ValidValues.Value;
                 string crudeValidValues = ValidValues.Value;
                 if (parentheticalValue.Contains(","))
                 {
-                    double actual = Convert.ToDouble(ParameterCollector.GetParameterInformation(Parameters, _doc, Category, ConditionsWithCompositeIndex.condition).Item1);
+                    double actual = Convert.ToDouble(ParameterCollector.GetParameterInformation(param, _doc, Category, ConditionsWithCompositeIndex.condition).Item1);
                     crudeValidValues = crudeValidValues.Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Trim();
                     string[] split = crudeValidValues.Split(',');
                     double x = Convert.ToDouble(split[0]); // The first number of the comma separated pair
@@ -1277,12 +1277,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// "conc*" matches "concrete 30 mpa". Operators other than = and != leave IsValid as it
         /// came in.
         /// </summary>
-        static private void EvalOperators_EqualNotEqual(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter Parameters, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
+        static private void EvalOperators_EqualNotEqual(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter param, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
         {
-            Regex aliasRegexado =
+            Regex valuePattern =
                 new Regex("^" + Regex.Escape(ValidValues.Value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                 RegexOptions.IgnoreCase);
-            if (aliasRegexado.IsMatch(ParameterCollector.GetParameterInformation(Parameters, _doc, Category, ConditionsWithCompositeIndex.condition).Item1.ToLower()))
+            if (valuePattern.IsMatch(ParameterCollector.GetParameterInformation(param, _doc, Category, ConditionsWithCompositeIndex.condition).Item1.ToLower()))
             {
                 if (ValidValues.Operator == " = ")
                 {
@@ -1310,14 +1310,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// Same wildcard match against a raw string. An unknown operator returns the incoming
         /// IsValid unchanged, which lets callers chain alias retries.
         /// </summary>
-        static private bool EvalOperators_EqualNotEqualRaw(ref LL_PrimeOperatorValues ValidValues, string _return, bool IsValid)
+        static private bool EvalOperators_EqualNotEqualRaw(ref LL_PrimeOperatorValues ValidValues, string text, bool IsValid)
         {
             // Escaping first means only * and ? act as wildcards. Every other regex character in
             // the rule value matches literally.
-            Regex aliasRegexado =
+            Regex valuePattern =
                 new Regex("^" + Regex.Escape(ValidValues.Value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                 RegexOptions.IgnoreCase);
-            if (aliasRegexado.IsMatch(_return))
+            if (valuePattern.IsMatch(text))
             {
                 if (ValidValues.Operator == " = ")
                 {
