@@ -89,26 +89,26 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
     private static class Utility
     {
-      public static (string, Business.ProductToScanResult.ScanResult) ConvertToMetric(Parameter para, ref Document document, (string, Business.ProductToScanResult.ScanResult) defValue)
+      public static (string, Business.ProductToScanResult.ScanResult) ConvertToMetric(Parameter para, ref Document document, (string, Business.ProductToScanResult.ScanResult) scanned)
       {
         // Check if we need to convertr to the current units after scanning the data
         try
         {
-          double convertedDev;
+          double number;
           // Only results that parse as numbers are converted. Names, enum text and True/False pass
           // through unchanged. Any failure in conversion keeps the scanned value rather than
           // losing it.
-          if (double.TryParse(defValue.Item1, out convertedDev))
+          if (double.TryParse(scanned.Item1, out number))
           {
             double result = Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(
-              convertedDev, para.Definition.GetDataType(), document);
-            return (result.ToString(), defValue.Item2);
+              number, para.Definition.GetDataType(), document);
+            return (result.ToString(), scanned.Item2);
           }
         }
         catch
         {
         }
-        return defValue;
+        return scanned;
       }
     }
 
@@ -221,8 +221,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             catch (Exception)
             {
               ElementId elementId = e.GetTypeId();
-              ElementType elemType2 = m_doc.GetElement(elementId) as ElementType;
-              try { temp = elemType2.ParametersMap[para]; }
+              ElementType elementType = m_doc.GetElement(elementId) as ElementType;
+              try { temp = elementType.ParametersMap[para]; }
               catch
               {
                 Parameter param = null;
@@ -243,7 +243,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     try { param = e.ParametersMap[Strings.Trim(paramBase)]; }
                     catch
                     {
-                      try { param = elemType2.ParametersMap[Strings.Trim(paramBase)]; }
+                      try { param = elementType.ParametersMap[Strings.Trim(paramBase)]; }
                       catch
                       {
                         param = null;
@@ -262,11 +262,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               }
             }
 
-            (string, Business.ProductToScanResult.ScanResult) defValue = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
-            p.Source = defValue.Item2;
+            (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
+            p.Source = paramInfo.Item2;
             // The value text is inserted verbatim into the NCalc expression, so a text or empty
             // value makes evaluation fail and the catch below sets the quantity to 1.
-            LookUpVal = LookUpVal.Replace("'" + para + "'", defValue.Item1);
+            LookUpVal = LookUpVal.Replace("'" + para + "'", paramInfo.Item1);
           }
           Expression theResult = new Expression(LookUpVal);
           // Rounded to 3 places here (12.34567 becomes 12.346), where GetMaterialValue rounds to
@@ -315,8 +315,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 catch
                 {
                   ElementId elementId = e.GetTypeId();
-                  ElementType elemType2 = m_doc.GetElement(elementId) as ElementType;
-                  try { temp = elemType2.ParametersMap[para]; }
+                  ElementType elementType = m_doc.GetElement(elementId) as ElementType;
+                  try { temp = elementType.ParametersMap[para]; }
                   catch
                   {
                     Parameter param = null;
@@ -334,7 +334,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         try { param = e.ParametersMap[Strings.Trim(paramBase)]; }
                         catch
                         {
-                          try { param = elemType2.ParametersMap[Strings.Trim(paramBase)]; }
+                          try { param = elementType.ParametersMap[Strings.Trim(paramBase)]; }
                           catch
                           {
                             param = null;
@@ -349,10 +349,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                   }
                 }
 
-                (string, Business.ProductToScanResult.ScanResult) defValue = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
-                LookUpVal = LookUpVal.Replace("'" + para + "'", defValue.Item1);
+                (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
+                LookUpVal = LookUpVal.Replace("'" + para + "'", paramInfo.Item1);
 
-                p.Source = defValue.Item2;
+                p.Source = paramInfo.Item2;
               }
               catch { LookUpVal = "1"; p.Source = Business.ProductToScanResult.ScanResult.error; }
               break;
@@ -483,27 +483,27 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       LocationCurve curve = wall.Location as LocationCurve;
       if (curve != null)
       {
-        var uleft1 = curve.Curve;
-        XYZ ydub = XYZ.BasisX;
+        var wallCurve = curve.Curve;
+        XYZ curveDirection = XYZ.BasisX;
 
-        if (uleft1 is Autodesk.Revit.DB.Line)
+        if (wallCurve is Autodesk.Revit.DB.Line)
         {
           // Looks like the Curve.Direction property exists, but it's
           // marked as obsolete in favour of
           // Line.Direction, which doesn't exist in the 2013 API...
-          ydub = uleft1.ComputeDerivatives(0, true).BasisX.Normalize();
+          curveDirection = wallCurve.ComputeDerivatives(0, true).BasisX.Normalize();
         }
         else
         {
           // For other curve types use the normalized vector
           // from the start point to the end point.
 
-          ydub =  (uleft1.GetEndPoint(1) - uleft1.GetEndPoint(0)).Normalize();
+          curveDirection =  (wallCurve.GetEndPoint(1) - wallCurve.GetEndPoint(0)).Normalize();
         }
 
         // Z cross the wall direction is the horizontal normal to its left. A wall running along +X
         // gives +Y, and a flipped wall negates it.
-        wallDirection = XYZ.BasisZ.CrossProduct(ydub);
+        wallDirection = XYZ.BasisZ.CrossProduct(curveDirection);
 
         if (wall.Flipped)
         {
@@ -783,13 +783,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
     {
       const double _eps = 1.0e-9;
 
-      static bool IsAlmostSero(double a)
+      static bool IsAlmostZero(double a)
       {
         return _eps > Math.Abs(a);
       }
       static bool IsVertical(XYZ v)
       {
-        return IsAlmostSero(v.X) && IsAlmostSero(v.Y);
+        return IsAlmostZero(v.X) && IsAlmostZero(v.Y);
       }
       static bool IsPerpendicular(XYZ v, XYZ w)
       {
