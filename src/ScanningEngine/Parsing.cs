@@ -113,7 +113,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 if (ParseANDstr[x].Contains(" != "))
                                 {
                                     string[] niqParam = Regex.Split(ParseANDstr[x], " != ");
-                                    bool nonparameter = false;
+                                    bool foundParameter = false;
                                     // Inequality starts as passed and is only turned off by a
                                     // match. If the named parameter exists on neither the element
                                     // nor its type, the test therefore passes.
@@ -180,17 +180,17 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     ParseANDstrValid[x] = "false";
                                                 }
-                                                nonparameter = true;
+                                                foundParameter = true;
                                                 break;
                                             }
                                         }
                                         // Fall back to the element's type parameters only when no
                                         // instance parameter had the name.
-                                        if (nonparameter == false)
+                                        if (foundParameter == false)
                                         {
                                             ElementId typeId = elem.GetTypeId();
-                                            ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                            if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                            ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                            if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                             {
                                                 if (p.Definition.Name.ToLower() == niqParam[0])
                                                 {
@@ -253,7 +253,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     }
                                     else
                                     {
-                                        bool nonparameter = false;
+                                        bool foundParameter = false;
                                         foreach (Parameter p in elem.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == eqParam[0])
@@ -263,15 +263,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     ParseANDstrValid[x] = "true";
                                                 }
-                                                nonparameter = true;
+                                                foundParameter = true;
                                                 break;
                                             }
                                         }
-                                        if (nonparameter == false)
+                                        if (foundParameter == false)
                                         {
                                             ElementId typeId = elem.GetTypeId();
-                                            ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                            if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                            ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                            if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                             {
                                                 if (p.Definition.Name.ToLower() == eqParam[0])
                                                 {
@@ -293,7 +293,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     // storage type is skipped, and the search carries on, ending
                                     // up in the type parameters if nothing else matches.
                                     string[] eqParam = Regex.Split(ParseANDstr[x], " > ");
-                                    bool nonparameter = false;
+                                    bool foundParameter = false;
                                     foreach (Parameter p in elem.Parameters)
                                     {
                                         if (p.Definition.Name.ToLower() == eqParam[0])
@@ -304,16 +304,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     ParseANDstrValid[x] = "true";
                                                 }
-                                                nonparameter = true;
+                                                foundParameter = true;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (nonparameter == false)
+                                    if (foundParameter == false)
                                     {
                                         ElementId typeId = elem.GetTypeId();
-                                        ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                        ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                        if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == eqParam[0])
                                             {
@@ -332,7 +332,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     // check. The first parameter with a matching name is converted
                                     // to a number whatever it stores.
                                     string[] isParam = Regex.Split(ParseANDstr[x], " < ");
-                                    bool nonparameter = false;
+                                    bool foundParameter = false;
                                     foreach (Parameter p in elem.Parameters)
                                     {
                                         if (p.Definition.Name.ToLower() == isParam[0])
@@ -341,15 +341,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             {
                                                 ParseANDstrValid[x] = "true";
                                             }
-                                            nonparameter = true;
+                                            foundParameter = true;
                                             break;
                                         }
                                     }
-                                    if (nonparameter == false)
+                                    if (foundParameter == false)
                                     {
                                         ElementId typeId = elem.GetTypeId();
-                                        ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                        ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                        if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == isParam[0])
                                             {
@@ -365,7 +365,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 else if (ParseANDstr[x].Contains(" >= "))
                                 {
                                     string[] eqParam = Regex.Split(ParseANDstr[x], " >= ");
-                                    bool nonparameter = false;
+                                    bool foundParameter = false;
                                     foreach (Parameter p in elem.Parameters)
                                     {
                                         if (p.Definition.Name.ToLower() == eqParam[0])
@@ -376,16 +376,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     ParseANDstrValid[x] = "true";
                                                 }
-                                                nonparameter = true;
+                                                foundParameter = true;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (nonparameter == false)
+                                    if (foundParameter == false)
                                     {
                                         ElementId typeId = elem.GetTypeId();
-                                        ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                        ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                        if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == eqParam[0])
                                             {
@@ -401,7 +401,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 else if (ParseANDstr[x].Contains(" <= "))
                                 {
                                     string[] isParam = Regex.Split(ParseANDstr[x], " <= ");
-                                    bool nonparameter = false;
+                                    bool foundParameter = false;
                                     foreach (Parameter p in elem.Parameters)
                                     {
                                         if (p.Definition.Name.ToLower() == isParam[0])
@@ -410,15 +410,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             {
                                                 ParseANDstrValid[x] = "true";
                                             }
-                                            nonparameter = true;
+                                            foundParameter = true;
                                             break;
                                         }
                                     }
-                                    if (nonparameter == false)
+                                    if (foundParameter == false)
                                     {
                                         ElementId typeId = elem.GetTypeId();
-                                        ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                        if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                        ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                        if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                         {
                                             if (p.Definition.Name.ToLower() == isParam[0])
                                             {
@@ -672,45 +672,45 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     // pending, so a type parameter can still settle it.
                                                     if ((p.StorageType == StorageType.Double) || (p.StorageType == StorageType.Integer))
                                                     {
-                                                        string countChars = paramValidity[x].ValidValue;
+                                                        string rangeText = paramValidity[x].ValidValue;
                                                         string strip = paramValidity[x].ValidValue;
                                                         // Without a comma, the range is marked processed but
                                                         // stays false.
-                                                        if (countChars.IndexOf(',') != -1)
+                                                        if (rangeText.IndexOf(',') != -1)
                                                         {
                                                             double paramVal = Convert.ToDouble(ParameterCollector.GetParameterInformation(p, uiDoc.Document, elemType, new QuaveVex.Revit.XRAY.Business.Condition() { Value = ConditionString }).Item1);
                                                             // Brackets are stripped before the split. Example:
                                                             // "(2,4]" becomes "2,4", giving val1 = 2 and val2 =
                                                             // 4, and it passes for 2 < v <= 4. The original text
-                                                            // is kept in countChars to tell open ends "(" ")"
+                                                            // is kept in rangeText to tell open ends "(" ")"
                                                             // from closed ends "[" "]". Mixed ends are chosen by
                                                             // the order of the checks below.
                                                             strip = strip.Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Trim();
                                                             string[] array = strip.Split(',');
                                                             double val1 = Convert.ToDouble(array[0]);
                                                             double val2 = Convert.ToDouble(array[1]);
-                                                            if (countChars.Contains("(") && countChars.Contains(")"))
+                                                            if (rangeText.Contains("(") && rangeText.Contains(")"))
                                                             {
                                                                 if (val1 < paramVal && paramVal < val2)
                                                                 {
                                                                     paramValidity[x].ConditionValid = true;
                                                                 }
                                                             }
-                                                            else if (countChars.Contains("(") && countChars.Contains("]"))
+                                                            else if (rangeText.Contains("(") && rangeText.Contains("]"))
                                                             {
                                                                 if (val1 < paramVal && paramVal <= val2)
                                                                 {
                                                                     paramValidity[x].ConditionValid = true;
                                                                 }
                                                             }
-                                                            else if (countChars.Contains("[") && countChars.Contains(")"))
+                                                            else if (rangeText.Contains("[") && rangeText.Contains(")"))
                                                             {
                                                                 if (val1 <= paramVal && paramVal < val2)
                                                                 {
                                                                     paramValidity[x].ConditionValid = true;
                                                                 }
                                                             }
-                                                            else if (countChars.Contains("[") && countChars.Contains("]"))
+                                                            else if (rangeText.Contains("[") && rangeText.Contains("]"))
                                                             {
                                                                 if (val1 <= paramVal && paramVal <= val2)
                                                                 {
@@ -804,8 +804,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     // Tests that stay pending after this pass keep their preset
                                     // value: true for inequality, false for everything else.
                                     ElementId typeId = elem.GetTypeId();
-                                    ElementType elemType1 = uiDoc.Document.GetElement(typeId) as ElementType;
-                                    if (elemType1 != null) foreach (Parameter p in elemType1.Parameters)
+                                    ElementType elementType = uiDoc.Document.GetElement(typeId) as ElementType;
+                                    if (elementType != null) foreach (Parameter p in elementType.Parameters)
                                     {
                                         for (int x = 0; x < paramValidity.Length; x++)
                                         {
@@ -836,39 +836,39 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     {
                                                         if ((p.StorageType == StorageType.Double) || (p.StorageType == StorageType.Integer))
                                                         {
-                                                            string countChars = paramValidity[x].ValidValue;
+                                                            string rangeText = paramValidity[x].ValidValue;
                                                             string strip = paramValidity[x].ValidValue;
                                                             // Same range grammar as in the instance pass. For
                                                             // example, "[2,4)" passes for 2 <= v < 4.
-                                                            if (countChars.Contains(","))
+                                                            if (rangeText.Contains(","))
                                                             {
                                                                 double paramVal = Convert.ToDouble(ParameterCollector.GetParameterInformation(p, uiDoc.Document, elemType, new QuaveVex.Revit.XRAY.Business.Condition() { Value = ConditionString }).Item1);
                                                                 strip = strip.Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Trim();
                                                                 string[] array = strip.Split(',');
                                                                 double val1 = Convert.ToDouble(array[0]);
                                                                 double val2 = Convert.ToDouble(array[1]);
-                                                                if (countChars.Contains("(") && countChars.Contains(")"))
+                                                                if (rangeText.Contains("(") && rangeText.Contains(")"))
                                                                 {
                                                                     if (val1 < paramVal && paramVal < val2)
                                                                     {
                                                                         paramValidity[x].ConditionValid = true;
                                                                     }
                                                                 }
-                                                                else if (countChars.Contains("(") && countChars.Contains("]"))
+                                                                else if (rangeText.Contains("(") && rangeText.Contains("]"))
                                                                 {
                                                                     if (val1 < paramVal && paramVal <= val2)
                                                                     {
                                                                         paramValidity[x].ConditionValid = true;
                                                                     }
                                                                 }
-                                                                else if (countChars.Contains("[") && countChars.Contains(")"))
+                                                                else if (rangeText.Contains("[") && rangeText.Contains(")"))
                                                                 {
                                                                     if (val1 <= paramVal && paramVal < val2)
                                                                     {
                                                                         paramValidity[x].ConditionValid = true;
                                                                     }
                                                                 }
-                                                                else if (countChars.Contains("[") && countChars.Contains("]"))
+                                                                else if (rangeText.Contains("[") && rangeText.Contains("]"))
                                                                 {
                                                                     if (val1 <= paramVal && paramVal <= val2)
                                                                     {
