@@ -34,12 +34,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
             }
 
-            int val = Properties.Settings.Default.GlobalRoundingValue;
-            List<Product> lstPrdComp_1 = new List<Product>();
+            int globalRounding = Properties.Settings.Default.GlobalRoundingValue;
+            List<Product> summedPerCondition = new List<Product>();
             foreach (Condition cnd in lstCnd)
             {
-                int _roundingValue = cnd.Round;
-                int _roundValue = 0;
+                int conditionRounding = cnd.Round;
+                int componentRounding = 0;
                 var _componentId = 0;
                 // Only the first active-condition row matching this condition is used. If none
                 // matches, _componentId stays 0 and the component lookup runs with id 0.
@@ -51,12 +51,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         break;
                     }
                 }
-                // If no component row matches, _roundValue stays 0 and the global setting applies.
+                // If no component row matches, componentRounding stays 0 and the global setting applies.
                 foreach (System.Data.DataRow row in App.thisApp.dtComponents.Rows)
                 {
                     if (row["Components_Id"].ToString() == _componentId.ToString())
                     {
-                        _roundValue = Convert.ToInt32(row["Components_Round"]);
+                        componentRounding = Convert.ToInt32(row["Components_Round"]);
                         break;
                     }
                 }
@@ -88,26 +88,26 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     // Components_Round, then the global setting. A value of 1 means round up to a
                     // whole number; any other value N means N-1 decimal places, so 3 gives two
                     // decimals and 12.345 becomes 12.35.
-                    if (_roundingValue != 0)
+                    if (conditionRounding != 0)
                     {
-                        if (_roundingValue == 1)
+                        if (conditionRounding == 1)
                         {
                             item.Quantity = Formatting.myCStr(Math.Ceiling(Convert.ToDouble(item.Quantity)));
                         }
                         else
                         {
-                            item.Quantity = Formatting.myCStr(Math.Round(Convert.ToDouble(item.Quantity), (_roundingValue - 1)));
+                            item.Quantity = Formatting.myCStr(Math.Round(Convert.ToDouble(item.Quantity), (conditionRounding - 1)));
                         }
                     }
-                    else if (_roundValue != 0)
+                    else if (componentRounding != 0)
                     {
-                        if (_roundValue == 1)
+                        if (componentRounding == 1)
                         {
                             item.Quantity = Formatting.myCStr(Math.Ceiling(Formatting.myCDec(Convert.ToDouble(item.Quantity))));
                         }
                         else
                         {
-                            item.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(Convert.ToDouble(item.Quantity)), (_roundValue - 1)));
+                            item.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(Convert.ToDouble(item.Quantity)), (componentRounding - 1)));
                         }
                     }
                     else
@@ -115,13 +115,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // The global setting is read differently: 0 means round up to a whole
                         // number, and any other value is the number of decimals itself, with no
                         // offset of one.
-                        if (val == 0)
+                        if (globalRounding == 0)
                         {
                             item.Quantity = Formatting.myCStr(Math.Ceiling(Formatting.myCDec(Convert.ToDouble(item.Quantity))));
                         }
                         else
                         {
-                            item.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(Convert.ToDouble(item.Quantity)), val));
+                            item.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(Convert.ToDouble(item.Quantity)), globalRounding));
                         }
                     }
                     foreach (Product uTmp in result)
@@ -135,17 +135,17 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     // always holds at least one product, so the string is never empty here.
                     uStr = uStr.Substring(0, uStr.Length - 1);
                     item.UniqueId = uStr;
-                    lstPrdComp_1.Add(item);
+                    summedPerCondition.Add(item);
                 }
             }
             
            
-            List<Product> lstPrdComp_2 = new List<Product>();
+            List<Product> summedAcrossConditions = new List<Product>();
 
             // A second merge across conditions: rows from different conditions with the same key
             // are summed without further rounding, so the total can carry more decimals than any
             // single rounded row. The merged row takes the element ids of every row.
-            var v = from prd in lstPrdComp_1.ToList()
+            var v = from prd in summedPerCondition.ToList()
                     group prd by new
                     {
                         prd.Category,
@@ -167,13 +167,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     item.UniqueIds.AddRange(uTmp.UniqueIds);
                     item.UniqueId += ";" + uTmp.UniqueId;
                 }
-                lstPrdComp_2.Add(item);
+                summedAcrossConditions.Add(item);
             }
 
             // Products is replaced by the merged list. FullProducts is appended to, not cleared,
             // so it grows across calls and must be created before this runs.
             Products = new Products();
-            foreach (Product prd in lstPrdComp_2)
+            foreach (Product prd in summedAcrossConditions)
             {
                 Products.Add(prd);
                 FullProducts.Add(prd);
@@ -197,16 +197,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 Outline outLin = new Outline(bb.Min, bb.Max);
                 BoundingBoxIntersectsFilter insidefilter = new BoundingBoxIntersectsFilter(outLin);
 
-                FilteredElementCollector nDimCollector = new FilteredElementCollector(_doc);
-                IList<Element> iDimCollector = nDimCollector.WherePasses(insidefilter).ToElements();
+                FilteredElementCollector boxCollector = new FilteredElementCollector(_doc);
+                IList<Element> elementsInBox = boxCollector.WherePasses(insidefilter).ToElements();
 
                 foreach (QuaveVex.Revit.XRAY.Business.Product prd in Products)
                 {
-                   foreach (var _prd in iDimCollector)
+                   foreach (var element in elementsInBox)
                    {
                       // The product's UniqueId holds the element id as text. After SumProducts that
                       // field may hold several ids joined by ';', which would then match no element.
-                      if (prd.UniqueId == _prd.Id.ToString())
+                      if (prd.UniqueId == element.Id.ToString())
                       {
                         prd.OptionGroup = room.Name;
                         prd.OptionName = room.Name;
@@ -249,10 +249,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     // The log is written next to the output file, so streamOut has to be a
                     // FileStream with a name.
                     FileStream fsOut = streamOut as FileStream;
-                    string pathArray = "ErrorLog";
+                    string logName = "ErrorLog";
                     FileInfo fi = new FileInfo(fsOut.Name.ToString());
                     DirectoryInfo di = new DirectoryInfo(fi.DirectoryName);
-                    string strFilePath = di.FullName + @"\" + pathArray + ".txt";
+                    string strFilePath = di.FullName + @"\" + logName + ".txt";
 
                     // Appends when the log already exists, and creates it with a UTF-8 byte-order
                     // mark when it does not.
@@ -280,10 +280,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 // Any exception from reading the schema or from the export is logged here and not
                 // rethrown, so the caller gets no sign that the export failed.
                 FileStream fsOut = streamOut as FileStream;
-                string pathArray = "ErrorLog";
+                string logName = "ErrorLog";
                 FileInfo fi = new FileInfo(fsOut.Name.ToString());
                 DirectoryInfo di = new DirectoryInfo(fi.DirectoryName);
-                string strFilePath = di.FullName + @"\" + pathArray + ".txt";
+                string strFilePath = di.FullName + @"\" + logName + ".txt";
 
                 if (File.Exists(strFilePath))
                 {
