@@ -64,17 +64,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             // The setting is parsed before the signature check, so a malformed version throws even
             // when no signature is set.
             Version pipelineVersionCompare = new Version(pipelineVersion);
-            Version pipelineVersionCompare2 = new Version("2020.3.0");
+            Version minimumPipelineVersion = new Version("2020.3.0");
             // Both conditions must hold: a non-blank signature and a pipeline version of at least
             // 2020.3.0. Version compares each component as a number, so "2020.10.0" counts as
             // newer than "2020.3.0", although a string comparison would rank it older. A setting
             // without at least major.minor makes the Version constructor throw.
-            if (!string.IsNullOrWhiteSpace(QuaveVex.Revit.XRAY.Properties.Settings.Default.PipelineSignature) && pipelineVersionCompare.CompareTo(pipelineVersionCompare2) >= 0)
+            if (!string.IsNullOrWhiteSpace(QuaveVex.Revit.XRAY.Properties.Settings.Default.PipelineSignature) && pipelineVersionCompare.CompareTo(minimumPipelineVersion) >= 0)
             {
-                ElementCollector element_collecter = this;
                 // This runs after CreateAsBuiltXML has already disposed stream_out and written the
                 // .xls beside it.
-                PipelineExport(ref doc, configuration, element_collecter, stream_out, "As Built");
+                PipelineExport(ref doc, configuration, this, stream_out, "As Built");
             }
 
 

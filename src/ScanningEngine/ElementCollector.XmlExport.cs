@@ -180,8 +180,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = null;
-                        int top = 0;
+                        string previousOption = null;
+                        int index = 0;
 
                         // Products must be sorted by OptionName before this loop so that each
                         // option's products come one after another. One option element is opened
@@ -192,9 +192,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string category = item.Category;
 
                             // Closes the products and option elements of the previous group when a
-                            // new option name starts. top != 0 skips this on the first product,
+                            // new option name starts. index != 0 skips this on the first product,
                             // because no group is open yet.
-                            if ((item.OptionName != go) & (top != 0))
+                            if ((item.OptionName != previousOption) & (index != 0))
                             {
                                 writer.WriteEndElement();
                                 writer.WriteEndElement();
@@ -205,9 +205,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string description_ = "";
                             string code_ = "";
 
-                            // go starts as null, so the first product always opens an option,
+                            // previousOption starts as null, so the first product always opens an option,
                             // even one whose OptionName is empty.
-                            if (item.OptionName != go)
+                            if (item.OptionName != previousOption)
                             {
                                 writer.WriteStartElement("option");
                                 // The main model option is matched without regard to case. It
@@ -239,7 +239,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 writer.WriteStartElement("products");
                             }
 
-                            go = item.OptionName;
+                            previousOption = item.OptionName;
 
                             writer.WriteStartElement("product");
                             string name_ = Helpers.Utils.Formatting.CleanTextForXML(item.Name);
@@ -278,12 +278,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             // because nothing after the loop closes them. If _products is empty,
                             // no option element is written at all, and plusminus holds only the
                             // header elements.
-                            if (top == (set.Count - 1))
+                            if (index == (set.Count - 1))
                             {
                                 writer.WriteEndElement(); //products
                                 writer.WriteEndElement(); //option
                             }
-                            top++;
+                            index++;
                         }
                     }
                     writer.WriteEndElement(); //plusminus
@@ -361,14 +361,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = null;
-                        int top = 0;
+                        string previousOption = null;
+                        int index = 0;
 
                         foreach (Product item in set)
                         {
                             string category = item.Category;
 
-                            if ((item.OptionName != go) & (top != 0))
+                            if ((item.OptionName != previousOption) & (index != 0))
                             {
                                 writer.WriteEndElement();
                                 writer.WriteEndElement();
@@ -379,7 +379,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string description_ = "";
                             string code_ = "";
 
-                            if (item.OptionName != go)
+                            if (item.OptionName != previousOption)
                             {
                                 writer.WriteStartElement("option");
                                 if (item.OptionName.ToLower() == "main model")
@@ -407,7 +407,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 writer.WriteStartElement("products");
                             }
 
-                            go = item.OptionName;
+                            previousOption = item.OptionName;
 
                             writer.WriteStartElement("product");
                             string name_ = Helpers.Utils.Formatting.CleanTextForXML(item.Name);
@@ -439,12 +439,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 writer.WriteEndElement(); //parameters
                             }
                             writer.WriteEndElement(); //product
-                            if (top == (set.Count - 1))
+                            if (index == (set.Count - 1))
                             {
                                 writer.WriteEndElement(); //products
                                 writer.WriteEndElement(); //option
                             }
-                            top++;
+                            index++;
                         }
                     }
                     writer.WriteEndElement(); //plusminus
@@ -526,14 +526,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = "";
-                        int top = 0;
+                        string previousOption = "";
+                        int index = 0;
 
                         foreach (Product item in set)
                         {
                             string category = item.Category;
 
-                            if ((item.OptionName != go) & (top != 0))
+                            if ((item.OptionName != previousOption) & (index != 0))
                             {
                                 writer.WriteEndElement();
                                 writer.WriteEndElement();
@@ -544,7 +544,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string description_ = "";
                             string code_ = "";
 
-                            if (item.OptionName != go)
+                            if (item.OptionName != previousOption)
                             {
                                 writer.WriteStartElement("option");
                                 // After the overwrite above, OptionName is always BASE here, so
@@ -575,7 +575,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 writer.WriteStartElement("products");
                             }
 
-                            go = item.OptionName;
+                            previousOption = item.OptionName;
 
                             writer.WriteStartElement("product");
                             string name_ = Helpers.Utils.Formatting.CleanTextForXML(item.Name);
@@ -607,12 +607,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 writer.WriteEndElement(); //parameters
                             }
                             writer.WriteEndElement(); //product
-                            if (top == (set.Count - 1))
+                            if (index == (set.Count - 1))
                             {
                                 writer.WriteEndElement(); //products
                                 writer.WriteEndElement(); //option
                             }
-                            top++;
+                            index++;
                         }
                     }
                     writer.WriteEndElement(); //plusminus
@@ -703,7 +703,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = "";
+                        string previousOption = "";
                         writer.WriteStartElement("options");
                         string condition_ = "";
                         string group_ = "";
@@ -723,7 +723,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         writer.WriteEndElement(); //options
                         
                         writer.WriteStartElement("products");
-                        int top = 0;
+                        int index = 0;
 
                         foreach (Product item in set)
                         {
@@ -732,13 +732,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             // Every name was set to BASE above, so this closing branch never runs
                             // after the first product. The products element stays open until the
                             // last product.
-                            if ((item.OptionName != go) & (top != 0))
+                            if ((item.OptionName != previousOption) & (index != 0))
                             {
                                 writer.WriteEndElement();
                                 writer.WriteEndElement();
                             }
 
-                            go = item.OptionName;
+                            previousOption = item.OptionName;
 
                             writer.WriteStartElement("product");
                             string name_ = Helpers.Utils.Formatting.CleanTextForXML(item.Name);
@@ -772,12 +772,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             writer.WriteEndElement(); //product
                             // Only products is closed here. The options list was already closed
                             // before the loop, and configuration is closed after it.
-                            if (top == (set.Count - 1))
+                            if (index == (set.Count - 1))
                             {
                                 writer.WriteEndElement(); //products
                                 
                             }
-                            top++;
+                            index++;
                         }
                     }
                     writer.WriteEndElement(); //configuration
@@ -861,14 +861,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         //sort
                         set.Sort((Product c1, Product c2) => { return c1.OptionName.CompareTo(c2.OptionName); });
 
-                        string go = "";
-                        int top = 0;
+                        string previousOption = "";
+                        int index = 0;
 
                         foreach (Product item in set)
                         {
                             string category = item.Category;
 
-                            if ((item.OptionName != go) & (top != 0))
+                            if ((item.OptionName != previousOption) & (index != 0))
                             {
                                 writer.WriteEndElement();
                                 writer.WriteEndElement();
@@ -879,7 +879,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string description_ = "";
                             string code_ = "";
 
-                            if (item.OptionName != go)
+                            if (item.OptionName != previousOption)
                             {
                                 writer.WriteStartElement("option");
                                 if (item.OptionName.ToLower() == "main model")
@@ -907,7 +907,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 writer.WriteStartElement("products");
                             }
 
-                            go = item.OptionName;
+                            previousOption = item.OptionName;
 
                             writer.WriteStartElement("product");
                             string name_ = Helpers.Utils.Formatting.CleanTextForXML(item.Name);
@@ -943,12 +943,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             string uniqueId_ = item.UniqueId;
                             writer.WriteElementString("element_IDs", uniqueId_);
                             writer.WriteEndElement(); //product
-                            if (top == (set.Count - 1))
+                            if (index == (set.Count - 1))
                             {
                                 writer.WriteEndElement(); //products
                                 writer.WriteEndElement(); //option
                             }
-                            top++;
+                            index++;
                         }
                     }
                     writer.WriteEndElement(); //plusminus
