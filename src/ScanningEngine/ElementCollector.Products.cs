@@ -71,10 +71,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     {
                         // The raw internal double is used, not a display string, so range bounds
                         // must be in the same internal units.
-                        string paramUnisValue = paramsList[0].AsDouble().ToString();
+                        string paramValueText = paramsList[0].AsDouble().ToString();
                         // The value goes through a string and back using the current culture's
                         // formatting.
-                        double value = Convert.ToDouble(paramUnisValue);
+                        double value = Convert.ToDouble(paramValueText);
                         var found = false;
                         // Ranges are tested in table order and the first match wins, so
                         // overlapping ranges resolve to the earlier row.
@@ -358,10 +358,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 try
                                 {
                                     Expression e = new Expression(tStr);
-                                    var strValue = e.Evaluate();
+                                    var evaluated = e.Evaluate();
                                     // Decimal.Parse uses the current culture. With Length at 10,
                                     // 3.333… becomes 4, and an exact 3 stays 3.
-                                    product.Name += Math.Ceiling(Decimal.Parse(strValue.ToString())).ToString();
+                                    product.Name += Math.Ceiling(Decimal.Parse(evaluated.ToString())).ToString();
                                 }
                                 catch
                                 {
@@ -581,7 +581,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     // A part is checked first against the room keys. Only when
                                     // that gives a blank value is it treated as a parameter name.
                                     string lstr = cKM[i].ToString();
-                                    var rootVal = "";
+                                    var roomValue = "";
                                     // The keys match exactly, case included, so "room number" is
                                     // not a room key if the key is stored with different case.
                                     if (!string.IsNullOrEmpty(lstr) && (RoomSupport.roomAvailableKeys.Any(x => x.Key == lstr)))
@@ -593,14 +593,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             // A room with no number adds nothing and leaves the
                                             // part to the parameter lookup below.
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Number))
-                                                rootVal = tmpRoom.Number;
+                                                roomValue = tmpRoom.Number;
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
                                         {
@@ -609,63 +609,63 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             // associations. The other keys use the unified room.
                                             var tmpRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = Math.Round((double)tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
+                                                roomValue = Math.Round(tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
+                                                roomValue = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = Math.Round((double)tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
+                                                roomValue = Math.Round(tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = tmpRoom.UniqueId;
+                                                roomValue = tmpRoom.UniqueId;
                                         }
                                         else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                rootVal = RoomSupport.GetRoomAbbreviation(tmpRoom);
+                                                roomValue = RoomSupport.GetRoomAbbreviation(tmpRoom);
                                         }
                                         // The room value is appended here. The parameter lookup
                                         // below runs only when that value is blank.
-                                        product.Name += rootVal;
+                                        product.Name += roomValue;
                                     }
 
-                                    if (string.IsNullOrWhiteSpace(rootVal))
+                                    if (string.IsNullOrWhiteSpace(roomValue))
                                     {
                                         // try to find the element's parameter by keymap name
                                         string roomAbbreviation = "";
@@ -991,8 +991,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 try
                                 {
                                     Expression e = new Expression(tStr);
-                                    var strValue = e.Evaluate();
-                                    product.Desc += Math.Ceiling(Decimal.Parse(strValue.ToString())).ToString();
+                                    var evaluated = e.Evaluate();
+                                    product.Desc += Math.Ceiling(Decimal.Parse(evaluated.ToString())).ToString();
                                 }
                                 catch
                                 {
@@ -1184,7 +1184,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     try
                                     {
                                         string lstr = cDesc[i].ToString();
-                                        var rootVal = "";
+                                        var roomValue = "";
                                         if (!string.IsNullOrEmpty(lstr) && (RoomSupport.roomAvailableKeys.Any(x => x.Key == lstr)))
                                         {
                                             if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
@@ -1192,75 +1192,75 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Number))
-                                                    rootVal = tmpRoom.Number;
+                                                    roomValue = tmpRoom.Number;
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                    roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                    roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                    roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
+                                                    roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = Math.Round((double)tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
+                                                    roomValue = Math.Round(tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
+                                                    roomValue = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = Math.Round((double)tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
+                                                    roomValue = Math.Round(tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = tmpRoom.UniqueId;
+                                                    roomValue = tmpRoom.UniqueId;
                                             }
                                             else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
-                                                    rootVal = RoomSupport.GetRoomAbbreviation(tmpRoom);
+                                                    roomValue = RoomSupport.GetRoomAbbreviation(tmpRoom);
                                             }
-                                            product.Desc += rootVal;
+                                            product.Desc += roomValue;
                                         }
 
-                                        if (string.IsNullOrWhiteSpace(rootVal))
+                                        if (string.IsNullOrWhiteSpace(roomValue))
                                         {
                                             // try to find the element's parameter by keymap name
                                             string roomAbbreviation = "";
@@ -1411,11 +1411,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // A positive type id means the element has a type to read the description
                         // from. The invalid id is negative.
                         var elemTypeID = T.Element.GetTypeId();
-                        var elemInteger = (int)elemTypeID.IntegerValue;
+                        var elemInteger = elemTypeID.IntegerValue;
                         if (elemInteger > 0)
                         {
-                            var elemTypeName = _doc.GetElement(elemTypeID) as ElementType;
-                            foreach (Parameter p in elemTypeName.Parameters)
+                            var elemType = _doc.GetElement(elemTypeID) as ElementType;
+                            foreach (Parameter p in elemType.Parameters)
                             {
                                 // The first parameter whose name and source both match wins. If no
                                 // parameter matches, Desc keeps its previous value.
@@ -1441,9 +1441,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         {
                             if (!(T == null) && !(T.Element == null))
                             {
-                                Element prvElem = T.Element;
-
-                                foreach (Parameter p in prvElem.Parameters)
+                                foreach (Parameter p in T.Element.Parameters)
                                 {
                                     if (p.Definition.Name == "Name" && T.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeParameter)
                                     {
@@ -1719,8 +1717,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         try
                                         {
                                             Expression e = new Expression(tStr);
-                                            var strValue = e.Evaluate();
-                                            product.Desc += Math.Ceiling(Decimal.Parse(strValue.ToString())).ToString();
+                                            var evaluated = e.Evaluate();
+                                            product.Desc += Math.Ceiling(Decimal.Parse(evaluated.ToString())).ToString();
                                         }
                                         catch
                                         {
@@ -2241,8 +2239,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 try
                                 {
                                     Expression e = new Expression(tStr);
-                                    var strValue = e.Evaluate();
-                                    product.Name += Math.Ceiling(Decimal.Parse(strValue.ToString())).ToString();
+                                    var evaluated = e.Evaluate();
+                                    product.Name += Math.Ceiling(Decimal.Parse(evaluated.ToString())).ToString();
                                 }
                                 catch
                                 {
