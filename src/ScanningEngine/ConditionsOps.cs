@@ -1120,41 +1120,41 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             // for every parameter.
             if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomAbbreviation).Key.ToLower())
             {
-                SupportRoomAbbreviation ss = new SupportRoomAbbreviation();
-                StringResult = ss.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomAbbreviation support = new SupportRoomAbbreviation();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.anyRoomName).Key.ToLower() ||
                         Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.toRoomName).Key.ToLower() ||
                         Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.fromRoomName).Key.ToLower() ||
                         Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.explicitRoomName).Key.ToLower())
             {
-                SupportRoomName ss = new SupportRoomName();
-                StringResult = ss.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomName support = new SupportRoomName();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomArea).Key.ToLower())
             {
-                SupportRoomArea sa = new SupportRoomArea();
-                StringResult = sa.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomArea support = new SupportRoomArea();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomNumber).Key.ToLower())
             {
-                SupportRoomNumber sn = new SupportRoomNumber();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomNumber support = new SupportRoomNumber();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomPerimeter).Key.ToLower())
             {
-                SupportRoomPerimeter sn = new SupportRoomPerimeter();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomPerimeter support = new SupportRoomPerimeter();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomUniqueId).Key.ToLower())
             {
-                SupportRoomUniqueId sn = new SupportRoomUniqueId();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomUniqueId support = new SupportRoomUniqueId();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomVolume).Key.ToLower())
             {
-                SupportRoomVolume sn = new SupportRoomVolume();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomVolume support = new SupportRoomVolume();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 
             }
             else return;

@@ -114,7 +114,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
     public static class Deliverable
     {
-      public static (string, Business.ProductToScanResult.ScanResult) UseStorageValue(Parameter para, ref Document document, string elemType, Business.Condition cond, string defValue)
+      public static (string, Business.ProductToScanResult.ScanResult) UseStorageValue(Parameter para, ref Document document, string category, Business.Condition cond, string defValue)
       {
         (string, Business.ProductToScanResult.ScanResult) result = (defValue, Business.ProductToScanResult.ScanResult.unspecified);
         switch (para.StorageType)
@@ -153,7 +153,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               else defValue = "True";
             else
             {
-              string eVal = GetEnumVal(para, elemType);
+              string eVal = GetEnumVal(para, category);
               // An empty string means GetEnumVal has no name for this parameter, so the integer is
               // written as is.
               if (eVal != string.Empty)
@@ -202,7 +202,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       /// Evaluates the formula in LookUpVal after substituting each quoted parameter token with the
       /// element's value. Any failure leaves Quantity "1".
       /// </summary>
-      public static Business.Product GetElementValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, string elemType)
+      public static Business.Product GetElementValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, string category)
       {
         // Each token overwrites Source, so the source of the last token is the one kept.
         p.Source = Business.ProductToScanResult.ScanResult.unspecified;
@@ -262,7 +262,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               }
             }
 
-            (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
+            (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, category, p.ProductCondition);
             p.Source = paramInfo.Item2;
             // The value text is inserted verbatim into the NCalc expression, so a text or empty
             // value makes evaluation fail and the catch below sets the quantity to 1.
@@ -285,7 +285,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       /// Like GetElementValue, but material area and volume come from material m. An expression
       /// error leaves Quantity "1", as there.
       /// </summary>
-      public static Business.Product GetMaterialValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, Material m, string elemType)
+      public static Business.Product GetMaterialValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, Material m, string category)
       {
         p.Source = Business.ProductToScanResult.ScanResult.unspecified;
         string LookUpFormula = LookUpVal;
@@ -349,7 +349,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                   }
                 }
 
-                (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
+                (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, category, p.ProductCondition);
                 LookUpVal = LookUpVal.Replace("'" + para + "'", paramInfo.Item1);
 
                 p.Source = paramInfo.Item2;
@@ -372,7 +372,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       }
     }
     
-    internal static (string, Business.ProductToScanResult.ScanResult) GetParameterInformation(Parameter para, Document document, string elemType, Business.Condition cond)
+    internal static (string, Business.ProductToScanResult.ScanResult) GetParameterInformation(Parameter para, Document document, string category, Business.Condition cond)
     {
       (string, Business.ProductToScanResult.ScanResult) result = ("", Business.ProductToScanResult.ScanResult.unspecified);
       // Null parameters or ones without a definition name go to the raw path, which yields an
@@ -380,7 +380,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       if (isAWellFormedParameter(para))
       {
         // Appropriate Storage Type being Used
-        result = Deliverable.UseStorageValue(para, ref document, elemType, cond, result.Item1);
+        result = Deliverable.UseStorageValue(para, ref document, category, cond, result.Item1);
       }
       else
       {
@@ -718,12 +718,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       return ((WallFunction)p.AsInteger()).ToString();
     }
 
-    static string GetEnumVal(Parameter p, string elemType)
+    static string GetEnumVal(Parameter p, string category)
     {
       // Walls only map "Location Line" here. Other wall parameters break out of the switch to the
       // Function and Structural Usage checks below. Doors map Function 0 and 1, and every other
       // category gets an empty string.
-      switch (elemType.ToLower())
+      switch (category.ToLower())
       {
         case "walls":
           if (p.Definition.Name == "Location Line")
