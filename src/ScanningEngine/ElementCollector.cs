@@ -138,11 +138,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
         internal void CollectTheConditionedData(IEnumerable<Element> elements, Document _doc)
         {
-            int iii = 0;
             foreach(Element elem in elements)
             {
                 _collectTheConditionedData(elem, ref _doc);
-                iii++;
             }
         }
 
@@ -200,13 +198,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
 
             // elem.Category is null for some elements, and this line would then throw.
-            BuiltInCategory bic1 = (BuiltInCategory)elem.Category.Id.IntegerValue;
+            BuiltInCategory bic = (BuiltInCategory)elem.Category.Id.IntegerValue;
             string component = "";
-            foreach (DataRow component1 in App.thisApp.dtComponents.Rows)
+            foreach (DataRow row in App.thisApp.dtComponents.Rows)
             {
-                if (Convert.ToString(component1["Components_OST"]) == bic1.ToString())
+                if (Convert.ToString(row["Components_OST"]) == bic.ToString())
                 {
-                    component = Convert.ToString(component1["Components_Type"]);
+                    component = Convert.ToString(row["Components_Type"]);
                     break;
                 }
             }
@@ -365,9 +363,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                 // The bounding boxes read here are not stored, so the loop has no effect on which
                 // parts qualify.
-                var filteredElements4 = collector.ToElements();
+                var parts = collector.ToElements();
 
-                foreach (Element elem in filteredElements4)
+                foreach (Element elem in parts)
                 {
                     BoundingBoxXYZ bbox = elem.get_BoundingBox(_doc.ActiveView);
                 }
@@ -381,8 +379,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
             #region Unique Elements Filtering
 
-            var filteredElements2 = new List<Element>();
-            foreach (var element2 in filteredElements)
+            var uncountedElements = new List<Element>();
+            foreach (var element in filteredElements)
             {
                 #region Unique Product Filter
                 bool elementIdMatch = false;
@@ -392,7 +390,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     // UniqueId field, so that field has to hold the element id in string form for
                     // the match to work. The scan is linear, giving elements times counted
                     // products comparisons.
-                    if (element2.Id.ToString() == uniqueProduct.UniqueId)
+                    if (element.Id.ToString() == uniqueProduct.UniqueId)
                     {
                         elementIdMatch = true;
                         break;
@@ -401,52 +399,52 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                 if (elementIdMatch == false)
                 {
-                    filteredElements2.Add(element2);
+                    uncountedElements.Add(element);
                 }
                 #endregion
             }
 
-            var filteredElements3 = new List<Element>();
+            var modelCurves = new List<Element>();
             if (category == "Model Lines")
             {
-                foreach (Element element in filteredElements2)
+                foreach (Element element in uncountedElements)
                 {
                     string name = element.GetType().Name;
 
                     switch (name)
                     {
                         case "ModelLine":
-                            filteredElements3.Add(element);
+                            modelCurves.Add(element);
                             break;
 
                         case "ModelArc":
-                            filteredElements3.Add(element);
+                            modelCurves.Add(element);
                             break;
 
                         case "ModelEllipse":
-                            filteredElements3.Add(element);
+                            modelCurves.Add(element);
                             break;
 
                         case "ModelHermiteSpline":
-                            filteredElements3.Add(element);
+                            modelCurves.Add(element);
                             break;
 
                         case "ModelNurbSpline":
-                            filteredElements3.Add(element);
+                            modelCurves.Add(element);
                             break;
                     }
                 }
 
-                filteredElements2 = null;
-                filteredElements2 = filteredElements3;
+                uncountedElements = null;
+                uncountedElements = modelCurves;
             }
 
             #endregion
 
 
-            if (filteredElements2.Count > 0)
+            if (uncountedElements.Count > 0)
             {
-                foreach (Element elem in filteredElements2)
+                foreach (Element elem in uncountedElements)
                 {
                     if (QualifyingElements != null)
                     {
