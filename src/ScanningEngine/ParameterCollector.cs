@@ -209,20 +209,20 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         string LookUpFormula = LookUpVal;
         try
         {
-          foreach (string para in Utils.Formatting.regexTheString(LookUpVal))
+          foreach (string token in Utils.Formatting.regexTheString(LookUpVal))
           {
             Parameter temp;
             try
             {
               // A name missing on the instance ends up in the catch, which tries the element type
               // and then the category's alias table, in that order.
-              temp = e.ParametersMap[para]; 
+              temp = e.ParametersMap[token]; 
             }
             catch (Exception)
             {
               ElementId elementId = e.GetTypeId();
               ElementType elementType = m_doc.GetElement(elementId) as ElementType;
-              try { temp = elementType.ParametersMap[para]; }
+              try { temp = elementType.ParametersMap[token]; }
               catch
               {
                 Parameter param = null;
@@ -237,7 +237,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                   // matches without regard to case.
                   Regex rg = new Regex("^" + Regex.Escape(aliasIn).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
 
-                  if (rg.IsMatch(para))
+                  if (rg.IsMatch(token))
                   {
                     string paramBase = Convert.ToString(row["ParameterAlias_Parameter"]);
                     try { param = e.ParametersMap[Strings.Trim(paramBase)]; }
@@ -266,7 +266,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             p.Source = paramInfo.Item2;
             // The value text is inserted verbatim into the NCalc expression, so a text or empty
             // value makes evaluation fail and the catch below sets the quantity to 1.
-            LookUpVal = LookUpVal.Replace("'" + para + "'", paramInfo.Item1);
+            LookUpVal = LookUpVal.Replace("'" + token + "'", paramInfo.Item1);
           }
           Expression theResult = new Expression(LookUpVal);
           // Rounded to 3 places here (12.34567 becomes 12.346), where GetMaterialValue rounds to
@@ -291,17 +291,17 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         string LookUpFormula = LookUpVal;
         ElementId id = m.Id;
         var spl = Utils.Formatting.regexTheString(LookUpVal);
-        foreach (string para in spl)
+        foreach (string token in spl)
         {
-          switch (para)
+          switch (token)
           {
             case "Area":
               double dArea = e.GetMaterialArea(id, false);
-              LookUpVal = LookUpVal.Replace("'" + para + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(dArea, SpecTypeId.Area, m_doc).ToString());
+              LookUpVal = LookUpVal.Replace("'" + token + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(dArea, SpecTypeId.Area, m_doc).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
             case "Volume":
-              LookUpVal = LookUpVal.Replace("'" + para + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(e.GetMaterialVolume(id), SpecTypeId.Volume, m_doc).ToString());
+              LookUpVal = LookUpVal.Replace("'" + token + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(e.GetMaterialVolume(id), SpecTypeId.Volume, m_doc).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
             default:
@@ -310,13 +310,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 Parameter temp;
                 try
                 {
-                  temp = e.ParametersMap[para];
+                  temp = e.ParametersMap[token];
                 }
                 catch
                 {
                   ElementId elementId = e.GetTypeId();
                   ElementType elementType = m_doc.GetElement(elementId) as ElementType;
-                  try { temp = elementType.ParametersMap[para]; }
+                  try { temp = elementType.ParametersMap[token]; }
                   catch
                   {
                     Parameter param = null;
@@ -328,7 +328,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                       string aliasIn = Convert.ToString(row["ParameterAlias_Alias"]).ToLower();
                       Regex rg = new Regex("^" + Regex.Escape(aliasIn).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
 
-                      if (rg.IsMatch(para))
+                      if (rg.IsMatch(token))
                       {
                         string paramBase = Convert.ToString(row["ParameterAlias_Parameter"]);
                         try { param = e.ParametersMap[Strings.Trim(paramBase)]; }
@@ -350,7 +350,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
 
                 (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, category, p.ProductCondition);
-                LookUpVal = LookUpVal.Replace("'" + para + "'", paramInfo.Item1);
+                LookUpVal = LookUpVal.Replace("'" + token + "'", paramInfo.Item1);
 
                 p.Source = paramInfo.Item2;
               }
@@ -404,10 +404,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
     {
       bool hasMatSel = matIds.Count > 0;
       bool isMatCond = cond != null && cond.Value != null && cond.Value.Contains("Material");
-      bool m1 = cond != null && cond.Value != null && cond.Value.EndsWith("--force materials");
-      bool m2 = cond != null && cond.Value != null && cond.Value.EndsWith("--omit materials");
+      bool forceMaterials = cond != null && cond.Value != null && cond.Value.EndsWith("--force materials");
+      bool omitMaterials = cond != null && cond.Value != null && cond.Value.EndsWith("--omit materials");
 
-      return ((hasMatSel && isMatCond) || m1) && !m2;
+      return ((hasMatSel && isMatCond) || forceMaterials) && !omitMaterials;
     }
 
     static string PointString(UV p)
