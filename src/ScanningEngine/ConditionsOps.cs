@@ -455,7 +455,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// Discards every atom of this parameter. This is used when the parameter does not apply or
         /// cannot be found, so any clause that mentions it fails.
         /// </summary>
-        private static LL_PrimeDiscard FilterValidValueCursor(ref LL_Parameters Parameters, ref LL_PrimeDiscard ToDiscard)
+        private static LL_PrimeDiscard DiscardAllValues(ref LL_Parameters Parameters, ref LL_PrimeDiscard ToDiscard)
         {
             for (LL_PrimeOperatorValues PrimeCursor = Parameters.ValidValueHead; PrimeCursor != null; PrimeCursor = PrimeCursor.link)
             {
@@ -598,7 +598,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 if (ParametersCursor.ParameterName == "type")
                                 {
 
-                                    ToDiscard = FilterValidValueCursor(ref ParametersCursor, ref ToDiscard);
+                                    ToDiscard = DiscardAllValues(ref ParametersCursor, ref ToDiscard);
                                     KeepPrimes(ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
 
                                 }
@@ -706,7 +706,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         // type, its atoms are discarded.
                                         if (!foundParameter)
                                         {
-                                            ToDiscard = FilterValidValueCursor(ref ParametersCursor, ref ToDiscard);
+                                            ToDiscard = DiscardAllValues(ref ParametersCursor, ref ToDiscard);
 
                                         }
                                         KeepPrimes(ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
@@ -947,7 +947,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 // atoms, unless it is a room key, which the room pass decides.
                 if (!foundParameter && !XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.Select(x => x.Key.ToLower()).Contains(parameters.ParameterName))
                 {
-                    ToDiscard = FilterValidValueCursor(ref parameters, ref ToDiscard);
+                    ToDiscard = DiscardAllValues(ref parameters, ref ToDiscard);
 
                 }
                 KeepPrimes(ref ConditionsWithCompositeIndex, ref shouldContinue, ref ToKeep, ref ToDiscard);
@@ -961,7 +961,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         {
             if (ParametersCursor.ParameterName == "material")
             {
-                ToDiscard = FilterValidValueCursor(ref ParametersCursor, ref ToDiscard);
+                ToDiscard = DiscardAllValues(ref ParametersCursor, ref ToDiscard);
 
                 KeepPrimes(ref ConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
             }
@@ -1236,33 +1236,33 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     double actual = Convert.ToDouble(ParameterCollector.GetParameterInformation(param, _doc, Category, ConditionsWithCompositeIndex.condition).Item1);
                     crudeValidValues = crudeValidValues.Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Trim();
                     string[] split = crudeValidValues.Split(',');
-                    double x = Convert.ToDouble(split[0]); // The first number of the comma separated pair
-                    double y = Convert.ToDouble(split[1]); // The second number of the comma separated pair
+                    double lower = Convert.ToDouble(split[0]); // The first number of the comma separated pair
+                    double upper = Convert.ToDouble(split[1]); // The second number of the comma separated pair
 
                     if (parentheticalValue.Contains("(") && parentheticalValue.Contains(")"))
                     {
-                        if (x < actual && actual < y)
+                        if (lower < actual && actual < upper)
                         {
                             IsValid = true;
                         }
                     }
                     else if (parentheticalValue.Contains("(") && parentheticalValue.Contains("]"))
                     {
-                        if (x < actual && actual <= y)
+                        if (lower < actual && actual <= upper)
                         {
                             IsValid = true;
                         }
                     }
                     else if (parentheticalValue.Contains("[") && parentheticalValue.Contains(")"))
                     {
-                        if (x <= actual && actual < y)
+                        if (lower <= actual && actual < upper)
                         {
                             IsValid = true;
                         }
                     }
                     else if (parentheticalValue.Contains("[") && parentheticalValue.Contains("]"))
                     {
-                        if (x <= actual && actual <= y)
+                        if (lower <= actual && actual <= upper)
                         {
                             IsValid = true;
                         }
