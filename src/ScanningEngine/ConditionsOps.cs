@@ -524,7 +524,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             Scan_TypeOrNameNotRoomRooms(Category, _doc, ref ParametersCursor, ref ElementsCursor, ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
                             #endregion
 
-                            #region "Scan_TypeOrNameOrMaterial"
+                            #region "Scan_Material"
                             Scan_Material(ref ParametersCursor, ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
                             #endregion
 
@@ -1050,7 +1050,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                     }
                     #endregion
-                    #region "search element palette"
+                    #region "search type parameters"
                     if (!foundParameter) //parameter not in instance parameters
                     {
                         //do the scan, see if the parameter is in the element type parameters set

@@ -580,13 +580,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 {
                                     // A part is checked first against the room keys. Only when
                                     // that gives a blank value is it treated as a parameter name.
-                                    string lstr = cKM[i].ToString();
+                                    string part = cKM[i].ToString();
                                     var roomValue = "";
                                     // The keys match exactly, case included, so "room number" is
                                     // not a room key if the key is stored with different case.
-                                    if (!string.IsNullOrEmpty(lstr) && (RoomSupport.roomAvailableKeys.Any(x => x.Key == lstr)))
+                                    if (!string.IsNullOrEmpty(part) && (RoomSupport.roomAvailableKeys.Any(x => x.Key == part)))
                                     {
-                                        if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
+                                        if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
@@ -595,14 +595,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Number))
                                                 roomValue = tmpRoom.Number;
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             // The to-room and from-room keys use their own
@@ -611,49 +611,49 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = Math.Round(tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = Math.Round(tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = tmpRoom.UniqueId;
                                         }
-                                        else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
+                                        else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                         {
                                             Autodesk.Revit.DB.Element elem = T.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
@@ -675,7 +675,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         {
                                             // This lookup uses the untrimmed part, unlike the
                                             // formula branches.
-                                            tP = T.Element.ParametersMap[lstr];
+                                            tP = T.Element.ParametersMap[part];
                                         }
                                         catch
                                         {
@@ -693,7 +693,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 // roomAbbreviation holds the fallback text that is
                                                 // used only when no parameter is found.
                                                 Parameter tmpParam = null;
-                                                Tuple<string, string> t = new Tuple<string, string>(categoryName, lstr);
+                                                Tuple<string, string> t = new Tuple<string, string>(categoryName, part);
                                                 if (ParameterAliases.ContainsKey(t))
                                                 {
                                                     string alias = ParameterAliases[t];
@@ -719,7 +719,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 // A "pipeline" part that is not a parameter yields
                                                 // the type's pipeline alias or
                                                 // "Pipeline_Not_Defined".
-                                                if (lstr.ToLower() == "pipeline")
+                                                if (part.ToLower() == "pipeline")
                                                 {
                                                     foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                     {
@@ -735,7 +735,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         roomAbbreviation = "Pipeline_Not_Defined";
                                                     }
                                                 }
-                                                else if (lstr.ToLower() == "room abbreviation")
+                                                else if (part.ToLower() == "room abbreviation")
                                                 {
                                                     if (string.IsNullOrWhiteSpace(roomAbbreviation))
                                                     {
@@ -780,7 +780,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             var valInfo = ParameterCollector.GetParameterInformation(tP, _doc, categoryName, product.ProductCondition).Item1;
                                             // A real parameter that shows blank text still falls
                                             // back to the pipeline alias and then to the marker.
-                                            if (lstr.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
+                                            if (part.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
                                             {
                                                 ElementId idType = T.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
@@ -798,7 +798,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     valInfo = "Pipeline_Not_Defined";
                                                 }
                                             }
-                                            else if (lstr.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
+                                            else if (part.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
                                             {
                                                 // A blank "Room Abbreviation" parameter falls back
                                                 // to the abbreviation dictionary keyed by the
@@ -1183,74 +1183,74 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        string lstr = cDesc[i].ToString();
+                                        string part = cDesc[i].ToString();
                                         var roomValue = "";
-                                        if (!string.IsNullOrEmpty(lstr) && (RoomSupport.roomAvailableKeys.Any(x => x.Key == lstr)))
+                                        if (!string.IsNullOrEmpty(part) && (RoomSupport.roomAvailableKeys.Any(x => x.Key == part)))
                                         {
-                                            if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
+                                            if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Number))
                                                     roomValue = tmpRoom.Number;
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = Math.Round(tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = Math.Round(tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = tmpRoom.UniqueId;
                                             }
-                                            else if (lstr == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
+                                            else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                             {
                                                 Autodesk.Revit.DB.Element elem = T.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
@@ -1267,7 +1267,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                             try
                                             {
-                                                _valueParam = T.Element.ParametersMap[lstr];
+                                                _valueParam = T.Element.ParametersMap[part];
                                             }
                                             catch
                                             {
@@ -1282,7 +1282,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 catch
                                                 {
                                                     Parameter tmpParam = null;
-                                                    Tuple<string, string> t = new Tuple<string, string>(categoryName, lstr);
+                                                    Tuple<string, string> t = new Tuple<string, string>(categoryName, part);
                                                     if (ParameterAliases.ContainsKey(t))
                                                     {
                                                         string alias = ParameterAliases[t];
@@ -1305,7 +1305,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                                     _valueParam = tmpParam;
 
-                                                    if (lstr.ToLower() == "pipeline")
+                                                    if (part.ToLower() == "pipeline")
                                                     {
                                                         foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                         {
@@ -1321,7 +1321,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                             roomAbbreviation = "Pipeline_Not_Defined";
                                                         }
                                                     }
-                                                    else if (lstr.ToLower() == "room abbreviation")
+                                                    else if (part.ToLower() == "room abbreviation")
                                                     {
                                                         if (string.IsNullOrWhiteSpace(roomAbbreviation))
                                                         {
@@ -1362,7 +1362,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             if (_valueParam != null)
                                             {
                                                 var valInfo = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
-                                                if (lstr.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
+                                                if (part.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
                                                     ElementId idType = T.Element.GetTypeId();
                                                     ElementType eType = _doc.GetElement(idType) as ElementType;
@@ -1380,7 +1380,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         valInfo = "Pipeline_Not_Defined";
                                                     }
                                                 }
-                                                else if (lstr.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
+                                                else if (part.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
                                                     string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                     if (RoomAbbreviations.ContainsKey(roomName))
