@@ -27,7 +27,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// </summary>
         static bool _isElementInModel(ref Element eCore, string Category)
         {
-            bool i = true;
+            bool inModel = true;
 
             foreach (DataRow dr in App.thisApp.dtComponents.Rows)
             {
@@ -43,13 +43,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // The element must have a category, at least one parameter and a positive
                         // "Area" value. If that lookup throws, the exception is not caught here
                         // and reaches the caller.
-                        if (eCore.Category != null && eCore.Parameters.Size > 0 && System.Convert.ToDouble(eCore.LookupParameter("Area").AsDouble()) > 0)
+                        if (eCore.Category != null && eCore.Parameters.Size > 0 && eCore.LookupParameter("Area").AsDouble() > 0)
                         {
-                            i = true;
+                            inModel = true;
                         }
                         else
                         {
-                            i = false;
+                            inModel = false;
                         }
                     }
                     else if (Category == "Doors" || Category == "Windows")
@@ -62,16 +62,16 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             Autodesk.Revit.DB.Parameter typeNameOrSize = eCore.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ALL_MODEL_FAMILY_AND_TYPE);
                             if (typeNameOrSize.AsValueString() != "")
                             {
-                                i = true;
+                                inModel = true;
                             }
                             else
                             {
-                                i = false;
+                                inModel = false;
                             }
                         }
                         catch
                         {
-                            i = false;
+                            inModel = false;
                         }
 
 
@@ -81,11 +81,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         try
                         {
                             // Any exception while reading Location also excludes the element.
-                            if (eCore.Location.Equals(null)) i = false;
+                            if (eCore.Location.Equals(null)) inModel = false;
                         }
                         catch
                         {
-                            i = false;
+                            inModel = false;
                         }
                     }
 
@@ -94,7 +94,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     else if (Category == "Detail Items" || Category == "Electrical Fixtures" || Category == "Parts")
                     {
                         // These categories are accepted without any property check.
-                        i = true;
+                        inModel = true;
                     }
                     else
                     {
@@ -103,7 +103,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // parameter and a created phase. Its Location must also be non-null.
                         if (!(eCore.Category != null && eCore.Parameters.Size != 0 && eCore.CreatedPhaseId.IntegerValue != -1) || eCore.Location == null)
                         {
-                            i = false;
+                            inModel = false;
 
                         }
 
@@ -115,7 +115,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 }
             }
 
-            return i;
+            return inModel;
         }
         #endregion
 
@@ -171,10 +171,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         // Only the first two pieces of the split are used, as the
                                         // parameter name and the value.
-                                        string[] operatorisValue = System.Text.RegularExpressions.Regex.Split(execANDValue, operators[i]);
-                                        string parameter = operatorisValue[0];
+                                        string[] sides = System.Text.RegularExpressions.Regex.Split(execANDValue, operators[i]);
+                                        string parameter = sides[0];
                                         string cursorOperator = operators[i];
-                                        string value = operatorisValue[1];
+                                        string value = sides[1];
 
                                         #region "ValidValues"
 
@@ -307,10 +307,9 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             while (TryForPrime != 0)
             {
                 TryPrime++;
-                double double_TryPrime = System.Convert.ToDouble(TryPrime);
                 // The +1 makes the loop bound include the rounded square root. Example: for 25 the
                 // bound is 6, so 5 is tested.
-                int Iterations = System.Convert.ToInt32(Math.Sqrt(double_TryPrime)) + 1;
+                int Iterations = System.Convert.ToInt32(Math.Sqrt(TryPrime)) + 1;
                 bool isPrime = true;
                 for (int i = 2; i < Iterations; i++)
                 {
@@ -456,7 +455,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// Discards every atom of this parameter. This is used when the parameter does not apply or
         /// cannot be found, so any clause that mentions it fails.
         /// </summary>
-        private static LL_PrimeDiscard FilterValidValueCursor(ref LL_Parameters Parameters, ref LL_PrimeDiscard ToDiscard)
+        private static LL_PrimeDiscard DiscardAllValues(ref LL_Parameters Parameters, ref LL_PrimeDiscard ToDiscard)
         {
             for (LL_PrimeOperatorValues PrimeCursor = Parameters.ValidValueHead; PrimeCursor != null; PrimeCursor = PrimeCursor.link)
             {
@@ -525,7 +524,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             Scan_TypeOrNameNotRoomRooms(Category, _doc, ref ParametersCursor, ref ElementsCursor, ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
                             #endregion
 
-                            #region "Scan_TypeOrNameOrMaterial"
+                            #region "Scan_Material"
                             Scan_Material(ref ParametersCursor, ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
                             #endregion
 
@@ -599,7 +598,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 if (ParametersCursor.ParameterName == "type")
                                 {
 
-                                    ToDiscard = FilterValidValueCursor(ref ParametersCursor, ref ToDiscard);
+                                    ToDiscard = DiscardAllValues(ref ParametersCursor, ref ToDiscard);
                                     KeepPrimes(ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
 
                                 }
@@ -675,8 +674,8 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             //do the scan, see if the parameter is in the element type parameters set
                                             ElementId ElementTypeId = ElementsCursor.Element.GetTypeId();
                                             // Elements without a type skip the type search.
-                                            Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
-                                            if (Element != null) foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                                            Autodesk.Revit.DB.ElementType elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                                            if (elementType != null) foreach (Autodesk.Revit.DB.Parameter param in elementType.Parameters)
                                             {
                                                 if (param.Definition.Name.ToLower() == ParametersCursor.ParameterName)
                                                 {
@@ -707,7 +706,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         // type, its atoms are discarded.
                                         if (!foundParameter)
                                         {
-                                            ToDiscard = FilterValidValueCursor(ref ParametersCursor, ref ToDiscard);
+                                            ToDiscard = DiscardAllValues(ref ParametersCursor, ref ToDiscard);
 
                                         }
                                         KeepPrimes(ref CopyConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
@@ -801,12 +800,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 {
                     //do the scan, see if the parameter is in the element type parameters set
                     ElementId ElementTypeId = Elements.Element.GetTypeId();
-                    Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                    Autodesk.Revit.DB.ElementType elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
                     // Elements without a type skip the type search and go on to the alias search.
-                    if (Element != null)
+                    if (elementType != null)
                     {
 
-                        foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                        foreach (Autodesk.Revit.DB.Parameter param in elementType.Parameters)
                         {
 
                             if (param.Definition.Name.ToLower() == parameters.ParameterName)
@@ -859,13 +858,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             // A wildcard alias becomes an anchored, case-insensitive regex, with *
                             // meaning any run and ? meaning one character. Example: "fire*"
                             // matches "firerating".
-                            Regex THISAliasRegexado =
+                            Regex aliasPattern =
                                 new Regex("^" + Regex.Escape(thisAlias).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                                 RegexOptions.IgnoreCase);
                             #endregion
 
                             //if the rule calls upon a parameter alias found in that element
-                            if (THISAliasRegexado.IsMatch(parameters.ParameterName))
+                            if (aliasPattern.IsMatch(parameters.ParameterName))
                             {
 
                                 //figure out what it is...
@@ -904,12 +903,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 {
                                     //do the scan, see if the parameter is in the element type parameters set
                                     ElementTypeId = Elements.Element.GetTypeId();
-                                    Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                                    elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
 
                                     try
                                     {
                                         //go find it in the element!
-                                        Autodesk.Revit.DB.Parameter param = Element.ParametersMap[Microsoft.VisualBasic.Strings.Trim(parameterNamesString)];
+                                        Autodesk.Revit.DB.Parameter param = elementType.ParametersMap[Microsoft.VisualBasic.Strings.Trim(parameterNamesString)];
 
                                         for (LL_PrimeOperatorValues ValidValueCursor = parameters.ValidValueHead; ValidValueCursor != null; ValidValueCursor = ValidValueCursor.link)
                                         {
@@ -948,7 +947,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 // atoms, unless it is a room key, which the room pass decides.
                 if (!foundParameter && !XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.Select(x => x.Key.ToLower()).Contains(parameters.ParameterName))
                 {
-                    ToDiscard = FilterValidValueCursor(ref parameters, ref ToDiscard);
+                    ToDiscard = DiscardAllValues(ref parameters, ref ToDiscard);
 
                 }
                 KeepPrimes(ref ConditionsWithCompositeIndex, ref shouldContinue, ref ToKeep, ref ToDiscard);
@@ -962,7 +961,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         {
             if (ParametersCursor.ParameterName == "material")
             {
-                ToDiscard = FilterValidValueCursor(ref ParametersCursor, ref ToDiscard);
+                ToDiscard = DiscardAllValues(ref ParametersCursor, ref ToDiscard);
 
                 KeepPrimes(ref ConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
             }
@@ -994,26 +993,26 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                             foreach (DataRow rTypeAlias in aliases)
                             {
-                                string systemIdentity = Convert.ToString(rTypeAlias["TypeAlias_SourceType"]);
+                                string sourceType = Convert.ToString(rTypeAlias["TypeAlias_SourceType"]);
 
                                 #region "<WildcardProcessing>"
-                                Regex SYSTEMIdentityRegexado =
-                                    new Regex("^" + Regex.Escape(systemIdentity).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+                                Regex sourceTypePattern =
+                                    new Regex("^" + Regex.Escape(sourceType).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                                     RegexOptions.IgnoreCase);
                                 #endregion
 
                                 // The source-type pattern is matched against the element name. On
                                 // a match, the atom is tested against that row's alias text.
-                                bool foundKey = SYSTEMIdentityRegexado.IsMatch(Elements.Element.Name);
+                                bool foundKey = sourceTypePattern.IsMatch(Elements.Element.Name);
 
 
                                 if (foundKey)
                                 {
-                                    string thisCategorySpecies = Convert.ToString(rTypeAlias["TypeAlias_Alias"]).ToLower();
+                                    string typeAlias = Convert.ToString(rTypeAlias["TypeAlias_Alias"]).ToLower();
 
                                     // Matching rows are tried until one alias matches the value, so a
                                     // later row cannot undo that match.
-                                    if (!IsValid) IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, thisCategorySpecies, IsValid);
+                                    if (!IsValid) IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, typeAlias, IsValid);
                                 }
 
 
@@ -1051,17 +1050,17 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                     }
                     #endregion
-                    #region "search element palette"
+                    #region "search type parameters"
                     if (!foundParameter) //parameter not in instance parameters
                     {
                         //do the scan, see if the parameter is in the element type parameters set
                         ElementId ElementTypeId = Elements.Element.GetTypeId();
-                        Autodesk.Revit.DB.ElementType Element = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
+                        Autodesk.Revit.DB.ElementType elementType = _doc.GetElement(ElementTypeId) as Autodesk.Revit.DB.ElementType;
 
-                        if (Element != null)
+                        if (elementType != null)
                         {
 
-                            foreach (Autodesk.Revit.DB.Parameter param in Element.Parameters)
+                            foreach (Autodesk.Revit.DB.Parameter param in elementType.Parameters)
                             {
 
                                 if (param.Definition.Name.ToLower() == Parameters.ParameterName)
@@ -1121,41 +1120,41 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             // for every parameter.
             if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomAbbreviation).Key.ToLower())
             {
-                SupportRoomAbbreviation ss = new SupportRoomAbbreviation();
-                StringResult = ss.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomAbbreviation support = new SupportRoomAbbreviation();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.anyRoomName).Key.ToLower() ||
                         Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.toRoomName).Key.ToLower() ||
                         Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.fromRoomName).Key.ToLower() ||
                         Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.explicitRoomName).Key.ToLower())
             {
-                SupportRoomName ss = new SupportRoomName();
-                StringResult = ss.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomName support = new SupportRoomName();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomArea).Key.ToLower())
             {
-                SupportRoomArea sa = new SupportRoomArea();
-                StringResult = sa.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomArea support = new SupportRoomArea();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomNumber).Key.ToLower())
             {
-                SupportRoomNumber sn = new SupportRoomNumber();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomNumber support = new SupportRoomNumber();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomPerimeter).Key.ToLower())
             {
-                SupportRoomPerimeter sn = new SupportRoomPerimeter();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomPerimeter support = new SupportRoomPerimeter();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomUniqueId).Key.ToLower())
             {
-                SupportRoomUniqueId sn = new SupportRoomUniqueId();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomUniqueId support = new SupportRoomUniqueId();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
             }
             else if (Parameters.ParameterName.ToLower() == XRAY.Helpers.Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == XRAY.Helpers.Utils.RoomSupport.ScanType.roomVolume).Key.ToLower())
             {
-                SupportRoomVolume sn = new SupportRoomVolume();
-                StringResult = sn.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+                SupportRoomVolume support = new SupportRoomVolume();
+                StringResult = support.Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 
             }
             else return;
@@ -1226,44 +1225,44 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// bracket is inclusive. Example: "(1,5]" passes 5 but not 1. A value without a comma never
         /// passes.
         /// </summary>
-        static private void EvalOperators_IN(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter Parameters, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
+        static private void EvalOperators_IN(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter param, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
         {
-            if (Parameters.StorageType == StorageType.Integer || Parameters.StorageType == StorageType.Double)
+            if (param.StorageType == StorageType.Integer || param.StorageType == StorageType.Double)
             {
                 string parentheticalValue = ValidValues.Value;
                 string crudeValidValues = ValidValues.Value;
                 if (parentheticalValue.Contains(","))
                 {
-                    double actual = Convert.ToDouble(ParameterCollector.GetParameterInformation(Parameters, _doc, Category, ConditionsWithCompositeIndex.condition).Item1);
+                    double actual = Convert.ToDouble(ParameterCollector.GetParameterInformation(param, _doc, Category, ConditionsWithCompositeIndex.condition).Item1);
                     crudeValidValues = crudeValidValues.Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Trim();
                     string[] split = crudeValidValues.Split(',');
-                    double x = Convert.ToDouble(split[0]); // The first number of the comma separated pair
-                    double y = Convert.ToDouble(split[1]); // The second number of the comma separated pair
+                    double lower = Convert.ToDouble(split[0]); // The first number of the comma separated pair
+                    double upper = Convert.ToDouble(split[1]); // The second number of the comma separated pair
 
                     if (parentheticalValue.Contains("(") && parentheticalValue.Contains(")"))
                     {
-                        if (x < actual && actual < y)
+                        if (lower < actual && actual < upper)
                         {
                             IsValid = true;
                         }
                     }
                     else if (parentheticalValue.Contains("(") && parentheticalValue.Contains("]"))
                     {
-                        if (x < actual && actual <= y)
+                        if (lower < actual && actual <= upper)
                         {
                             IsValid = true;
                         }
                     }
                     else if (parentheticalValue.Contains("[") && parentheticalValue.Contains(")"))
                     {
-                        if (x <= actual && actual < y)
+                        if (lower <= actual && actual < upper)
                         {
                             IsValid = true;
                         }
                     }
                     else if (parentheticalValue.Contains("[") && parentheticalValue.Contains("]"))
                     {
-                        if (x <= actual && actual <= y)
+                        if (lower <= actual && actual <= upper)
                         {
                             IsValid = true;
                         }
@@ -1278,12 +1277,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// "conc*" matches "concrete 30 mpa". Operators other than = and != leave IsValid as it
         /// came in.
         /// </summary>
-        static private void EvalOperators_EqualNotEqual(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter Parameters, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
+        static private void EvalOperators_EqualNotEqual(string Category, Document _doc, ref LL_CompositeCondition ConditionsWithCompositeIndex, Autodesk.Revit.DB.Parameter param, ref LL_PrimeOperatorValues ValidValues, ref bool IsValid)
         {
-            Regex aliasRegexado =
+            Regex valuePattern =
                 new Regex("^" + Regex.Escape(ValidValues.Value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                 RegexOptions.IgnoreCase);
-            if (aliasRegexado.IsMatch(ParameterCollector.GetParameterInformation(Parameters, _doc, Category, ConditionsWithCompositeIndex.condition).Item1.ToLower()))
+            if (valuePattern.IsMatch(ParameterCollector.GetParameterInformation(param, _doc, Category, ConditionsWithCompositeIndex.condition).Item1.ToLower()))
             {
                 if (ValidValues.Operator == " = ")
                 {
@@ -1311,14 +1310,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         /// Same wildcard match against a raw string. An unknown operator returns the incoming
         /// IsValid unchanged, which lets callers chain alias retries.
         /// </summary>
-        static private bool EvalOperators_EqualNotEqualRaw(ref LL_PrimeOperatorValues ValidValues, string _return, bool IsValid)
+        static private bool EvalOperators_EqualNotEqualRaw(ref LL_PrimeOperatorValues ValidValues, string text, bool IsValid)
         {
             // Escaping first means only * and ? act as wildcards. Every other regex character in
             // the rule value matches literally.
-            Regex aliasRegexado =
+            Regex valuePattern =
                 new Regex("^" + Regex.Escape(ValidValues.Value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
                 RegexOptions.IgnoreCase);
-            if (aliasRegexado.IsMatch(_return))
+            if (valuePattern.IsMatch(text))
             {
                 if (ValidValues.Operator == " = ")
                 {

@@ -89,32 +89,32 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
     private static class Utility
     {
-      public static (string, Business.ProductToScanResult.ScanResult) ConvertToMetric(Parameter para, ref Document document, (string, Business.ProductToScanResult.ScanResult) defValue)
+      public static (string, Business.ProductToScanResult.ScanResult) ConvertToMetric(Parameter para, ref Document document, (string, Business.ProductToScanResult.ScanResult) scanned)
       {
         // Check if we need to convertr to the current units after scanning the data
         try
         {
-          double convertedDev;
+          double number;
           // Only results that parse as numbers are converted. Names, enum text and True/False pass
           // through unchanged. Any failure in conversion keeps the scanned value rather than
           // losing it.
-          if (double.TryParse(defValue.Item1, out convertedDev))
+          if (double.TryParse(scanned.Item1, out number))
           {
             double result = Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(
-              convertedDev, para.Definition.GetDataType(), document);
-            return (result.ToString(), defValue.Item2);
+              number, para.Definition.GetDataType(), document);
+            return (result.ToString(), scanned.Item2);
           }
         }
         catch
         {
         }
-        return defValue;
+        return scanned;
       }
     }
 
     public static class Deliverable
     {
-      public static (string, Business.ProductToScanResult.ScanResult) UseStorageValue(Parameter para, ref Document document, string elemType, Business.Condition cond, string defValue)
+      public static (string, Business.ProductToScanResult.ScanResult) UseStorageValue(Parameter para, ref Document document, string category, Business.Condition cond, string defValue)
       {
         (string, Business.ProductToScanResult.ScanResult) result = (defValue, Business.ProductToScanResult.ScanResult.unspecified);
         switch (para.StorageType)
@@ -143,7 +143,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
             else
               defValue = valueId.IntegerValue.ToString();
 
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
           case StorageType.Integer:
             // Yes/No is stored as an integer. Only 0 reads as False, and any other value reads as
@@ -153,7 +153,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               else defValue = "True";
             else
             {
-              string eVal = GetEnumVal(para, elemType);
+              string eVal = GetEnumVal(para, category);
               // An empty string means GetEnumVal has no name for this parameter, so the integer is
               // written as is.
               if (eVal != string.Empty)
@@ -162,7 +162,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 defValue = para.AsInteger().ToString();
             }
 
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
           case StorageType.String:
             if (para.HasValue)
@@ -170,12 +170,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               defValue = para.AsString();
             }
 
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
           default:
             // Storage types with no readable value become this marker string, tagged direct.
             defValue = "UnexposedParameter";
-            result = ((string, Business.ProductToScanResult.ScanResult))(defValue, Business.ProductToScanResult.ScanResult.direct);
+            result = (defValue, Business.ProductToScanResult.ScanResult.direct);
             break;
         }
 
@@ -202,27 +202,27 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       /// Evaluates the formula in LookUpVal after substituting each quoted parameter token with the
       /// element's value. Any failure leaves Quantity "1".
       /// </summary>
-      public static Business.Product GetElementValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, string elemType)
+      public static Business.Product GetElementValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, string category)
       {
         // Each token overwrites Source, so the source of the last token is the one kept.
         p.Source = Business.ProductToScanResult.ScanResult.unspecified;
         string LookUpFormula = LookUpVal;
         try
         {
-          foreach (string para in Utils.Formatting.regexTheString(LookUpVal))
+          foreach (string token in Utils.Formatting.regexTheString(LookUpVal))
           {
             Parameter temp;
             try
             {
               // A name missing on the instance ends up in the catch, which tries the element type
               // and then the category's alias table, in that order.
-              temp = e.ParametersMap[para]; 
+              temp = e.ParametersMap[token]; 
             }
             catch (Exception)
             {
               ElementId elementId = e.GetTypeId();
-              ElementType elemType2 = m_doc.GetElement(elementId) as ElementType;
-              try { temp = elemType2.ParametersMap[para]; }
+              ElementType elementType = m_doc.GetElement(elementId) as ElementType;
+              try { temp = elementType.ParametersMap[token]; }
               catch
               {
                 Parameter param = null;
@@ -237,13 +237,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                   // matches without regard to case.
                   Regex rg = new Regex("^" + Regex.Escape(aliasIn).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
 
-                  if (rg.IsMatch(para))
+                  if (rg.IsMatch(token))
                   {
                     string paramBase = Convert.ToString(row["ParameterAlias_Parameter"]);
                     try { param = e.ParametersMap[Strings.Trim(paramBase)]; }
                     catch
                     {
-                      try { param = elemType2.ParametersMap[Strings.Trim(paramBase)]; }
+                      try { param = elementType.ParametersMap[Strings.Trim(paramBase)]; }
                       catch
                       {
                         param = null;
@@ -262,11 +262,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
               }
             }
 
-            (string, Business.ProductToScanResult.ScanResult) defValue = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
-            p.Source = defValue.Item2;
+            (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, category, p.ProductCondition);
+            p.Source = paramInfo.Item2;
             // The value text is inserted verbatim into the NCalc expression, so a text or empty
             // value makes evaluation fail and the catch below sets the quantity to 1.
-            LookUpVal = LookUpVal.Replace("'" + para + "'", defValue.Item1);
+            LookUpVal = LookUpVal.Replace("'" + token + "'", paramInfo.Item1);
           }
           Expression theResult = new Expression(LookUpVal);
           // Rounded to 3 places here (12.34567 becomes 12.346), where GetMaterialValue rounds to
@@ -285,23 +285,23 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       /// Like GetElementValue, but material area and volume come from material m. An expression
       /// error leaves Quantity "1", as there.
       /// </summary>
-      public static Business.Product GetMaterialValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, Material m, string elemType)
+      public static Business.Product GetMaterialValue(Business.Product p, string LookUpVal, string LookUpUnit, ref Document m_doc, Element e, Material m, string category)
       {
         p.Source = Business.ProductToScanResult.ScanResult.unspecified;
         string LookUpFormula = LookUpVal;
         ElementId id = m.Id;
         var spl = Utils.Formatting.regexTheString(LookUpVal);
-        foreach (string para in spl)
+        foreach (string token in spl)
         {
-          switch (para)
+          switch (token)
           {
             case "Area":
               double dArea = e.GetMaterialArea(id, false);
-              LookUpVal = LookUpVal.Replace("'" + para + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(dArea, SpecTypeId.Area, m_doc).ToString());
+              LookUpVal = LookUpVal.Replace("'" + token + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(dArea, SpecTypeId.Area, m_doc).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
             case "Volume":
-              LookUpVal = LookUpVal.Replace("'" + para + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(e.GetMaterialVolume(id), SpecTypeId.Volume, m_doc).ToString());
+              LookUpVal = LookUpVal.Replace("'" + token + "'", Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(e.GetMaterialVolume(id), SpecTypeId.Volume, m_doc).ToString());
               p.Source = Business.ProductToScanResult.ScanResult.material;
               break;
             default:
@@ -310,13 +310,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 Parameter temp;
                 try
                 {
-                  temp = e.ParametersMap[para];
+                  temp = e.ParametersMap[token];
                 }
                 catch
                 {
                   ElementId elementId = e.GetTypeId();
-                  ElementType elemType2 = m_doc.GetElement(elementId) as ElementType;
-                  try { temp = elemType2.ParametersMap[para]; }
+                  ElementType elementType = m_doc.GetElement(elementId) as ElementType;
+                  try { temp = elementType.ParametersMap[token]; }
                   catch
                   {
                     Parameter param = null;
@@ -328,13 +328,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                       string aliasIn = Convert.ToString(row["ParameterAlias_Alias"]).ToLower();
                       Regex rg = new Regex("^" + Regex.Escape(aliasIn).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
 
-                      if (rg.IsMatch(para))
+                      if (rg.IsMatch(token))
                       {
                         string paramBase = Convert.ToString(row["ParameterAlias_Parameter"]);
                         try { param = e.ParametersMap[Strings.Trim(paramBase)]; }
                         catch
                         {
-                          try { param = elemType2.ParametersMap[Strings.Trim(paramBase)]; }
+                          try { param = elementType.ParametersMap[Strings.Trim(paramBase)]; }
                           catch
                           {
                             param = null;
@@ -349,10 +349,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                   }
                 }
 
-                (string, Business.ProductToScanResult.ScanResult) defValue = GetParameterInformation(temp, m_doc, elemType, p.ProductCondition);
-                LookUpVal = LookUpVal.Replace("'" + para + "'", defValue.Item1);
+                (string, Business.ProductToScanResult.ScanResult) paramInfo = GetParameterInformation(temp, m_doc, category, p.ProductCondition);
+                LookUpVal = LookUpVal.Replace("'" + token + "'", paramInfo.Item1);
 
-                p.Source = defValue.Item2;
+                p.Source = paramInfo.Item2;
               }
               catch { LookUpVal = "1"; p.Source = Business.ProductToScanResult.ScanResult.error; }
               break;
@@ -372,7 +372,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       }
     }
     
-    internal static (string, Business.ProductToScanResult.ScanResult) GetParameterInformation(Parameter para, Document document, string elemType, Business.Condition cond)
+    internal static (string, Business.ProductToScanResult.ScanResult) GetParameterInformation(Parameter para, Document document, string category, Business.Condition cond)
     {
       (string, Business.ProductToScanResult.ScanResult) result = ("", Business.ProductToScanResult.ScanResult.unspecified);
       // Null parameters or ones without a definition name go to the raw path, which yields an
@@ -380,7 +380,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       if (isAWellFormedParameter(para))
       {
         // Appropriate Storage Type being Used
-        result = Deliverable.UseStorageValue(para, ref document, elemType, cond, result.Item1);
+        result = Deliverable.UseStorageValue(para, ref document, category, cond, result.Item1);
       }
       else
       {
@@ -404,10 +404,10 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
     {
       bool hasMatSel = matIds.Count > 0;
       bool isMatCond = cond != null && cond.Value != null && cond.Value.Contains("Material");
-      bool m1 = cond != null && cond.Value != null && cond.Value.EndsWith("--force materials");
-      bool m2 = cond != null && cond.Value != null && cond.Value.EndsWith("--omit materials");
+      bool forceMaterials = cond != null && cond.Value != null && cond.Value.EndsWith("--force materials");
+      bool omitMaterials = cond != null && cond.Value != null && cond.Value.EndsWith("--omit materials");
 
-      return ((hasMatSel && isMatCond) || m1) && !m2;
+      return ((hasMatSel && isMatCond) || forceMaterials) && !omitMaterials;
     }
 
     static string PointString(UV p)
@@ -483,27 +483,27 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       LocationCurve curve = wall.Location as LocationCurve;
       if (curve != null)
       {
-        var uleft1 = curve.Curve;
-        XYZ ydub = XYZ.BasisX;
+        var wallCurve = curve.Curve;
+        XYZ curveDirection = XYZ.BasisX;
 
-        if (uleft1 is Autodesk.Revit.DB.Line)
+        if (wallCurve is Autodesk.Revit.DB.Line)
         {
           // Looks like the Curve.Direction property exists, but it's
           // marked as obsolete in favour of
           // Line.Direction, which doesn't exist in the 2013 API...
-          ydub = uleft1.ComputeDerivatives(0, true).BasisX.Normalize();
+          curveDirection = wallCurve.ComputeDerivatives(0, true).BasisX.Normalize();
         }
         else
         {
           // For other curve types use the normalized vector
           // from the start point to the end point.
 
-          ydub =  (uleft1.GetEndPoint(1) - uleft1.GetEndPoint(0)).Normalize();
+          curveDirection =  (wallCurve.GetEndPoint(1) - wallCurve.GetEndPoint(0)).Normalize();
         }
 
         // Z cross the wall direction is the horizontal normal to its left. A wall running along +X
         // gives +Y, and a flipped wall negates it.
-        wallDirection = XYZ.BasisZ.CrossProduct(ydub);
+        wallDirection = XYZ.BasisZ.CrossProduct(curveDirection);
 
         if (wall.Flipped)
         {
@@ -718,12 +718,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
       return ((WallFunction)p.AsInteger()).ToString();
     }
 
-    static string GetEnumVal(Parameter p, string elemType)
+    static string GetEnumVal(Parameter p, string category)
     {
       // Walls only map "Location Line" here. Other wall parameters break out of the switch to the
       // Function and Structural Usage checks below. Doors map Function 0 and 1, and every other
       // category gets an empty string.
-      switch (elemType.ToLower())
+      switch (category.ToLower())
       {
         case "walls":
           if (p.Definition.Name == "Location Line")
@@ -783,13 +783,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
     {
       const double _eps = 1.0e-9;
 
-      static bool IsAlmostSero(double a)
+      static bool IsAlmostZero(double a)
       {
         return _eps > Math.Abs(a);
       }
       static bool IsVertical(XYZ v)
       {
-        return IsAlmostSero(v.X) && IsAlmostSero(v.Y);
+        return IsAlmostZero(v.X) && IsAlmostZero(v.Y);
       }
       static bool IsPerpendicular(XYZ v, XYZ w)
       {
