@@ -37,14 +37,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
         {
             // Each element needs to be scanned for each condition it has passed(once for each condition).
 
-            for (var T = elemsAndConditions; T != null; T = T.link)
+            for (var node = elemsAndConditions; node != null; node = node.link)
             {
                 // Collect Original Data
-                var catName = T.Element.Category.Name;
+                var catName = node.Element.Category.Name;
                 // The condition's Name is the key-map template for the product name, and Desc is
                 // the template for the description.
-                var cndKeyMapName = T.condition.Name;
-                var cndDesc = T.condition.Desc;
+                var cndKeyMapName = node.condition.Name;
+                var cndDesc = node.condition.Desc;
 
                 // Modification Block
                 string cndKey = "";
@@ -58,15 +58,15 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                 var procHasAssociatedRangeGroup = true;
 
                 // Overridable Condition Key Block
-                if (T.condition.UseRangeGroup)
+                if (node.condition.UseRangeGroup)
                 {
                     // The range group is resolved through the condition id, and its TargetParam
                     // names the element parameter tested against the ranges.
-                    int rangeID = RangeGroupsManager.GetMappedRangeGroupByConditionId(T.condition.Id);
+                    int rangeID = RangeGroupsManager.GetMappedRangeGroupByConditionId(node.condition.Id);
                     var rg = new RangeGroup(RangeGroupsManager.GetRangeGroupById(rangeID));
                     // Only instance parameters are searched here. If the parameter is missing, the
                     // element passes without a range, so "{RG}" later becomes empty.
-                    IList<Parameter> paramsList = T.Element.GetParameters(rg.TargetParam);
+                    IList<Parameter> paramsList = node.Element.GetParameters(rg.TargetParam);
                     if (paramsList.Count > 0)
                     {
                         // The raw internal double is used, not a display string, so range bounds
@@ -144,7 +144,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                 // A null material marks an element product, and a non-null material marks a
                 // material product further down.
-                if (T.material == null && procHasAssociatedRangeGroup) //this is an element process
+                if (node.material == null && procHasAssociatedRangeGroup) //this is an element process
                 {
                     var product = new Product();
                     try
@@ -152,12 +152,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         // OptionName is set only when the setting is "Revit". A missing "Design
                         // Option" parameter throws, and the catch then sets "Main Model".
                         if (Properties.Settings.Default.OptionsSupport == "Revit")
-                            product.OptionName = T.Element.ParametersMap["Design Option"].AsString();
+                            product.OptionName = node.Element.ParametersMap["Design Option"].AsString();
                     }
                     catch { product.OptionName = "Main Model"; }
                     try
                     {
-                        var designOptionStr = T.Element.ParametersMap["Design Option"].AsString();
+                        var designOptionStr = node.Element.ParametersMap["Design Option"].AsString();
                         // The group is the text before the first colon, trimmed. "Phase A : Option
                         // 2" gives "Phase A". Text with no colon is kept whole.
                         var designOptionSplit = Regex.Split(designOptionStr, ":");
@@ -165,12 +165,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     }
                     catch { product.OptionGroup = ""; }
                     // The element id in text form is stored as the product's identifier.
-                    product.UniqueId = T.Element.Id.ToString();
-                    product.ProductCondition = T.condition;
+                    product.UniqueId = node.Element.Id.ToString();
+                    product.ProductCondition = node.condition;
                     // The quantity and unit values come back on the returned product, which
                     // replaces the local reference.
-                    product = ParameterCollector.Deliverable.GetElementValue(product, T.condition.Quantity,
-                        T.condition.Unit, ref _doc, T.Element, categoryName);
+                    product = ParameterCollector.Deliverable.GetElementValue(product, node.condition.Quantity,
+                        node.condition.Unit, ref _doc, node.Element, categoryName);
 
                     // With an empty key-map template, product.Name keeps whatever GetElementValue
                     // set.
@@ -187,7 +187,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             // falls through to the plain-parameter branch at the end.
                             if (cKM[i].ToLower() == "name" && categoryName.ToLower() != "room" && categoryName.ToLower() != "rooms")
                             {
-                                product.Name += T.Element.Name;
+                                product.Name += node.Element.Name;
                             }
                             else if (cKM[i].StartsWith("\""))
                             {
@@ -224,12 +224,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         // parameter, then the category alias on the instance, then
                                         // the alias on the type. ParametersMap throws on a missing
                                         // key, and the catch blocks drive each fallback.
-                                        tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                        tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -248,7 +248,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];      
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];      
                                                 }
                                                 catch
                                                 {
@@ -309,12 +309,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                        tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -330,7 +330,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                 }
                                                 catch
                                                 {
@@ -387,12 +387,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                 try
                                 {
-                                    tP = T.Element.ParametersMap[Strings.Trim(parameter)];
+                                    tP = node.Element.ParametersMap[Strings.Trim(parameter)];
                                 }
                                 catch
                                 {
                                     // Try for Element Type
-                                    ElementId idType = T.Element.GetTypeId();
+                                    ElementId idType = node.Element.GetTypeId();
                                     ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                     try
@@ -408,7 +408,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             string alias = ParameterAliases[t];
                                             try
                                             {
-                                                tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                             }
                                             catch
                                             {
@@ -439,12 +439,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                         try
                                         {
-                                            _valueParam = T.Element.ParametersMap[Strings.Trim(value)];
+                                            _valueParam = node.Element.ParametersMap[Strings.Trim(value)];
                                         }
                                         catch
                                         {
                                             // Try for Element Type
-                                            ElementId idType = T.Element.GetTypeId();
+                                            ElementId idType = node.Element.GetTypeId();
                                             ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                             try
@@ -487,7 +487,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     // abbreviation table below.
                                                     if (value.ToLower() == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                                     {
-                                                        Autodesk.Revit.DB.Element elem = T.Element;
+                                                        Autodesk.Revit.DB.Element elem = node.Element;
                                                         var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                         if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                             value = RoomSupport.GetRoomAbbreviation(tmpRoom);
@@ -497,13 +497,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         // The element is used as the room if it is one.
                                                         // Otherwise the associated room is tried, and then
                                                         // the unified room.
-                                                        Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                        Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                         if (matchedR == null)
                                                         {
-                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                             if (matchedR == null)
                                                             {
-                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                             }
                                                         }
                                                         var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -531,7 +531,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                             if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                             {
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                 foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
@@ -552,7 +552,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             {
                                                 // The abbreviation dictionary is keyed by the
                                                 // element's "Name" display text and matches exactly.
-                                                string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                 if (RoomAbbreviations.ContainsKey(roomName))
                                                 {
                                                     finalValue = RoomAbbreviations[roomName];
@@ -588,7 +588,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     {
                                         if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             // A room with no number adds nothing and leaves the
                                             // part to the parameter lookup below.
@@ -597,14 +597,14 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             // The to-room and from-room keys use their own
                                             // associations. The other keys use the unified room.
                                             var tmpRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, _doc);
@@ -613,49 +613,49 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = Math.Round(tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = Math.Round(tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = tmpRoom.UniqueId;
                                         }
                                         else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                         {
-                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                            Autodesk.Revit.DB.Element elem = node.Element;
                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                 roomValue = RoomSupport.GetRoomAbbreviation(tmpRoom);
@@ -675,12 +675,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         {
                                             // This lookup uses the untrimmed part, unlike the
                                             // formula branches.
-                                            tP = T.Element.ParametersMap[part];
+                                            tP = node.Element.ParametersMap[part];
                                         }
                                         catch
                                         {
                                             // Try for Element Type
-                                            ElementId idType = T.Element.GetTypeId();
+                                            ElementId idType = node.Element.GetTypeId();
                                             ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                             try
@@ -699,7 +699,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     string alias = ParameterAliases[t];
                                                     try
                                                     {
-                                                        tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];      
+                                                        tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];      
                                                     }
                                                     catch
                                                     {
@@ -741,13 +741,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     {
                                                         try
                                                         {
-                                                            Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                            Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                             if (matchedR == null)
                                                             {
-                                                                matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                                matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                                 if (matchedR == null)
                                                                 {
-                                                                    matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                    matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                                 }
                                                             }
                                                             var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -782,7 +782,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             // back to the pipeline alias and then to the marker.
                                             if (part.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
                                             {
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
                                                 foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                 {
@@ -803,7 +803,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 // A blank "Room Abbreviation" parameter falls back
                                                 // to the abbreviation dictionary keyed by the
                                                 // element's "Name".
-                                                string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                 if (RoomAbbreviations.ContainsKey(roomName))
                                                 {
                                                     valInfo = RoomAbbreviations[roomName];
@@ -837,7 +837,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                     // Only the KeyMap source builds the description from a template. The other
                     // sources read Description, Type Comments or Name below.
-                    if (T.condition.DescSrc == (int)ConditionalDescriptionParameters.KeyMap)
+                    if (node.condition.DescSrc == (int)ConditionalDescriptionParameters.KeyMap)
                     {
                         product.Desc = "";
 
@@ -848,7 +848,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         {
                             if (cDesc[i].ToLower() == "name" && categoryName.ToLower() != "room" && categoryName.ToLower() != "rooms")
                             {
-                                product.Desc += T.Element.Name;
+                                product.Desc += node.Element.Name;
                             }
                             else if (cDesc[i].StartsWith("\""))
                             {
@@ -871,12 +871,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                        tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -892,7 +892,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];      
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];      
                                                 }
                                                 catch
                                                 {
@@ -942,12 +942,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                        tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -963,7 +963,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                 }
                                                 catch
                                                 {
@@ -1014,12 +1014,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                 try
                                 {
-                                    tP = T.Element.ParametersMap[Strings.Trim(parameter)];
+                                    tP = node.Element.ParametersMap[Strings.Trim(parameter)];
                                 }
                                 catch
                                 {
                                     // Try for Element Type
-                                    ElementId idType = T.Element.GetTypeId();
+                                    ElementId idType = node.Element.GetTypeId();
                                     ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                     try
@@ -1035,7 +1035,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             string alias = ParameterAliases[t];
                                             try
                                             {
-                                                tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                             }
                                             catch
                                             {
@@ -1062,12 +1062,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                         try
                                         {
-                                            _valueParam = T.Element.ParametersMap[Strings.Trim(value)];
+                                            _valueParam = node.Element.ParametersMap[Strings.Trim(value)];
                                         }
                                         catch
                                         {
                                             // Try for Element Type
-                                            ElementId idType = T.Element.GetTypeId();
+                                            ElementId idType = node.Element.GetTypeId();
                                             ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                             try
@@ -1097,20 +1097,20 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     if (value.ToLower() == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                                     {
-                                                        Autodesk.Revit.DB.Element elem = T.Element;
+                                                        Autodesk.Revit.DB.Element elem = node.Element;
                                                         var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                         if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                             value = RoomSupport.GetRoomAbbreviation(tmpRoom);
                                                     }
                                                     if (string.IsNullOrWhiteSpace(value))
                                                     {
-                                                        Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                        Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                         if (matchedR == null)
                                                         {
-                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                             if (matchedR == null)
                                                             {
-                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                             }
                                                         }
                                                         var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -1136,7 +1136,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                             if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                             {
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
                                                 foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                 {
@@ -1154,7 +1154,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             }
                                             else if (value.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
                                             {
-                                                string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                 if (RoomAbbreviations.ContainsKey(roomName))
                                                 {
                                                     finalValue = RoomAbbreviations[roomName];
@@ -1189,70 +1189,70 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         {
                                             if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomNumber).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Number))
                                                     roomValue = tmpRoom.Number;
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.explicitRoomName).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.toRoomName).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetAssociatedToRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.fromRoomName).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetAssociatedFromRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.anyRoomName).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.revealNewlinesFriendly(RoomSupport.stripNumberFromName(tmpRoom));
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomVolume).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = Math.Round(tmpRoom.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomPerimeter).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = Math.Round(tmpRoom.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomArea).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = Math.Round(tmpRoom.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomUniqueId).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = tmpRoom.UniqueId;
                                             }
                                             else if (part == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                             {
-                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                     roomValue = RoomSupport.GetRoomAbbreviation(tmpRoom);
@@ -1267,12 +1267,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                             try
                                             {
-                                                _valueParam = T.Element.ParametersMap[part];
+                                                _valueParam = node.Element.ParametersMap[part];
                                             }
                                             catch
                                             {
                                                 // Try for Element Type
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                 try
@@ -1288,7 +1288,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         string alias = ParameterAliases[t];
                                                         try
                                                         {
-                                                            tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];      
+                                                            tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];      
                                                         }
                                                         catch
                                                         {
@@ -1327,13 +1327,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         {
                                                             try
                                                             {
-                                                                Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                                Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                                 if (matchedR == null)
                                                                 {
-                                                                    matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                                    matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                                     if (matchedR == null)
                                                                     {
-                                                                        matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                        matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                                     }
                                                                 }
                                                                 var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -1364,7 +1364,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 var valInfo = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                                 if (part.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
-                                                    ElementId idType = T.Element.GetTypeId();
+                                                    ElementId idType = node.Element.GetTypeId();
                                                     ElementType eType = _doc.GetElement(idType) as ElementType;
                                                     foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                     {
@@ -1382,7 +1382,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 }
                                                 else if (part.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
-                                                    string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                    string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                     if (RoomAbbreviations.ContainsKey(roomName))
                                                     {
                                                         valInfo = RoomAbbreviations[roomName];
@@ -1410,7 +1410,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     {
                         // A positive type id means the element has a type to read the description
                         // from. The invalid id is negative.
-                        var elemTypeID = T.Element.GetTypeId();
+                        var elemTypeID = node.Element.GetTypeId();
                         var elemInteger = elemTypeID.IntegerValue;
                         if (elemInteger > 0)
                         {
@@ -1420,7 +1420,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 // The first parameter whose name and source both match wins. If no
                                 // parameter matches, Desc keeps its previous value.
                                 if (p.Definition.Name == "Description" &&
-                                    T.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeParameter)
+                                    node.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeParameter)
                                 {
                                     var productDescName = ParameterCollector.GetParameterInformation(p, _doc, "", product.ProductCondition);
                                     product.Desc = productDescName.Item1;
@@ -1428,7 +1428,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     break;
                                 }
                                 if (p.Definition.Name == "Type Comments" &&
-                                    T.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeComment)
+                                    node.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeComment)
                                 {
                                     var productCommName = ParameterCollector.GetParameterInformation(p, _doc, "", product.ProductCondition);
                                     product.Desc = productCommName.Item1;
@@ -1439,11 +1439,11 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         }
                         else if (elemTypeID != null && elemInteger < 0) //No type
                         {
-                            if (!(T == null) && !(T.Element == null))
+                            if (!(node == null) && !(node.Element == null))
                             {
-                                foreach (Parameter p in T.Element.Parameters)
+                                foreach (Parameter p in node.Element.Parameters)
                                 {
-                                    if (p.Definition.Name == "Name" && T.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeParameter)
+                                    if (p.Definition.Name == "Name" && node.condition.DescSrc == (int)ConditionalDescriptionParameters.TypeParameter)
                                     {
                                         var productDescName = ParameterCollector.GetParameterInformation(p, _doc, "", product.ProductCondition);
                                         product.Desc = productDescName.Item1;
@@ -1470,22 +1470,22 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         _products.Add(product);
                     }
 
-                    if (!string.IsNullOrEmpty(T.condition.ParameterName))
+                    if (!string.IsNullOrEmpty(node.condition.ParameterName))
                     {
-                        product.ParameterName = T.condition.ParameterName;
+                        product.ParameterName = node.condition.ParameterName;
                         product.ParameterValue = "";
 
                         // The parameter value template allows only "name", quoted literals and
                         // parameter names. Formulas, if(), room keys and aliases are not handled
                         // here.
-                        string[] cParamVal = Regex.Split(T.condition.ParameterValue, " & ");
+                        string[] cParamVal = Regex.Split(node.condition.ParameterValue, " & ");
                         for (var i = 0; i < cParamVal.Length; i++)
                         {
                             // Unlike the name template, "name" here is the element name even for
                             // rooms.
                             if (cParamVal[i].ToLower() == "name")
                             {
-                                product.ParameterValue += T.Element.Name;
+                                product.ParameterValue += node.Element.Name;
                             }
                             else if (cParamVal[i].StartsWith("\""))
                             {
@@ -1499,12 +1499,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[cParamVal[i].ToString()];
+                                        tP = node.Element.ParametersMap[cParamVal[i].ToString()];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
                                         // If the type lookup also fails, the catch below skips
                                         // this part.
@@ -1543,26 +1543,26 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                     try
                     {
                         if (Properties.Settings.Default.OptionsSupport == "Revit")
-                            product.OptionName = T.Element.ParametersMap["Design Option"].AsString();
+                            product.OptionName = node.Element.ParametersMap["Design Option"].AsString();
                     }
                     catch { product.OptionName = "Main Model"; }
                     try
                     {
-                        var designOptionStr = T.Element.ParametersMap["Design Option"].AsString();
+                        var designOptionStr = node.Element.ParametersMap["Design Option"].AsString();
                         var designOptionSplit = Regex.Split(designOptionStr, ":");
                         product.OptionGroup = designOptionSplit[0].Trim();
                     }
                     catch { product.OptionGroup = ""; }
-                    product.UniqueId = T.Element.Id.ToString();
-                    product.ProductCondition = T.condition;
+                    product.UniqueId = node.Element.Id.ToString();
+                    product.ProductCondition = node.condition;
                     // GetMaterialValue sets the quantity for this material on this element.
-                    product = ParameterCollector.Deliverable.GetMaterialValue(product, T.condition.Quantity,
-                        T.condition.Unit, ref _doc, T.Element, T.material, categoryName);
+                    product = ParameterCollector.Deliverable.GetMaterialValue(product, node.condition.Quantity,
+                        node.condition.Unit, ref _doc, node.Element, node.material, categoryName);
 
                     // Material descriptions are built before the name, the reverse of the element
                     // branch. A DescSrc value with no matching case leaves Desc as
                     // GetMaterialValue set it.
-                    switch (T.condition.DescSrc)
+                    switch (node.condition.DescSrc)
                     {
                         case (int)ConditionalDescriptionParameters.KeyMap:
                             {
@@ -1575,7 +1575,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                     // the material's.
                                     if (cDesc[i].ToLower() == "name")
                                     {
-                                        product.Desc += T.Element.Name;
+                                        product.Desc += node.Element.Name;
                                     }
                                     else if (cDesc[i].StartsWith("\""))
                                     {
@@ -1597,12 +1597,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                             try
                                             {
-                                                tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                                tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                             }
                                             catch
                                             {
                                                 // Try for Element Type
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                 try
@@ -1618,7 +1618,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         string alias = ParameterAliases[t];
                                                         try
                                                         {
-                                                            tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];      
+                                                            tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];      
                                                         }
                                                         catch
                                                         {
@@ -1668,12 +1668,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                             try
                                             {
-                                                tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                                tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                             }
                                             catch
                                             {
                                                 // Try for Element Type
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                 try
@@ -1689,7 +1689,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         string alias = ParameterAliases[t];
                                                         try
                                                         {
-                                                            tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                            tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                         }
                                                         catch
                                                         {
@@ -1740,12 +1740,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                         try
                                         {
-                                            tP = T.Element.ParametersMap[Strings.Trim(parameter)];
+                                            tP = node.Element.ParametersMap[Strings.Trim(parameter)];
                                         }
                                         catch
                                         {
                                             // Try for Element Type
-                                            ElementId idType = T.Element.GetTypeId();
+                                            ElementId idType = node.Element.GetTypeId();
                                             ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                             try
@@ -1761,7 +1761,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     string alias = ParameterAliases[t];
                                                     try
                                                     {
-                                                        tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                        tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                     }
                                                     catch
                                                     {
@@ -1788,12 +1788,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                                 try
                                                 {
-                                                    _valueParam = T.Element.ParametersMap[Strings.Trim(value)];
+                                                    _valueParam = node.Element.ParametersMap[Strings.Trim(value)];
                                                 }
                                                 catch
                                                 {
                                                     // Try for Element Type
-                                                    ElementId idType = T.Element.GetTypeId();
+                                                    ElementId idType = node.Element.GetTypeId();
                                                     ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                     try
@@ -1823,20 +1823,20 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         {
                                                             if (value.ToLower() == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                                             {
-                                                                Autodesk.Revit.DB.Element elem = T.Element;
+                                                                Autodesk.Revit.DB.Element elem = node.Element;
                                                                 var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                                 if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                                     value = RoomSupport.GetRoomAbbreviation(tmpRoom);
                                                             }
                                                             if (string.IsNullOrWhiteSpace(value))
                                                             {
-                                                                Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                                Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                                 if (matchedR == null)
                                                                 {
-                                                                    matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                                    matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                                     if (matchedR == null)
                                                                     {
-                                                                        matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                        matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                                     }
                                                                 }
                                                                 var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -1862,7 +1862,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                                     if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                                     {
-                                                        ElementId idType = T.Element.GetTypeId();
+                                                        ElementId idType = node.Element.GetTypeId();
                                                         ElementType eType = _doc.GetElement(idType) as ElementType;
                                                         foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                         {
@@ -1880,7 +1880,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     }
                                                     else if (value.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
                                                     {
-                                                        string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                        string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                         if (RoomAbbreviations.ContainsKey(roomName))
                                                         {
                                                             finalValue = RoomAbbreviations[roomName];
@@ -1909,12 +1909,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             {
                                                 // Parameters are read from the host element and its
                                                 // type, not from the material.
-                                                _valueParam = T.Element.ParametersMap[cDesc[i].ToString()];
+                                                _valueParam = node.Element.ParametersMap[cDesc[i].ToString()];
                                             }
                                             catch
                                             {
                                                 // Try for Element Type
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                 try
@@ -1930,7 +1930,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         string alias = ParameterAliases[t];
                                                         try
                                                         {
-                                                            tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                            tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                         }
                                                         catch
                                                         {
@@ -1967,7 +1967,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                     {
                                                         if (cDesc[i].ToString().ToLower() == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                                         {
-                                                            Autodesk.Revit.DB.Element elem = T.Element;
+                                                            Autodesk.Revit.DB.Element elem = node.Element;
                                                             var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                             if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                                 roomAbbreviation = RoomSupport.GetRoomAbbreviation(tmpRoom);
@@ -1976,13 +1976,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                         {
                                                             try
                                                             {
-                                                                Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                                Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                                 if (matchedR == null)
                                                                 {
-                                                                    matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                                    matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                                     if (matchedR == null)
                                                                     {
-                                                                        matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                        matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                                     }
                                                                 }
                                                                 var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -2013,7 +2013,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 var valInfo = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                                 if (cDesc[i].ToString().ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
-                                                    ElementId idType = T.Element.GetTypeId();
+                                                    ElementId idType = node.Element.GetTypeId();
                                                     ElementType eType = _doc.GetElement(idType) as ElementType;
                                                     foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                                     {
@@ -2031,7 +2031,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 }
                                                 else if (cDesc[i].ToString().ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
                                                 {
-                                                    string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                    string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                     if (RoomAbbreviations.ContainsKey(roomName))
                                                     {
                                                         valInfo = RoomAbbreviations[roomName];
@@ -2061,7 +2061,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 // This reads the type parameter of the element's type. If it is
                                 // missing or cannot be read, the catch uses the condition's raw
                                 // description text.
-                                var productDescName = ParameterCollector.GetParameterInformation(_doc.GetElement(T.Element.GetTypeId()).LookupParameter("Description"), _doc, categoryName, product.ProductCondition);
+                                var productDescName = ParameterCollector.GetParameterInformation(_doc.GetElement(node.Element.GetTypeId()).LookupParameter("Description"), _doc, categoryName, product.ProductCondition);
                                 product.Desc = productDescName.Item1;
                                 product.Source = productDescName.Item2;
                             }
@@ -2072,7 +2072,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             {
                                 // This looks up "Type Comments" on the element's type. If that
                                 // fails, the raw condition description is used.
-                                var productCommName = ParameterCollector.GetParameterInformation(_doc.GetElement(T.Element.GetTypeId()).LookupParameter("Type Comments"), _doc, categoryName, product.ProductCondition);
+                                var productCommName = ParameterCollector.GetParameterInformation(_doc.GetElement(node.Element.GetTypeId()).LookupParameter("Type Comments"), _doc, categoryName, product.ProductCondition);
                                 product.Desc = productCommName.Item1;
                                 product.Source = productCommName.Item2;
                             }
@@ -2097,7 +2097,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                             {
                                 // In material names "name" is the material's name and ignores the
                                 // room-category rule.
-                                product.Name += T.material.Name;
+                                product.Name += node.material.Name;
                             }
                             else if (cKM[i].StartsWith("\""))
                             {
@@ -2119,12 +2119,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                        tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -2140,7 +2140,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];      
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];      
                                                 }
                                                 catch
                                                 {
@@ -2190,12 +2190,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[Strings.Trim(pName)];
+                                        tP = node.Element.ParametersMap[Strings.Trim(pName)];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -2211,7 +2211,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                 }
                                                 catch
                                                 {
@@ -2262,12 +2262,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                 try
                                 {
-                                    tP = T.Element.ParametersMap[Strings.Trim(parameter)];
+                                    tP = node.Element.ParametersMap[Strings.Trim(parameter)];
                                 }
                                 catch
                                 {
                                     // Try for Element Type
-                                    ElementId idType = T.Element.GetTypeId();
+                                    ElementId idType = node.Element.GetTypeId();
                                     ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                     try
@@ -2283,7 +2283,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             string alias = ParameterAliases[t];
                                             try
                                             {
-                                                tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                             }
                                             catch
                                             {
@@ -2310,12 +2310,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                         try
                                         {
-                                            _valueParam = T.Element.ParametersMap[Strings.Trim(value)];
+                                            _valueParam = node.Element.ParametersMap[Strings.Trim(value)];
                                         }
                                         catch
                                         {
                                             // Try for Element Type
-                                            ElementId idType = T.Element.GetTypeId();
+                                            ElementId idType = node.Element.GetTypeId();
                                             ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                             try
@@ -2345,20 +2345,20 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     if (value.ToLower() == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                                     {
-                                                        Autodesk.Revit.DB.Element elem = T.Element;
+                                                        Autodesk.Revit.DB.Element elem = node.Element;
                                                         var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                         if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                             value = RoomSupport.GetRoomAbbreviation(tmpRoom);
                                                     }
                                                     if (string.IsNullOrWhiteSpace(value))
                                                     {
-                                                        Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                        Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                         if (matchedR == null)
                                                         {
-                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                             if (matchedR == null)
                                                             {
-                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                             }
                                                         }
                                                         var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -2384,7 +2384,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             string finalValue = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                             if (value.ToLower() == "pipeline" && string.IsNullOrWhiteSpace(finalValue))
                                             {
-                                                ElementId idType = T.Element.GetTypeId();
+                                                ElementId idType = node.Element.GetTypeId();
                                                 ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                                 foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
@@ -2403,7 +2403,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             }
                                             else if (value.ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(finalValue))
                                             {
-                                                string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                                string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                                 if (RoomAbbreviations.ContainsKey(roomName))
                                                 {
                                                     finalValue = RoomAbbreviations[roomName];
@@ -2430,12 +2430,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                 {
                                     try
                                     {
-                                        _valueParam = T.Element.ParametersMap[cKM[i].ToString()];
+                                        _valueParam = node.Element.ParametersMap[cKM[i].ToString()];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
 
                                         try
@@ -2451,7 +2451,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 string alias = ParameterAliases[t];
                                                 try
                                                 {
-                                                    tmpParam = T.Element.ParametersMap[Strings.Trim(alias)];
+                                                    tmpParam = node.Element.ParametersMap[Strings.Trim(alias)];
                                                 }
                                                 catch
                                                 {
@@ -2488,7 +2488,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                             {
                                                 if (cKM[i].ToString().ToLower() == RoomSupport.roomAvailableKeys.First(x => x.Value == RoomSupport.ScanType.roomAbbreviation).Key)
                                                 {
-                                                    Autodesk.Revit.DB.Element elem = T.Element;
+                                                    Autodesk.Revit.DB.Element elem = node.Element;
                                                     var tmpRoom = RoomSupport.GetUnifiedRoomForElement(ref elem, _doc);
                                                     if (tmpRoom != null && !string.IsNullOrEmpty(tmpRoom.Name))
                                                         roomAbbreviation = RoomSupport.GetRoomAbbreviation(tmpRoom);
@@ -2497,13 +2497,13 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                                 {
                                                     try
                                                     {
-                                                        Autodesk.Revit.DB.Architecture.Room matchedR = T.Element as Autodesk.Revit.DB.Architecture.Room;
+                                                        Autodesk.Revit.DB.Architecture.Room matchedR = node.Element as Autodesk.Revit.DB.Architecture.Room;
                                                         if (matchedR == null)
                                                         {
-                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref T.Element, _doc);
+                                                            matchedR = RoomSupport.GetAssociatedRoomForElement(ref node.Element, _doc);
                                                             if (matchedR == null)
                                                             {
-                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref T.Element, _doc);
+                                                                matchedR = RoomSupport.GetUnifiedRoomForElement(ref node.Element, _doc);
                                                             }
                                                         }
                                                         var roomName = RoomSupport.stripNumberFromName(matchedR);
@@ -2534,7 +2534,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         var valInfo = ParameterCollector.GetParameterInformation(_valueParam, _doc, categoryName, product.ProductCondition).Item1;
                                         if (cKM[i].ToString().ToLower() == "pipeline" && string.IsNullOrWhiteSpace(valInfo))
                                         {
-                                            ElementId idType = T.Element.GetTypeId();
+                                            ElementId idType = node.Element.GetTypeId();
                                             ElementType eType = _doc.GetElement(idType) as ElementType;
                                             foreach (System.Data.DataRow dRow in PipelineAliasManager.GetPipelineAliasesByComponentName(categoryName).Rows)
                                             {
@@ -2552,7 +2552,7 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                                         }
                                         else if (cKM[i].ToString().ToLower() == "room abbreviation" && string.IsNullOrWhiteSpace(valInfo))
                                         {
-                                            string roomName = ParameterCollector.GetParameterInformation(T.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
+                                            string roomName = ParameterCollector.GetParameterInformation(node.Element.ParametersMap["Name"], _doc, categoryName, product.ProductCondition).Item1;
                                             if (RoomAbbreviations.ContainsKey(roomName))
                                             {
                                                 valInfo = RoomAbbreviations[roomName];
@@ -2586,18 +2586,18 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
                         _products.Add(product);
                     }
 
-                    if (!string.IsNullOrEmpty(T.condition.ParameterName))
+                    if (!string.IsNullOrEmpty(node.condition.ParameterName))
                     {
-                        product.ParameterName = T.condition.ParameterName;
+                        product.ParameterName = node.condition.ParameterName;
                         product.ParameterValue = "";
 
-                        string[] cParamVal = Regex.Split(T.condition.ParameterValue, " & ");
+                        string[] cParamVal = Regex.Split(node.condition.ParameterValue, " & ");
                         for (var i = 0; i < cParamVal.Length; i++)
                         {
                             if (cParamVal[i].ToLower() == "name")
                             {
                                 // In material parameter values "name" is the material name.
-                                product.ParameterValue += T.material.Name;
+                                product.ParameterValue += node.material.Name;
                             }
                             else if (cParamVal[i].StartsWith("\""))
                             {
@@ -2611,12 +2611,12 @@ namespace QuaveVex.Revit.XRAY.ScanningEngine
 
                                     try
                                     {
-                                        tP = T.Element.ParametersMap[cParamVal[i].ToString()];
+                                        tP = node.Element.ParametersMap[cParamVal[i].ToString()];
                                     }
                                     catch
                                     {
                                         // Try for Element Type
-                                        ElementId idType = T.Element.GetTypeId();
+                                        ElementId idType = node.Element.GetTypeId();
                                         ElementType eType = _doc.GetElement(idType) as ElementType;
                                         tP = eType.ParametersMap[cParamVal[i].ToString()];
                                     }
